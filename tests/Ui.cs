@@ -1,0 +1,73 @@
+using System;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace Tests
+{
+    /// <summary>
+    /// The one UI thread of the test run: an STA thread running a message loop until the process
+    /// ends. Create forms, Show() them and touch them through Invoke, so that their handles,
+    /// Invoke/BeginInvoke and async continuations all land on this thread.
+    /// </summary>
+    public static class Ui
+    {
+        private static readonly Control marshal = Start();
+
+        /// <summary>
+        /// Runs action on the UI thread and returns when it is done; its exception is thrown here.
+        /// </summary>
+        public static void Invoke(Action action)
+        {
+            Invoke<object>(() =>
+            {
+                action();
+                return null;
+            });
+        }
+
+        /// <summary>
+        /// Runs func on the UI thread and returns its result; its exception is thrown here.
+        /// </summary>
+        public static T Invoke<T>(Func<T> func)
+        {
+            try
+            {
+                return (T)marshal.Invoke(func);
+            }
+            catch (TargetInvocationException ex)
+            {
+                // Mono wraps the exception; the test sees the original one.
+                ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+                throw;
+            }
+        }
+
+        private static Control Start()
+        {
+            Control control = null;
+            var ready = new ManualResetEvent(false);
+            var thread = new Thread(() =>
+            {
+                control = new Control();
+                // Reading Handle creates the window, so Invoke works from the start.
+                var handle = control.Handle;
+                ready.Set();
+                Application.Run();
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Name = "UI";
+            thread.Start();
+            ready.WaitOne();
+            // Ends the loop before the runtime stops the thread, so no window is torn down mid-call.
+            AppDomain.CurrentDomain.ProcessExit += (s, e) =>
+            {
+                control.BeginInvoke(new Action(Application.ExitThread));
+                thread.Join(2000);
+            };
+            return control;
+        }
+    }
+}
