@@ -5,6 +5,7 @@ namespace Update
     using System.Windows.Forms;
     using System.Threading;
     using System.Diagnostics;
+    using BaseData;
 
     /// <summary>
     /// 主入口类

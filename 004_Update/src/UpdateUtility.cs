@@ -1,4 +1,5 @@
-using HttpProc;
+using BaseData;
+using BaseData.HttpProc;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -182,7 +183,7 @@ namespace Update
             }
         }
 
-        static HttpProc.WebClient client = null;
+        static BaseData.HttpProc.WebClient client = null;
         static bool isdownfull = false;
         private static int proxytype = 0;
         static System.Timers.Timer timer = new System.Timers.Timer();

@@ -211,7 +211,7 @@ namespace BaseData.HttpProc
                     }
                 }
                 ReadBody(stream, length, output);
-                return isCancel ? 0 : int.Parse(statusLine.Split(' ')[1]);
+                return int.Parse(statusLine.Split(' ')[1]);
             }
             catch (Exception) when (isCancel)
             {

@@ -1,0 +1,22 @@
+using System;
+
+namespace BaseControl
+{
+    /// <summary>
+    /// 圆角位置: one bit a corner, combined with |.
+    /// </summary>
+    [Flags]
+    public enum RadiusMode
+    {
+        /// <summary>无圆角</summary>
+        None = 0,
+        /// <summary>左上</summary>
+        TopLeft = 1,
+        /// <summary>右上</summary>
+        TopRight = 2,
+        /// <summary>左下</summary>
+        BottomLeft = 4,
+        /// <summary>右下</summary>
+        BottomRight = 8
+    }
+}
