@@ -276,8 +276,13 @@ namespace Tests
             try
             {
                 TimerHelper.StartTimer();
-                Thread.Sleep(1500);
+                // Until the server's reply arrives, GetTime answers the local time.
                 DateTime first = TimerHelper.GetTime;
+                for (int i = 0; i < 100 && first.Millisecond != 0; i++)
+                {
+                    Thread.Sleep(100);
+                    first = TimerHelper.GetTime;
+                }
                 Thread.Sleep(2200);
                 TimeSpan passed = TimerHelper.GetTime - first;
                 // The server sends whole seconds, and the clock moves a second a tick.

@@ -47,6 +47,7 @@ namespace Tests
         private static Control Start()
         {
             Control control = null;
+            bool exiting = false;
             var ready = new ManualResetEvent(false);
             var thread = new Thread(() =>
             {
@@ -54,7 +55,12 @@ namespace Tests
                 // Reading Handle creates the window, so Invoke works from the start.
                 var handle = control.Handle;
                 ready.Set();
-                Application.Run();
+                // Application.Exit in the code under test (e.g. RepairMdReg's Main) ends this loop
+                // too under Mono; it runs again until the process ends.
+                while (!exiting)
+                {
+                    Application.Run();
+                }
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.IsBackground = true;
@@ -64,6 +70,7 @@ namespace Tests
             // Ends the loop before the runtime stops the thread, so no window is torn down mid-call.
             AppDomain.CurrentDomain.ProcessExit += (s, e) =>
             {
+                exiting = true;
                 control.BeginInvoke(new Action(Application.ExitThread));
                 thread.Join(2000);
             };
