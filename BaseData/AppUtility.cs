@@ -248,7 +248,10 @@ namespace BaseData
             };
         }
 
-        private static ProxyClass GetProxy()
+        /// <summary>
+        /// 系统设置里保存的代理：工作站地址（工作站客户端）或用户设置的代理；没有时为 null
+        /// </summary>
+        internal static ProxyClass GetProxy()
         {
             SysConfigModel config = SysConfig.GetSysConfig();
             bool station = config.clientType == ClientType.WorkStation;

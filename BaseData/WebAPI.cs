@@ -15,7 +15,7 @@ namespace BaseData
         public static string ValidateHead { get; set; }
 
         /// <summary>
-        /// 当前代理（null 为直连），之后创建的每个 HttpProc.WebClient 都使用它
+        /// 当前代理，之后创建的每个 HttpProc.WebClient 都使用它；null 时用系统设置里保存的代理
         /// </summary>
         public static ProxyClass CurrProxyClass { get; set; }
 

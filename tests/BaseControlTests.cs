@@ -271,8 +271,11 @@ namespace Tests
             var server = new StubServer.Server(0, Path.Combine(AppUtility.StartupPath, "..", "stubs", "Server", "data"));
             ProxyClass proxy = WebAPI.CurrProxyClass;
             server.Start();
-            WebAPI.CurrProxyClass = new ProxyClass { ProxyType = ProxyType.Http, ProxyHost = "127.0.0.1", ProxyPort = server.Port };
             SingleForm.MainFrom = Show(() => new BaseForm("http://x.example/main.html"));
+            // Each page load sets the saved proxy again, so the test's proxy comes after the load.
+            Assert.True(Has("load[BaseForm] http://x.example/main.html"));
+            Ui.Invoke(() => { });
+            WebAPI.CurrProxyClass = new ProxyClass { ProxyType = ProxyType.Http, ProxyHost = "127.0.0.1", ProxyPort = server.Port };
             try
             {
                 TimerHelper.StartTimer();

@@ -137,10 +137,11 @@ namespace Tests
         {
             using (new DataFolder())
             {
-                Assert.Null(FileRecord.GetRecord("NW-test-key"));
-                FileRecord.AddRecord(new FileRecordModel { FileGuid = "NW-test-key", FilePath = "/tmp/a.txt" });
-                FileRecord.AddRecord(new FileRecordModel { FileGuid = "NW-test-key", FilePath = "/tmp/b.txt" });
-                Assert.Equal("/tmp/b.txt", FileRecord.GetRecord("NW-test-key"));
+                string key = "NW" + Guid.NewGuid().ToString("N");
+                Assert.True(string.IsNullOrEmpty(FileRecord.GetRecord(key)));
+                FileRecord.AddRecord(new FileRecordModel { FileGuid = key, FilePath = "/tmp/a.txt" });
+                FileRecord.AddRecord(new FileRecordModel { FileGuid = key, FilePath = "/tmp/b.txt" });
+                Assert.Equal("/tmp/b.txt", FileRecord.GetRecord(key));
             }
         }
 

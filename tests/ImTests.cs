@@ -32,6 +32,9 @@ namespace Tests
         private readonly Recorder rec = new Recorder();
         private readonly List<ImClient> peers = new List<ImClient>();
         private CYDEVEXCall im = CYDEVEXCall.instance;
+        // The program's own notice handler (left by the main program's tests) is set aside meanwhile.
+        private static readonly FieldInfo noticeField = typeof(CYDEVEXCall).GetField("ReceiveOpreateNoticeMessageEvent", BindingFlags.Instance | BindingFlags.NonPublic);
+        private readonly object oldNotice = noticeField.GetValue(CYDEVEXCall.instance);
 
         public ImTests()
         {
@@ -40,6 +43,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("IMSDK_SERVER", "127.0.0.1:" + server.Port);
             im.loginInterface = rec;
             im.instantmsgInterface = rec;
+            noticeField.SetValue(im, null);
             im.ReceiveOpreateNoticeMessageEvent += rec.Notice;
         }
 
@@ -48,7 +52,7 @@ namespace Tests
             im.LogOutCYDEVEX();
             peers.ForEach(p => p.Logout());
             im.SetProxy(0, "", 0, "", "");
-            im.ReceiveOpreateNoticeMessageEvent -= rec.Notice;
+            noticeField.SetValue(im, oldNotice);
             im.loginInterface = oldLogin;
             im.instantmsgInterface = oldMsg;
             im.configInfo.username = oldUser;

@@ -1,50 +1,55 @@
 using System;
+using System.Diagnostics;
 using System.IO;
-using System.Reflection;
-using System.Windows.Forms;
+using System.Threading;
 using Microsoft.Win32;
 using Xunit;
 
 namespace Tests
 {
     /// <summary>
-    /// RepairMdReg.exe: "mdreg" writes the md: URL protocol entry; any other start writes nothing.
+    /// RepairMdReg.exe, run as its own process (its Application.Exit would close every window of
+    /// the test run): "mdreg" writes the md: URL protocol entry; any other start writes nothing.
     /// </summary>
     public class RepairMdRegTests
     {
-        static void RunMain(params string[] args)
+        static Process Start(string args)
         {
-            MethodInfo main = typeof(RepairMdReg.Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
-            main.Invoke(null, new object[] { args });
+            string dir = Path.GetDirectoryName(typeof(RepairMdReg.Program).Assembly.Location);
+            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(dir, "RepairMdReg.exe") + "\" " + args)
+            {
+                UseShellExecute = false,
+                WorkingDirectory = dir
+            };
+            return Process.Start(info);
         }
 
         [Fact]
         public void MdregWritesTheProtocolKeyAndOtherStartsWriteNothing()
         {
             Registry.ClassesRoot.DeleteSubKeyTree("md", false);
-            RunMain();
-            RunMain("other");
+            foreach (string args in new[] { "", "other" })
+            {
+                Assert.True(Start(args).WaitForExit(30000));
+            }
             Assert.Null(Registry.ClassesRoot.OpenSubKey("md"));
 
-            // The success message box is answered by a timer running inside its own modal loop.
-            Timer closer = new Timer { Interval = 200 };
-            closer.Tick += (s, e) =>
+            // The success message box stays up; the value is read once Mono's registry has saved it
+            // (each key is closed, so the next read comes from the saved file).
+            Process repair = Start("mdreg");
+            object command = null;
+            for (int i = 0; i < 150 && command == null; i++)
             {
-                foreach (Form f in Application.OpenForms)
+                Thread.Sleep(100);
+                using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(@"md\shell\open\command"))
                 {
-                    f.Close();
-                    closer.Stop();
-                    break;
+                    command = key?.GetValue("");
                 }
-            };
-            closer.Start();
-            RunMain("mdreg");
-            closer.Dispose();
-
-            RegistryKey md = Registry.ClassesRoot.OpenSubKey("md");
-            Assert.Equal("", md.GetValue("URL Protocol"));
-            string expected = "\"" + Directory.GetCurrentDirectory() + "\\evtafen.exe\" \"%1\"";
-            Assert.Equal(expected, Registry.ClassesRoot.OpenSubKey(@"md\shell\open\command").GetValue(""));
+            }
+            repair.Kill();
+            string dir = Path.GetDirectoryName(typeof(RepairMdReg.Program).Assembly.Location);
+            Assert.Equal("\"" + dir + "\\evtafen.exe\" \"%1\"", command);
+            Assert.Equal("", Registry.ClassesRoot.OpenSubKey("md").GetValue("URL Protocol"));
         }
     }
 }

@@ -43,7 +43,7 @@ namespace BaseData.HttpProc
         internal Dictionary<string, string> Headers { get; private set; }
 
         /// <summary>
-        /// 构造；请求经全局代理 WebAPI.CurrProxyClass（若有）发送
+        /// 构造；请求经全局代理 WebAPI.CurrProxyClass 发送，它为 null 时经系统设置里保存的代理（若有）
         /// </summary>
         /// <param name="useGlobalEncoding">true：文本（请求头、表单、回复）用系统默认编码；false：UTF-8</param>
         public WebClient(bool useGlobalEncoding)
@@ -51,7 +51,7 @@ namespace BaseData.HttpProc
             encoding = useGlobalEncoding ? Encoding.Default : Encoding.UTF8;
             Timeout = 100000;
             Headers = new Dictionary<string, string>();
-            ProxyClass proxy = WebAPI.CurrProxyClass;
+            ProxyClass proxy = WebAPI.CurrProxyClass ?? AppUtility.GetProxy();
             if (proxy != null && proxy.ProxyType != ProxyType.不使用代理)
             {
                 Proxy = proxy.ProxyType == ProxyType.Http
