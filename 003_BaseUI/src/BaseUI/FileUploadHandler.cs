@@ -137,7 +137,7 @@ namespace BaseUI
 		/// </summary>
 		private static void NoticeWeb(FileUploadModel fileModel)
 		{
-            ((SingleForm.MainFrom as Formium).ExecuteJavascript($"{fileModel.CallBack}({JsonConvert.SerializeObject(fileModel)})"));
+            (SingleForm.MainFrom as Formium).ExecuteJavascript($"{fileModel.CallBack}({JsonConvert.SerializeObject(fileModel)})");
 		}
 
 		private static Dictionary<string, WebClient> dicClient = new Dictionary<string, WebClient>();
@@ -153,8 +153,10 @@ namespace BaseUI
 			if (dicClient.ContainsKey(transGuid))
 			{
 				listFileModel.RemoveAll(x => x.TransGuid == transGuid);
-				dicClient[transGuid].Cancel();
+				// The entry goes before the cancel, so the returning upload sees it gone and stays quiet.
+				WebClient client = dicClient[transGuid];
 				dicClient.Remove(transGuid);
+				client.Cancel();
 			}
 		}
 	}

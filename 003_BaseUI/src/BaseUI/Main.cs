@@ -213,7 +213,7 @@ namespace BaseUI
         /// <param name="isDirectExit">true：直接退出，不管设置的退出方式</param>
         private void ExitSys(bool isDirectExit)
         {
-            if (!isDirectExit && GlobalUser.userConfig.Exittype != ExitType.导出)
+            if (!isDirectExit && GlobalUser.userConfig.Exittype != ExitType.exit)
             {
                 Hide();
                 return;
@@ -944,7 +944,7 @@ namespace BaseUI
             CfrV8Value ipListResult = CfrV8Value.CreateArray(0);
             jsFunctionResult.SetValue(1, ipListResult);
             jsFunctionResult.SetValue(2, CfrV8Value.CreateString(""));
-            if (model.clientType == ClientType.工作站)
+            if (model.clientType == ClientType.Client)
             {
                 string porxyAddr = "";
                 if (!IsStartProxy)

@@ -1,5 +1,6 @@
 using BaseData;
 using CYDEVEX;
+using CYDEVEX.Model;
 using CYDEVEXDemo_CSharp;
 using evtafen;
 using Microsoft.CSharp.RuntimeBinder;
@@ -84,7 +85,7 @@ namespace BaseUI
         public void SetProxy()
         {
             SysConfigModel m = SysConfig.GetSysConfig();
-            if (m.clientType == ClientType.Internet)
+            if (m.clientType == ClientType.WorkStation)
             {
                 // StationAddress is expected as "host:port". The host is the part before the first
                 // colon and the port is the part after it. With no colon, indexing [1] throws.
@@ -119,7 +120,7 @@ namespace BaseUI
 
         public void onFinishedPlaying(string VoipOrGroupid)
         {
-
+            GlobalDelegate.Instance.StopPlayVoice(VoipOrGroupid);
         }
 
         public void onReceiveInstanceAttachMessage(ECMessage message)

@@ -138,6 +138,7 @@ namespace BaseUI
                         // The method returns before unpacking. IsComplete true together with
                         // IsDownNormal false marks the failure.
                         isDownNormal = false;
+                        File.Delete(zipPath);//不完整的压缩包不能留作缓存
                         mxModel.IsDownNormal = false;
                         mxModel.IsComplete = true;
                         ShowTips($"下载失败 {e.Message}");
@@ -206,7 +207,7 @@ namespace BaseUI
                         else
                         {
                             //老零件库
-                            ZipConstants.DefaultCodePage = 936;
+                            ZipStrings.CodePage = 936;
                             FastZip fz = new FastZip();
                             // Feature and step archives use different passwords.
                             fz.Password = isOld ? "ZIP_PASSWORD_PART" : "ZIP_PASSWORD_STEP";
@@ -337,7 +338,7 @@ namespace BaseUI
                         else
                         {
                             #region 虚拟装配，自由装配驱动
-                            if (mxModel.IsNew == "0")
+                            if (mxpack != null)
                             {
                                 //将相对的信息写入到模型里面，规避只读的现象，老版本，需要拿出附加信息
                                 List<string> li = mxpack.GetSkuInfo(mxModel.SkuName);

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using starksoft.aspen;
 using System.Windows;
 using System.Runtime.ExceptionServices;
 using BaseUI.Forms;
@@ -50,7 +49,7 @@ namespace BaseUI
             client.DownloadFile(url, fileName);
             var ExtractDir = isFeature ? Path.GetTempPath() + Guid.NewGuid().ToString("N") + @"\" : destDir;//解压路径
             ExtractDir = DirManage.Instance.CreateSafeDir(ExtractDir);
-            ZipConstants.DefaultCodePage = 936;
+            ZipStrings.CodePage = 936;
             string zipPassword = isFeature ? "FEATURE_ZIP_PASSWORD" : "STEP_ZIP_PASSWORD";
             try
             {
@@ -86,7 +85,7 @@ namespace BaseUI
         {
             var ExtractDir = Path.GetTempPath() + Guid.NewGuid().ToString("N") + @"\";//解压路径
             ExtractDir = DirManage.Instance.CreateSafeDir(ExtractDir);
-            ZipConstants.DefaultCodePage = 936;
+            ZipStrings.CodePage = 936;
             try
             {
                 ExtractZip(zipPath, ExtractDir, "FEATURE_ZIP_PASSWORD");
@@ -362,7 +361,7 @@ namespace BaseUI
                         if (!Directory.Exists(dir))
                         {
                             isCanContinue = false;
-                            ((BaseNanUI)SingleForm.MainFrom).ShowInfo("模型保存目录无法创建,请在设置中选择正确的保存路径!", BaseNanUI.InfoState.Erorr);
+                            ((BaseNanUI)SingleForm.MainFrom).ShowInfo("模型保存目录无法创建,请在设置中选择正确的保存路径!", BaseNanUI.InfoState.Error);
                         }
                         else
                         {
@@ -402,7 +401,7 @@ namespace BaseUI
                 {
                     BaseData.SingleForm.MainFrom.Invoke(new Action(() =>
                     {
-                        ((BaseNanUI)SingleForm.MainFrom).ShowInfo("模型保存目录无法创建,请在设置中选择正确的保存路径!", BaseNanUI.InfoState.Erorr);
+                        ((BaseNanUI)SingleForm.MainFrom).ShowInfo("模型保存目录无法创建,请在设置中选择正确的保存路径!", BaseNanUI.InfoState.Error);
                     }));
                     return;
                 }
@@ -435,7 +434,7 @@ namespace BaseUI
                         dimVal = createType == BaseData.CreateType.SolidWorks ? BuildFeatureModel(entity, ref error) : BuildStepModel(entity, ref error);
                     if (dimVal == null)
                     {
-                        ((BaseNanUI)SingleForm.MainFrom).ShowInfo("未获取到有效的模型参数信息,无法生成模型,请重试.", BaseNanUI.InfoState.Erorr);
+                        ((BaseNanUI)SingleForm.MainFrom).ShowInfo("未获取到有效的模型参数信息,无法生成模型,请重试.", BaseNanUI.InfoState.Error);
                         return;
                     }
                     dimVal = AddMorePropetrys(dimVal, compName, prodName, skuName, IsStandard);

@@ -1,7 +1,6 @@
 using BaseControl;
 using BaseData;
 using Chromium;
-using ChatServer;
 using NetDimension.NanUI;
 using System;
 using System.Collections.Generic;

@@ -13,6 +13,7 @@ using Chromium.Remote;
 using Starksoft.Aspen.Proxy;
 using System.Threading.Tasks;
 using System.Linq;
+using ProxyType = BaseData.ProxyType;
 
 namespace BaseUI
 {

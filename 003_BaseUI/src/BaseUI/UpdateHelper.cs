@@ -134,7 +134,7 @@ namespace BaseUI
                 }
                 else
                 {
-                    Update updateFrm = new Update(NewUpdateInfo);
+                    Update.Update updateFrm = new Update.Update(NewUpdateInfo);
                     updateFrm.Version = "Version:" + NewUpdateInfo.MainProgVersion;
                     List<string> content = new List<string>();
                     if (!string.IsNullOrWhiteSpace(NewUpdateInfo.UpdateContent))
@@ -178,12 +178,12 @@ namespace BaseUI
                     SysConfigModel sysConfig = SysConfig.GetSysConfig();
                     sysConfig.Proxytype = ProxyType.不使用代理;
                     String[] hplist = new String[2];
-                    if (sysConfig.clientType == ClientType.企业版)
+                    if (sysConfig.clientType == ClientType.WorkStation)
                     {
                         if (sysConfig.StationAddress.Contains(":"))
                         {
                             hplist = sysConfig.StationAddress.Split(':');
-                            sysConfig.Proxytype = ProxyType.http代理;
+                            sysConfig.Proxytype = ProxyType.Http;
                         }
                     }
 
@@ -207,7 +207,7 @@ namespace BaseUI
             bool flag = false;
             try
             {
-                Process[] ps = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(Process.GetCurrentProcess().MainModule.FileName));
+                Process[] ps = Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName);
                 for (int i = 0; i < ps.Length; i++)
                 {
                     if (ps[i].Id != Process.GetCurrentProcess().Id)

@@ -12,7 +12,7 @@ namespace Galrarix
     /// </summary>
     public class SolidWorksSetting
     {
-        public SolidWorks.Interop.sldworks.ISldWorks swApp = null;
+        public static SolidWorks.Interop.sldworks.ISldWorks swApp = null;
         private SolidWorks.Interop.sldworks.ModelDoc2 doc = null;
         private SolidWorks.Interop.sldworks.IModelDocExtension swModelEx = null;
         public SolidWorksSetting()

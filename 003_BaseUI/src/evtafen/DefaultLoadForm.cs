@@ -52,7 +52,7 @@ namespace evtafen
         private DefaultLoadForm()
         {
             //选型首页
-            this.ltFrm = new Lectotype(WebAddress.GetMoudleUrl("chooseparams"));
+            this.ltFrm = new Lectotype(WebAddress.GetMoudleUrl("chooseparams"), 0, 0, null);
             this.ltFrm.Tag = "chooseparams";
             SingleForm.OnlyAddFrm("chooseparams", this.ltFrm);
 

@@ -261,7 +261,7 @@ namespace evtafen
                         build.BuildExtendMessage();
                         if (build.TaskItems.Length == 0)
                         {
-                            this.MainUI.ShowInfo("请选择有效的文件进行传输!", BaseControl.BaseNanUI.InfoState.FAIL);
+                            this.MainUI.ShowInfo("请选择有效的文件进行传输!", BaseControl.BaseNanUI.InfoState.Error);
                         }
                         else
                         {
@@ -274,7 +274,7 @@ namespace evtafen
                     catch (Exception exception)
                     {
                         this.MainUI.Invoke(new Action(delegate {
-                            this.MainUI.ShowInfo(exception.Message, BaseControl.BaseNanUI.InfoState.SUCCESS);
+                            this.MainUI.ShowInfo(exception.Message, BaseControl.BaseNanUI.InfoState.Error);
                         }));
                     }
                 });
@@ -492,27 +492,27 @@ namespace evtafen
                 {
                     case FileSystemOperationType.GetFileData:
                         mainUI = this.MainUI;
-                        mainUI.ShowInfo("文件发送失败,无法读取文件或文件不存在!", BaseControl.BaseNanUI.InfoState.SUCCESS);
+                        mainUI.ShowInfo("文件发送失败,无法读取文件或文件不存在!", BaseControl.BaseNanUI.InfoState.Error);
                         break;
 
                     case FileSystemOperationType.ReadFileData:
                         mainUI = this.MainUI;
-                        mainUI.ShowInfo("文件发送失败,读取目录或文件出错!", BaseControl.BaseNanUI.InfoState.SUCCESS);
+                        mainUI.ShowInfo("文件发送失败,读取目录或文件出错!", BaseControl.BaseNanUI.InfoState.Error);
                         break;
 
                     case FileSystemOperationType.CreateFileStructure:
                         mainUI = this.MainUI;
-                        mainUI.ShowInfo("文件接收失败,无权限创建目录或文件夹目录过长,请更换目录后重新操作!", BaseControl.BaseNanUI.InfoState.SUCCESS);
+                        mainUI.ShowInfo("文件接收失败,无权限创建目录或文件夹目录过长,请更换目录后重新操作!", BaseControl.BaseNanUI.InfoState.Error);
                         break;
 
                     case FileSystemOperationType.WriteDataToStream:
                         mainUI = this.MainUI;
-                        mainUI.ShowInfo("文件接收失败,无法创建文件或文件被占用,请更换目录后重新操作!", BaseControl.BaseNanUI.InfoState.SUCCESS);
+                        mainUI.ShowInfo("文件接收失败,无法创建文件或文件被占用,请更换目录后重新操作!", BaseControl.BaseNanUI.InfoState.Error);
                         break;
 
                     case FileSystemOperationType.SwitchTo:
                         mainUI = this.MainUI;
-                        mainUI.ShowInfo("文件接收失败,写入文件失败,请更换目录后重新操作!", BaseControl.BaseNanUI.InfoState.SUCCESS);
+                        mainUI.ShowInfo("文件接收失败,写入文件失败,请更换目录后重新操作!", BaseControl.BaseNanUI.InfoState.Error);
                         break;
                     default:
                         break;

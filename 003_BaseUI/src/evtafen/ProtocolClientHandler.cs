@@ -41,7 +41,7 @@ namespace evtafen
             try
             {
                 proParam = new BaseProtocolParamModel(urlParams);
-                if (proParam.IsUrlProtocolParam && proParam.ProtocolType != UrlProtocolType.unknown)
+                if (proParam.IsUrlProtocolParam && proParam.ProtocolType != UrlProtocolType.None)
                 {
                     if (proParam.DicParams.ContainsKey("userid") && MdConvert.ToInt32(proParam.DicParams["userid"], 0) > 0)
                     {
@@ -143,7 +143,7 @@ namespace evtafen
         /// </summary>
         public static void DealWithParams()
         {
-            if (proParam != null && proParam.IsUrlProtocolParam && proParam.ProtocolType != UrlProtocolType.unknown)
+            if (proParam != null && proParam.IsUrlProtocolParam && proParam.ProtocolType != UrlProtocolType.None)
             {
                 switch (proParam.ProtocolType)
                 {

@@ -5,7 +5,6 @@ using Chromium;
 using Chromium.Event;
 using Chromium.Remote;
 using Chromium.Remote.Event;
-using Microsoft.Threading.Tasks;
 using System;
 using System.ComponentModel;
 using System.IO;

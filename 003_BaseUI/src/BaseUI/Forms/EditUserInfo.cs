@@ -10,7 +10,6 @@ using FSLib.IPMessager.Entity;
 using evtafen;
 using BaseControl;
 using BaseLanChat;
-using Utility;
 using System.Text.RegularExpressions;
 using FSLib.IPMessager;
 

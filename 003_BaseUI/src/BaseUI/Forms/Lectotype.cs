@@ -12,7 +12,6 @@ using FSLib.IPMessager.Entity;
 using evtafen;
 using BaseControl;
 using BaseLanChat;
-using Utility;
 using System.Threading.Tasks;
 
 namespace BaseUI.Forms

@@ -6,6 +6,7 @@ using BaseData;
 using Chromium;
 using Chromium.Event;
 using Chromium.Remote;
+using Chromium.Remote.Event;
 
 namespace BaseUI.Forms
 {
@@ -52,7 +53,7 @@ namespace BaseUI.Forms
 
             if (type != "set")
             {
-                GlobalUser.userConfig.Createtype = (CreateType)Enum.Parse(typeof(CreateType), type);
+                GlobalUser.userConfig.Createtype = (CreateType)Enum.Parse(typeof(CreateType), type, true);
                 UserConfig.SaveConfig();
             }
 

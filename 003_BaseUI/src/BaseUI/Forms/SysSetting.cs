@@ -11,6 +11,7 @@ using Chromium.Remote.Event;
 using Galrarix;
 using NetDimension.NanUI;
 using UIHandler;
+using Shortcut = UIHandler.Shortcut;
 
 namespace BaseUI.Forms
 {
@@ -57,7 +58,7 @@ namespace BaseUI.Forms
                 string repairPath = Path.Combine(AppUtility.StartupPath, "RepairSw.exe");
                 if (!File.Exists(repairPath))
                 {
-                    ShowInfo("修复文件不存在,无法进行SolidWorks修复!", BaseNanUI.InfoState.Fail);
+                    ShowInfo("修复文件不存在,无法进行SolidWorks修复!", BaseNanUI.InfoState.Error);
                     return;
                 }
                 Process process = new Process();
@@ -91,11 +92,11 @@ namespace BaseUI.Forms
                     default:
                         break;
                 }
-                ShowInfo(resultMsg, result == RepairSwCode.Success ? BaseNanUI.InfoState.Success : BaseNanUI.InfoState.Fail);
+                ShowInfo(resultMsg, result == RepairSwCode.Success ? BaseNanUI.InfoState.Success : BaseNanUI.InfoState.Error);
             }
             catch (Exception ex)
             {
-                ShowInfo("修复异常" + ex.Message, BaseNanUI.InfoState.Fail);
+                ShowInfo("修复异常" + ex.Message, BaseNanUI.InfoState.Error);
             }
         }
 
@@ -405,7 +406,7 @@ namespace BaseUI.Forms
             // Only a failed result is reported; a successful repair shows no message.
             if (!BaseData.Utility.RepairReg.UrlProtocolReg())
             {
-                ShowInfo("注册表修复工具不存在!", BaseNanUI.InfoState.Fail);
+                ShowInfo("注册表修复工具不存在!", BaseNanUI.InfoState.Error);
             }
         }
 

@@ -1,4 +1,3 @@
-using BaseControl.JsHelper;
 using Chromium;
 using Chromium.Remote;
 using Chromium.WebBrowser;
@@ -8,7 +7,7 @@ using NetDimension.NanUI;
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using BaseControl.BaseNanUI;
+using static BaseControl.BaseNanUI;
 using BaseData;
 
 namespace evtafen.BallForm

@@ -1,4 +1,4 @@
-using BaseControl.BaseNanUI;
+using static BaseControl.BaseNanUI;
 using BaseData;
 using Chromium;
 using Chromium.WebBrowser;

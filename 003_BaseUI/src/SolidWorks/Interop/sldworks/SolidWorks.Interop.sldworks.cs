@@ -6,8 +6,8 @@ namespace SolidWorks.Interop.sldworks
     /// <summary>
     /// The ISldWorks interface of the SldWorks class.
     /// </summary>
-    [TypeIdentifierAttribute()]
     [GuidAttribute("83A33D22-27C5-11CE-BFD4-00400513BB57")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [ComImport()]
     public interface ISldWorks
     {
