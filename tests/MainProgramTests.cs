@@ -137,6 +137,7 @@ namespace Tests
                     m.Show();
                     return m;
                 });
+                Assert.NotNull(PageConsole.WaitFor(l => l.StartsWith("load[Main] http://"), 20000));
                 Assert.NotNull(PageConsole.WaitFor(l => l == "load[FrmNoResize] about:blank", 20000));
             }
             return Main;
@@ -242,7 +243,6 @@ namespace Tests
         public void SignInOpensTheMainWindowAndRefusesWrongPasswordsAndPrivateStations()
         {
             session.EnsureMain();
-            Assert.Contains("load[Main] http://", string.Join("\n", PageConsole.Lines));
             Assert.Equal(1010, session.Main.Width);
             Login login = session.OpenLogin();
             Assert.Contains("\"LoginName\":\"zhangwei\"", PageConsole.Lines.First(l => l.StartsWith("js[Login] loadUserListAndConfig(")));
@@ -347,6 +347,46 @@ namespace Tests
             Assert.NotNull(PageConsole.WaitFor(l => l == "js[Main] onProtocolMsg(1,8)", 5000));
             LoginUser.DelLoggUser(10002);
             LoginUser.AddLoggUser(list.First(u => u.UserID == 10001));
+        }
+
+        [Fact]
+        public void ReceivedMessagesReachThePagesAndOwnNonChatOrSilencedOnesRaiseNoAlert()
+        {
+            Main main = session.EnsureMain();
+            bool voice = GlobalUser.userConfig.Voice, shake = GlobalUser.userConfig.Shake;
+            List<string> silenced = GlobalUser.SilenceGroupList;
+            GlobalUser.userConfig.Voice = false;
+            GlobalUser.userConfig.Shake = true;
+            try
+            {
+                // What the IM module hands the program's message handler, as its SDK raises it.
+                Func<string, string, int, string, string> receive = (from, to, session, content) =>
+                {
+                    string id = Guid.NewGuid().ToString("N");
+                    PageConsole.Clear();
+                    CYDEVEX.CYDEVEXCall.instance.instantmsgInterface.onReceiveInstanceTextMessage(new CYDEVEXDemo_CSharp.ECMessage
+                    {
+                        sender = from, receiver = to, sessionType = session, msgId = id, dateCreated = "1765000000000",
+                        msgContent = Encoding.UTF8.GetBytes(content), userData = Encoding.UTF8.GetBytes("1")
+                    });
+                    return PageConsole.WaitFor(l => l.StartsWith("js[Main] onTaskTransfer('Session_ReceiveMsg'") && l.Contains(id), 3000);
+                };
+                // Own messages, other kinds than chat and silenced groups are shown, unselected;
+                // a plain chat from someone else would alert through user32, which Mono lacks.
+                Assert.EndsWith(",0]')", receive("10001", "10002", 0, "[0,[[1,\"hi\"]]]"));
+                Assert.EndsWith(",0]')", receive("10002", "10001", 0, "[1,[[1,\"card\"]]]"));
+                PageConsole.Call("Main.GroupMsgSilenceList([\"30001\"])");
+                Assert.EndsWith(",0]')", receive("10002", "30001", 1, "[0,[[1,\"quiet\"]]]"));
+                // A shake is shown selected; text that is not an array is a server push, not a message.
+                Assert.EndsWith(",1]')", receive("10002", "10001", 0, "[0,[[99]]]"));
+                Assert.Null(receive("system", "10001", 0, "{\"MT\":\"9\",\"CT\":\"{}\"}"));
+            }
+            finally
+            {
+                GlobalUser.userConfig.Voice = voice;
+                GlobalUser.userConfig.Shake = shake;
+                GlobalUser.SilenceGroupList = silenced;
+            }
         }
 
         [Fact]
