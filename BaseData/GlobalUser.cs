@@ -8,9 +8,9 @@ namespace BaseData
     public static class GlobalUser
     {
         /// <summary>
-        /// The current user as the server describes it.
+        /// The current user as the server describes it; null until a user is made current.
         /// </summary>
-        public static UserModel UserInfo { get; private set; } = new UserModel();
+        public static UserModel UserInfo { get; private set; }
 
         /// <summary>
         /// The current user's login record on this machine.

@@ -47,7 +47,7 @@ namespace Tests
                 }
                 SingleForm.MainFrom = mainFrom;
             });
-            GlobalUser.InitializeGlobalUser(user);
+            if (user != null) GlobalUser.InitializeGlobalUser(user);
             foreach (string dir in new[] { Path.Combine(DataDir, "User", TestUser.ToString()), Path.Combine(DataDir, "ReceiveFile", "ef990101") })
             {
                 if (Directory.Exists(dir))

@@ -34,7 +34,7 @@ namespace Tests
 
             public void Dispose()
             {
-                GlobalUser.InitializeGlobalUser(user);
+                if (user != null) GlobalUser.InitializeGlobalUser(user);
                 foreach (string entry in Entries().Where(e => !before.Contains(e)).OrderByDescending(e => e.Length))
                 {
                     if (Directory.Exists(entry)) Directory.Delete(entry, true);

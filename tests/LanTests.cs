@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -187,6 +188,49 @@ namespace Tests
             LanMessageHelper.ReceiveLanMsg -= handler;
         }
 
+        [Fact]
+        public void ALoginWindowAnnouncesNoUserAndOffersTheStationAddressItIsSent()
+        {
+            // The program at its login window on 127.0.0.4, on a port of its own so its port check passes.
+            TcpListener free = new TcpListener(IPAddress.Parse("127.0.0.4"), 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            BlockingCollection<string> output = new BlockingCollection<string>();
+            using (Process program = MainProgramTests.StartProgram(output, "IPMSG_PORT=" + port, "IPMSG_BINDIP=127.0.0.4"))
+            {
+                IPMClient station = null;
+                try
+                {
+                    MainProgramTests.WaitLine(output, "js[Login] loadUserListAndConfig(");
+                    Assert.True(SpinWait.SpinUntil(() => IpAddressHandler.IsUsePort(port), 10000));
+                    Config config = IPMClient.GetDefaultConfig(new string[0]);
+                    config.BindedIP = IPAddress.Parse("127.0.0.5");
+                    config.Port = port;
+                    config.GroupName = "900003";
+                    station = new IPMClient(config);
+                    BlockingCollection<Host> hosts = new BlockingCollection<Host>();
+                    station.Commander.LivedHost.HostOnline += (s, e) => hosts.Add(e.Host);
+                    station.Online();
+                    Host login = Next(hosts, h => h.HostSub.Ipv4Address.Address.Equals(IPAddress.Parse("127.0.0.4")));
+                    Assert.Equal("", login.GroupName);
+
+                    string address = IpAddressHandler.EncryptIP("127.0.0.1:8888");
+                    station.SendTxtMsg(address, login);
+                    Assert.True(SpinWait.SpinUntil(() =>
+                    {
+                        program.StandardInput.WriteLine("Login.getStationAddress()");
+                        return MainProgramTests.WaitLine(output, "=> ") == "=> \"" + address + "\"";
+                    }, 10000));
+                }
+                finally
+                {
+                    station?.OffLine();
+                    if (!program.HasExited) program.Kill();
+                }
+            }
+        }
+
         private static FileTaskItem[] Build(string path)
         {
             LanChatFileBuild build = new LanChatFileBuild { FileList = new[] { path }, CalculateFolder = true };
@@ -321,7 +365,7 @@ namespace Tests
                 ProxyServerHandler.StopProxy();
                 SingleForm.MainFrom = oldMain;
                 Ui.Invoke(() => page.Close());
-                GlobalUser.InitializeGlobalUser(oldUser);
+                if (oldUser != null) GlobalUser.InitializeGlobalUser(oldUser);
                 for (int i = 0; i < variables.Length; i++)
                 {
                     Environment.SetEnvironmentVariable(variables[i], oldVariables[i]);

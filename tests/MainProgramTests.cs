@@ -174,7 +174,7 @@ namespace Tests
             SingleForm.MainFrom = mainFrom;
             WebAPI.CurrProxyClass = proxy;
             WebAPI.ValidateHead = token;
-            GlobalUser.InitializeGlobalUser(user);
+            if (user != null) GlobalUser.InitializeGlobalUser(user);
             foreach (string entry in Directory.GetFileSystemEntries(DataDir, "*", SearchOption.AllDirectories).Where(e => !before.Contains(e)).OrderByDescending(e => e.Length))
             {
                 if (Directory.Exists(entry)) Directory.Delete(entry, true);
@@ -535,19 +535,9 @@ namespace Tests
 
             // exitSys in a program started as the user starts it: it ends, and the next start
             // finds the sizes and the ball's place.
-            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(MainSession.BinDir, "evtafen.exe") + "\"")
+            BlockingCollection<string> output = new BlockingCollection<string>();
+            using (Process program = StartProgram(output))
             {
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                WorkingDirectory = MainSession.BinDir
-            };
-            info.EnvironmentVariables["MONO_IOMAP"] = "all";
-            using (Process program = Process.Start(info))
-            {
-                BlockingCollection<string> output = new BlockingCollection<string>();
-                program.OutputDataReceived += (s, e) => output.Add(e.Data ?? "");
-                program.BeginOutputReadLine();
                 try
                 {
                     WaitLine(output, "js[Login] loadUserListAndConfig(");
@@ -567,14 +557,38 @@ namespace Tests
             Assert.Contains("\"Exittype\": 2", saved);
         }
 
-        private static void WaitLine(BlockingCollection<string> output, string start)
+        /// <summary>
+        /// Starts evtafen.exe as the user starts it, with the given "NAME=value" environment
+        /// variables; its output lines go into output.
+        /// </summary>
+        internal static Process StartProgram(BlockingCollection<string> output, params string[] variables)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(MainSession.BinDir, "evtafen.exe") + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                WorkingDirectory = MainSession.BinDir
+            };
+            foreach (string variable in variables.Concat(new[] { "MONO_IOMAP=all" }))
+            {
+                info.EnvironmentVariables[variable.Split('=')[0]] = variable.Split('=')[1];
+            }
+            Process program = Process.Start(info);
+            program.OutputDataReceived += (s, e) => output.Add(e.Data ?? "");
+            program.BeginOutputReadLine();
+            return program;
+        }
+
+        internal static string WaitLine(BlockingCollection<string> output, string start)
         {
             string line;
             while (output.TryTake(out line, 30000))
             {
-                if (line.StartsWith(start)) return;
+                if (line.StartsWith(start)) return line;
             }
             Assert.True(false, "no line " + start);
+            return null;
         }
 
         [Fact]

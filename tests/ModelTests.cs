@@ -26,7 +26,7 @@ namespace Tests
     /// and the list window DownModelList that starts the jobs) against the stand-in server started
     /// here; drives go to the stand-in CAD application where a test hands it in.
     /// </summary>
-    public class ModelTests : IDisposable
+    public class ModelTests : IDisposable, IClassFixture<ModelTests.SignedIn>
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "modeltests-" + Guid.NewGuid().ToString("N"));
         private readonly string data;
@@ -365,6 +365,17 @@ namespace Tests
             foreach (string f in Directory.GetFiles(from))
             {
                 File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
+            }
+        }
+
+        /// <summary>
+        /// The model jobs run for a signed-in user: a blank one when no earlier test made one current.
+        /// </summary>
+        public sealed class SignedIn
+        {
+            public SignedIn()
+            {
+                if (GlobalUser.UserInfo == null) GlobalUser.InitializeGlobalUser(new UserModel());
             }
         }
     }
