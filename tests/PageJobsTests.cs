@@ -91,6 +91,10 @@ namespace Tests
             Assert.EndsWith("drawing.txt", received);
             Assert.Equal("part list", File.ReadAllText(received));
             Assert.Equal("\"0\"", PageConsole.Call("Main.OpenFile(\"NW123\",0,\"a.txt\",\"t2\")"));
+            // A key the server lacks: the page hears of the error, no progress, and no file is left.
+            PageConsole.Call("Main.OpenFile(\"lost1\",0,\"lost.txt\",\"t3\")");
+            Assert.Equal("js[Main] onDownloadProgress('lost1',90,1,'t3')", Wait("js[Main] onDownloadProgress('lost1'"));
+            Assert.False(File.Exists(DirManage.Instance.ReceiveFileDir("md10001") + "lost.txt"));
 
             Assert.StartsWith("[1,", PageConsole.Call("Main.AttachFileOp(1,\"" + guid + "\")"));
             Assert.Equal(received, Ui.Invoke(() => Clipboard.GetFileDropList()[0]));

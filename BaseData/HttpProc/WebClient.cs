@@ -61,13 +61,22 @@ namespace BaseData.HttpProc
         }
 
         /// <summary>
-        /// 下载到文件（阻塞）；取消时正常返回
+        /// 下载到文件（阻塞）；取消时正常返回，失败时不留下文件
         /// </summary>
         public void DownloadFile(string url, string path)
         {
             using (FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write))
             {
-                Download(url, fs);
+                try
+                {
+                    Download(url, fs);
+                }
+                catch (Exception)
+                {
+                    fs.Dispose();
+                    File.Delete(path);
+                    throw;
+                }
             }
         }
 
@@ -115,7 +124,7 @@ namespace BaseData.HttpProc
                         stream.Write(tail, 0, tail.Length);
                         OnUpload(length, length);
                     }
-                }, reply);
+                }, reply, true);
             }
             return encoding.GetString(reply.ToArray());
         }
@@ -141,13 +150,13 @@ namespace BaseData.HttpProc
             byte[] data = body == null ? null : encoding.GetBytes(body);
             MemoryStream reply = new MemoryStream();
             Send(method, url, contentType, data == null ? 0 : data.Length,
-                data == null ? (Action<Stream>)null : s => s.Write(data, 0, data.Length), reply);
+                data == null ? (Action<Stream>)null : s => s.Write(data, 0, data.Length), reply, true);
             return encoding.GetString(reply.ToArray());
         }
 
         private void Download(string url, Stream output)
         {
-            int status = Send("GET", url, null, 0, null, output);
+            int status = Send("GET", url, null, 0, null, output, false);
             if (status >= 400)
             {
                 throw new IOException("远程服务器返回错误: (" + status + ")");
@@ -155,9 +164,9 @@ namespace BaseData.HttpProc
         }
 
         /// <summary>
-        /// 发送请求并把回复体写入 output；返回状态码，取消时为 0
+        /// 发送请求并把回复体写入 output（errorBody 为 false 时，错误状态的回复体不读）；返回状态码，取消时为 0
         /// </summary>
-        private int Send(string method, string url, string contentType, long contentLength, Action<Stream> writeBody, Stream output)
+        private int Send(string method, string url, string contentType, long contentLength, Action<Stream> writeBody, Stream output, bool errorBody)
         {
             if (isCancel)
             {
@@ -210,8 +219,12 @@ namespace BaseData.HttpProc
                         length = long.Parse(line.Substring(15).Trim());
                     }
                 }
-                ReadBody(stream, length, output);
-                return int.Parse(statusLine.Split(' ')[1]);
+                int status = int.Parse(statusLine.Split(' ')[1]);
+                if (errorBody || status < 400)
+                {
+                    ReadBody(stream, length, output);
+                }
+                return status;
             }
             catch (Exception) when (isCancel)
             {
