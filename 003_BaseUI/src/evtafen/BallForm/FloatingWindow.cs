@@ -23,6 +23,7 @@ namespace evtafen.BallForm
         {
             this.components = null;
             this.InitializeComponent();
+            this.Size = new Size(width, height);
             this.StartPosition = FormStartPosition.Manual;
             this.TopMost = true;
             this.GlobalObject.AddFunction("MouseState").Execute += MouseState;
