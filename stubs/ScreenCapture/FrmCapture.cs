@@ -55,7 +55,7 @@ namespace _SCREEN_CAPTURE
         protected override void OnMouseDown(MouseEventArgs e)
         {
             base.OnMouseDown(e);
-            if (e.Button == MouseButtons.Left)
+            if (e.Button == MouseButtons.Left && !region.Contains(e.Location))
             {
                 selecting = true;
                 start = e.Location;
