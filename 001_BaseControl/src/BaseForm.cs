@@ -1,7 +1,7 @@
 namespace BaseControl
 {
     /// <summary>
-    /// 固定大小的网页窗体: loads its page and registers the page functions like every BaseNanUI.
+    /// 固定大小的网页窗体：像每个 BaseNanUI 一样载入页面并注册页面函数
     /// </summary>
     public class BaseForm : BaseNanUI
     {

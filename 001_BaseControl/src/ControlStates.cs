@@ -1,7 +1,7 @@
 namespace BaseControl
 {
     /// <summary>
-    /// 控件状态: the state a layered control paints.
+    /// 控件状态：分层控件按此状态绘制
     /// </summary>
     public enum ControlStates
     {

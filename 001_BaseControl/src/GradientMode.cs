@@ -1,7 +1,7 @@
 namespace BaseControl
 {
     /// <summary>
-    /// 渐变方向: the LinearGradientMode values (cast to it when drawing), plus None for a solid fill.
+    /// 渐变方向：取值同 LinearGradientMode（绘制时转换成它），另加 None 表示纯色填充
     /// </summary>
     public enum GradientMode
     {

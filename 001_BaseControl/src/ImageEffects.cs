@@ -7,12 +7,12 @@ using System.Drawing.Text;
 namespace BaseControl
 {
     /// <summary>
-    /// 图像特效: brightness changes and halo captions for layered controls.
+    /// Image effects: brightness changes and halo captions for layered controls.
     /// </summary>
     public static class ImageEffects
     {
         /// <summary>
-        /// 调整亮度: a new copy with delta (-255..255) added to each colour channel; alpha is kept.
+        /// Brightness: a new copy with delta (-255..255) added to each colour channel; alpha is kept.
         /// </summary>
         public static Image BrightnessChange(int delta, Image img)
         {
@@ -36,7 +36,7 @@ namespace BaseControl
         }
 
         /// <summary>
-        /// 光圈文字: the text laid out in rect, with a glow of haloColor haloSize pixels wide around it.
+        /// Halo text: the text laid out in rect, with a glow of haloColor haloSize pixels wide around it.
         /// The bitmap is rect grown by haloSize, with the text moved by haloSize / 2, so drawing it at
         /// -haloSize / 2 puts the text where rect says.
         /// </summary>

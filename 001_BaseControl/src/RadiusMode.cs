@@ -3,7 +3,7 @@ using System;
 namespace BaseControl
 {
     /// <summary>
-    /// 圆角位置: one bit a corner, combined with |.
+    /// 圆角位置：每个角一位，可用 | 组合
     /// </summary>
     [Flags]
     public enum RadiusMode

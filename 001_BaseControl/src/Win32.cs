@@ -44,7 +44,7 @@ namespace BaseControl
         private static extern bool GetLastInputInfo(ref LASTINPUTINFO plii);
 
         /// <summary>
-        /// 用户闲置时间(毫秒): the time since the last keyboard or mouse input.
+        /// 用户闲置时间(毫秒)：距最后一次键盘或鼠标输入的时间
         /// </summary>
         public static long GetLastInputTime()
         {

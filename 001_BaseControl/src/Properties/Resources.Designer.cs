@@ -3,7 +3,7 @@ namespace BaseControl.Properties
     using System;
 
     /// <summary>
-    /// 强类型资源类: the images, the page script and the font embedded from Resources.resx.
+    /// 强类型资源类：从 Resources.resx 嵌入的图片、页面脚本和字体
     /// </summary>
     internal class Resources
     {
