@@ -116,9 +116,6 @@ namespace Chromium.Remote
         /// <summary>True for an array.</summary>
         public bool IsArray => kind == Kind.Array;
 
-        /// <summary>True for an object, an array or a function.</summary>
-        public bool IsObject => kind >= Kind.Array;
-
         /// <summary>True for a function.</summary>
         public bool IsFunction => kind == Kind.Function;
 
@@ -187,13 +184,6 @@ namespace Chromium.Remote
         public bool HasValue(string key)
         {
             return properties.ContainsKey(key);
-        }
-
-        /// <summary>Adds the object's property names to keys; false for other values.</summary>
-        public bool GetKeys(List<string> keys)
-        {
-            keys.AddRange(properties.Keys);
-            return kind == Kind.Object;
         }
 
         /// <summary>Calls the page callback: prints fn:name(arguments as JSON).</summary>
