@@ -51,13 +51,7 @@ namespace BaseData.HttpProc
             encoding = useGlobalEncoding ? Encoding.Default : Encoding.UTF8;
             Timeout = 100000;
             Headers = new Dictionary<string, string>();
-            ProxyClass proxy = WebAPI.CurrProxyClass ?? AppUtility.GetProxy();
-            if (proxy != null && proxy.ProxyType != ProxyType.不使用代理)
-            {
-                Proxy = proxy.ProxyType == ProxyType.Http
-                    ? (IProxyClient)new HttpProxyClient(proxy.ProxyHost, proxy.ProxyPort)
-                    : new Socks5ProxyClient(proxy.ProxyHost, proxy.ProxyPort);
-            }
+            Proxy = ProxyClass.CreateClient(WebAPI.CurrProxyClass ?? AppUtility.GetProxy());
         }
 
         /// <summary>

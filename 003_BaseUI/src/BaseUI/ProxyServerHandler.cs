@@ -126,15 +126,8 @@ namespace BaseUI
         /// </summary>
         private static TcpClient Connect(string host, int port)
         {
-            ProxyClass proxy = WebAPI.CurrProxyClass;
-            if (proxy == null || proxy.ProxyType == ProxyType.不使用代理)
-            {
-                return new TcpClient(host, port);
-            }
-            IProxyClient proxyClient = proxy.ProxyType == ProxyType.Http
-                ? (IProxyClient)new HttpProxyClient(proxy.ProxyHost, proxy.ProxyPort)
-                : new Socks5ProxyClient(proxy.ProxyHost, proxy.ProxyPort);
-            return proxyClient.CreateConnection(host, port);
+            IProxyClient proxyClient = ProxyClass.CreateClient(WebAPI.CurrProxyClass);
+            return proxyClient == null ? new TcpClient(host, port) : proxyClient.CreateConnection(host, port);
         }
 
         /// <summary>
