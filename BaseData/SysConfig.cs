@@ -6,20 +6,22 @@ namespace BaseData
     public static class SysConfig
     {
         private const string FileName = "SysConfig.json";
+        private static SysConfigModel config;
 
         /// <summary>
-        /// The saved settings (the defaults when none are saved); a new copy each call.
+        /// The one settings object, read from the file at the first call (the defaults when none are saved).
         /// </summary>
         public static SysConfigModel GetSysConfig()
         {
-            return DataFile.Read<SysConfigModel>(FileName) ?? new SysConfigModel();
+            return config ?? (config = DataFile.Read<SysConfigModel>(FileName) ?? new SysConfigModel());
         }
 
         /// <summary>
-        /// Saves the settings; false when the file cannot be written.
+        /// Makes model the settings and saves it; false when the file cannot be written.
         /// </summary>
         public static bool SaveSysConfig(SysConfigModel model)
         {
+            config = model;
             return DataFile.Write(FileName, model);
         }
     }

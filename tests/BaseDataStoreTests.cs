@@ -9,16 +9,17 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// BaseData's settings and records kept in the data folder, the window registry and the
-    /// event hub. Each test leaves the data folder and the current user as it found them.
+    /// BaseData's user settings and records kept in the data folder, the window registry and the
+    /// event hub. Each test leaves the data folder, the settings and the current user as it found them.
     /// </summary>
     public class BaseDataStoreTests
     {
         const int TestUser = 990001, OtherUser = 990002;
 
         /// <summary>
-        /// Notes what is in the data folder; on Dispose removes what was added and puts the
-        /// top-level files back, then makes the earlier user current again.
+        /// Notes what is in the data folder and the settings; on Dispose makes the earlier user
+        /// current again, puts the settings back, removes what was added and puts the top-level
+        /// files back.
         /// </summary>
         sealed class DataFolder : IDisposable
         {
@@ -26,6 +27,7 @@ namespace Tests
             readonly HashSet<string> before = new HashSet<string>(Entries());
             readonly Dictionary<string, byte[]> files = Directory.Exists(Dir) ? Directory.GetFiles(Dir).ToDictionary(f => f, File.ReadAllBytes) : new Dictionary<string, byte[]>();
             readonly UserModel user = GlobalUser.UserInfo;
+            readonly Saved settings = new Saved();
 
             static IEnumerable<string> Entries()
             {
@@ -35,6 +37,7 @@ namespace Tests
             public void Dispose()
             {
                 if (user != null) GlobalUser.InitializeGlobalUser(user);
+                settings.Dispose();
                 foreach (string entry in Entries().Where(e => !before.Contains(e)).OrderByDescending(e => e.Length))
                 {
                     if (Directory.Exists(entry)) Directory.Delete(entry, true);
@@ -45,20 +48,10 @@ namespace Tests
         }
 
         [Fact]
-        public void SysConfigAndUserConfigRoundTripThroughTheirFiles()
+        public void UserConfigRoundTripsThroughItsFile()
         {
             using (new DataFolder())
             {
-                SysConfigModel sys = SysConfig.GetSysConfig();
-                sys.Proxytype = ProxyType.Http;
-                sys.ProxyAddress = "127.0.0.1:8888";
-                sys.clientType = ClientType.WorkStation;
-                sys.SoftType = 1;
-                Assert.True(SysConfig.SaveSysConfig(sys));
-                SysConfigModel read = SysConfig.GetSysConfig();
-                Assert.Equal(new object[] { ProxyType.Http, "127.0.0.1:8888", ClientType.WorkStation, 1 }, new object[] { read.Proxytype, read.ProxyAddress, read.clientType, read.SoftType });
-                Assert.Equal("evtafen", AppUtility.GetSoftName());
-
                 GlobalUser.InitializeGlobalUser(new UserModel { UserID = TestUser, Mdt = "t1" });
                 GlobalUser.userConfig.ModelPath = "models";
                 GlobalUser.userConfig.Exittype = ExitType.exit;

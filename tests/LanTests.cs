@@ -291,9 +291,7 @@ namespace Tests
             public volatile Host HelperHost;
             private readonly string[] variables = { "IPMSG_PORT", "IPMSG_BINDIP", "IPMSG_BROADCAST" };
             private readonly string[] oldVariables;
-            private readonly string dataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "evtafen");
-            private readonly string[] dataFiles = { "SysConfig.json", "FileRecord.json" };
-            private readonly byte[][] oldData;
+            private readonly Saved saved = new Saved(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "evtafen", "FileRecord.json"));
             private readonly UserModel oldUser = GlobalUser.UserInfo;
             private readonly System.Windows.Forms.Form oldMain = SingleForm.MainFrom;
             private readonly LanPage page;
@@ -301,7 +299,6 @@ namespace Tests
             public Lan()
             {
                 oldVariables = variables.Select(Environment.GetEnvironmentVariable).ToArray();
-                oldData = dataFiles.Select(f => File.Exists(Path.Combine(dataDir, f)) ? File.ReadAllBytes(Path.Combine(dataDir, f)) : null).ToArray();
                 TcpListener free = new TcpListener(IPAddress.Parse("127.0.0.2"), 0);
                 free.Start();
                 Environment.SetEnvironmentVariable("IPMSG_PORT", ((IPEndPoint)free.LocalEndpoint).Port.ToString());
@@ -309,7 +306,6 @@ namespace Tests
                 Environment.SetEnvironmentVariable("IPMSG_BINDIP", "127.0.0.2");
                 Environment.SetEnvironmentVariable("IPMSG_BROADCAST", "127.255.255.255");
                 SysConfig.SaveSysConfig(new SysConfigModel { clientType = ClientType.Client });
-                ProxyServerHandler.StartProxy();
                 GlobalUser.InitializeGlobalUser(new UserModel { UserID = 900001, Mdt = "lantest" });
                 GlobalUser.logUserModel.DataPath = Directory.CreateDirectory(Path.Combine(Dir, "received")).FullName + Path.DirectorySeparatorChar;
                 page = Ui.Invoke(() =>
@@ -324,7 +320,8 @@ namespace Tests
                 FieldInfo single = typeof(LanMessageHelper).GetField("lanMsgHelper", BindingFlags.NonPublic | BindingFlags.Static);
                 (single.GetValue(null) as LanMessageHelper)?.ipmClient.OffLine();
                 single.SetValue(null, null);
-                LanMessageHelper helper = LanMessageHelper.Instance();
+                // Made on the UI thread, as the login window makes it.
+                LanMessageHelper helper = Ui.Invoke(() => LanMessageHelper.Instance());
                 Assert.Equal(IPAddress.Parse("127.0.0.2"), helper.ipmClient.Config.BindedIP);
                 Ui.Invoke(() => helper.InitializeMain());
 
@@ -338,6 +335,10 @@ namespace Tests
                 Peer.FileTaskManager.ReleaseFileRequired += (s, e) => Released.Add(e.PackageID);
                 Peer.FileTaskManager.CancleSendFileEvent += (s, e) => Cancelled.Add(e.PackageID);
                 Peer.FileTaskManager.SendTaskFinished += (s, e) => SendFinished.Add(e.PackageID);
+                // As in the program: the helper runs and has seen a colleague before the proxy starts.
+                Peer.Online();
+                Assert.True(SpinWait.SpinUntil(() => Ui.Invoke(() => LanMessageHelper.listHost.Any(h => h.GroupName == PeerId)), 10000));
+                ProxyServerHandler.StartProxy();
             }
 
             public void Drain()
@@ -370,17 +371,7 @@ namespace Tests
                 {
                     Environment.SetEnvironmentVariable(variables[i], oldVariables[i]);
                 }
-                for (int i = 0; i < dataFiles.Length; i++)
-                {
-                    if (oldData[i] == null)
-                    {
-                        File.Delete(Path.Combine(dataDir, dataFiles[i]));
-                    }
-                    else
-                    {
-                        File.WriteAllBytes(Path.Combine(dataDir, dataFiles[i]), oldData[i]);
-                    }
-                }
+                saved.Dispose();
                 Directory.Delete(Dir, true);
             }
         }

@@ -34,7 +34,7 @@ namespace Tests
         private readonly string mxVer = "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
         private readonly Server server;
         private readonly ProxyClass proxy = WebAPI.CurrProxyClass;
-        private readonly SysConfigModel sysConfig = SysConfig.GetSysConfig();
+        private readonly Saved settings = new Saved();
         private readonly string token = WebAPI.ValidateHead;
         private readonly UserConfigModel cfg = GlobalUser.userConfig;
         private readonly string[] cfgText = { GlobalUser.userConfig.ModelName, GlobalUser.userConfig.ModelPath };
@@ -96,7 +96,7 @@ namespace Tests
             cfg.IsAskEveryTime = ask;
             cfg.Createtype = createType;
             UserConfig.SaveConfig();
-            SysConfig.SaveSysConfig(sysConfig);
+            settings.Dispose();
             WebAPI.CurrProxyClass = proxy;
             WebAPI.ValidateHead = token;
             server.Stop();
@@ -279,7 +279,7 @@ namespace Tests
         [Fact]
         public void SettingsAddTheFoldersToTheCadProgramAndSaveTheFlags()
         {
-            SysConfigModel before = SysConfig.GetSysConfig();
+            bool hjLib = SysConfig.GetSysConfig().IsUseHJLib;
             string cwd = Directory.GetCurrentDirectory();
             Directory.CreateDirectory(Path.Combine(dir, "恒远模板"));
             File.WriteAllText(Path.Combine(dir, "恒远模板", "a.drwdot"), "prop 公司名称=\n");
@@ -298,12 +298,11 @@ namespace Tests
                 // No CAD program running: the page gets "1" and the flag stays.
                 SolidWorksSetting.swApp = null;
                 Assert.Equal("\"1\"", PageConsole.Call("SysSetting.UseHJLib(true)"));
-                Assert.Equal(before.IsUseHJLib, SysConfig.GetSysConfig().IsUseHJLib);
+                Assert.Equal(hjLib, SysConfig.GetSysConfig().IsUseHJLib);
             }
             finally
             {
                 Directory.SetCurrentDirectory(cwd);
-                SysConfig.SaveSysConfig(before);
             }
         }
 

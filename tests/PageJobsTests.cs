@@ -146,7 +146,7 @@ namespace Tests
             Assert.Equal("[\"宋体\",\"14\"]", PageConsole.Call("Main.GetFont()"));
 
             string config = JsonConvert.SerializeObject(GlobalUser.userConfig), dataPath = GlobalUser.logUserModel.DataPath;
-            SysConfigModel sys = SysConfig.GetSysConfig();
+            Saved saved = new Saved();
             string desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
             bool hadDesktop = Directory.Exists(desktop);
             PageConsole.Call("Main.openFrm(\"http://mdbox.web/Web/setting.html\",600,420,0,\"globalsetting\",1)");
@@ -183,7 +183,7 @@ namespace Tests
             Wait("js[SysSetting] onShowError('修复文件不存在");
             JsonConvert.PopulateObject(config, GlobalUser.userConfig);
             UserConfig.SaveConfig();
-            SysConfig.SaveSysConfig(sys);
+            saved.Dispose();
             LoginUser.UpdateLogUser(10001, "DataPath", dataPath);
             GlobalUser.logUserModel.DataPath = dataPath;
             Ui.Invoke(() => main.TopMost = false);

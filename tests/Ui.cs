@@ -1,8 +1,11 @@
 using System;
+using System.IO;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
+using BaseData;
+using Newtonsoft.Json;
 
 namespace Tests
 {
@@ -75,6 +78,36 @@ namespace Tests
                 thread.Join(2000);
             };
             return control;
+        }
+    }
+
+    /// <summary>
+    /// The settings (SysConfig) and, when given, a data file's bytes (or that it is missing) as they
+    /// are now; Dispose puts them back, the settings in memory and in their file.
+    /// </summary>
+    public sealed class Saved : IDisposable
+    {
+        private readonly string settings = JsonConvert.SerializeObject(SysConfig.GetSysConfig());
+        private readonly string file;
+        private readonly byte[] bytes;
+
+        public Saved(string file = null)
+        {
+            this.file = file;
+            bytes = file != null && File.Exists(file) ? File.ReadAllBytes(file) : null;
+        }
+
+        public void Dispose()
+        {
+            SysConfig.SaveSysConfig(JsonConvert.DeserializeObject<SysConfigModel>(settings));
+            if (bytes != null)
+            {
+                File.WriteAllBytes(file, bytes);
+            }
+            else if (file != null)
+            {
+                File.Delete(file);
+            }
         }
     }
 }

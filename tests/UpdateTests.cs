@@ -134,8 +134,7 @@ namespace Tests
         [Fact]
         public void MainCheckAsksForANewerVersionUnlessIgnoredAndStartsTheUpdaterThroughTheStation()
         {
-            string sysFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "evtafen", "SysConfig.json");
-            byte[] saved = File.Exists(sysFile) ? File.ReadAllBytes(sysFile) : null;
+            Saved saved = new Saved();
             ProxyClass proxy = WebAPI.CurrProxyClass;
             WebAPI.CurrProxyClass = new ProxyClass { ProxyType = ProxyType.Http, ProxyHost = "127.0.0.1", ProxyPort = server.Port };
             try
@@ -184,14 +183,7 @@ namespace Tests
             finally
             {
                 WebAPI.CurrProxyClass = proxy;
-                if (saved != null)
-                {
-                    File.WriteAllBytes(sysFile, saved);
-                }
-                else
-                {
-                    File.Delete(sysFile);
-                }
+                saved.Dispose();
             }
         }
     }

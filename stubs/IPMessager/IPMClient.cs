@@ -14,7 +14,8 @@ namespace FSLib.IPMessager
     {
         /// <summary>
         /// Binds the client's sockets on config.BindedIP and config.Port (throws SocketException
-        /// when they are taken).
+        /// when they are taken). Its events are raised through the synchronization context of the
+        /// thread that makes it (from its own threads when that has none).
         /// </summary>
         public IPMClient(Config config)
         {

@@ -24,6 +24,7 @@ namespace FSLib.IPMessager.Core
         private readonly UdpClient broadcast;
         private readonly TcpListener listener;
         private readonly object dispatchLock = new object();
+        private readonly SynchronizationContext context = SynchronizationContext.Current;
         private volatile bool isOnline;
 
         private enum Command
@@ -44,7 +45,7 @@ namespace FSLib.IPMessager.Core
             this.config = config;
             LivedHost = new HostList();
             FileTaskModule = new FileTaskModule();
-            FileTaskManager = new FileTaskManager(FileTaskModule);
+            FileTaskManager = new FileTaskManager(FileTaskModule, Raise);
             listener = new TcpListener(config.BindedIP, config.Port);
             try
             {
@@ -182,17 +183,36 @@ namespace FSLib.IPMessager.Core
                 IPEndPoint from = null;
                 byte[] data = client.Receive(ref from);
                 // One command at a time, whichever socket it came in on, so host events never overlap.
-                lock (dispatchLock)
+                Raise(() =>
                 {
-                    try
+                    lock (dispatchLock)
                     {
-                        Dispatch(Encoding.UTF8.GetString(data).Split('\0'), from);
+                        try
+                        {
+                            Dispatch(Encoding.UTF8.GetString(data).Split('\0'), from);
+                        }
+                        catch (Exception ex)
+                        {
+                            Console.Error.WriteLine("IPMessager: " + ex.Message);
+                        }
                     }
-                    catch (Exception ex)
-                    {
-                        Console.Error.WriteLine("IPMessager: " + ex.Message);
-                    }
-                }
+                });
+            }
+        }
+
+        /// <summary>
+        /// Runs an event's work on the synchronization context of the thread that made the client
+        /// (in order, as the UI thread's messages), or here when that thread had none.
+        /// </summary>
+        private void Raise(Action action)
+        {
+            if (context == null)
+            {
+                action();
+            }
+            else
+            {
+                context.Post(_ => action(), null);
             }
         }
 

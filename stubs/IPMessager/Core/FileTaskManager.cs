@@ -19,11 +19,16 @@ namespace FSLib.IPMessager.Core
     {
         private const int BufferSize = 65536;
         private readonly FileTaskModule module;
+        private readonly Action<Action> raise;
         private readonly Dictionary<ulong, FileTaskInfo> running = new Dictionary<ulong, FileTaskInfo>();
 
-        internal FileTaskManager(FileTaskModule module)
+        /// <summary>
+        /// raise runs the events of the transfer threads on the client's synchronization context.
+        /// </summary>
+        internal FileTaskManager(FileTaskModule module, Action<Action> raise)
         {
             this.module = module;
+            this.raise = raise;
         }
 
         /// <summary>
@@ -169,7 +174,7 @@ namespace FSLib.IPMessager.Core
             }
             if (done)
             {
-                ReceiveTaskFinished?.Invoke(this, new FileTaskEventArgs(info, null, FileTransferDirection.Receive));
+                raise(() => ReceiveTaskFinished?.Invoke(this, new FileTaskEventArgs(info, null, FileTransferDirection.Receive)));
             }
         }
 
@@ -258,7 +263,7 @@ namespace FSLib.IPMessager.Core
                     return;
                 }
                 FileTaskItem item = info.TaskList[index];
-                SendItemStart?.Invoke(this, new FileTaskEventArgs(info, item, FileTransferDirection.Send));
+                raise(() => SendItemStart?.Invoke(this, new FileTaskEventArgs(info, item, FileTransferDirection.Send)));
                 Start(info, item, FileTransferDirection.Send);
                 try
                 {
@@ -315,7 +320,7 @@ namespace FSLib.IPMessager.Core
                 Finish(info, item, FileTransferDirection.Send);
                 if (info.TaskList.All(x => x.State == FileTaskItemState.Finished))
                 {
-                    SendTaskFinished?.Invoke(this, new FileTaskEventArgs(info, null, FileTransferDirection.Send));
+                    raise(() => SendTaskFinished?.Invoke(this, new FileTaskEventArgs(info, null, FileTransferDirection.Send)));
                 }
             }
         }
@@ -380,7 +385,7 @@ namespace FSLib.IPMessager.Core
             }
             catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is NotSupportedException || ex is ArgumentException)
             {
-                module.OnError(type);
+                raise(() => module.OnError(type));
                 throw;
             }
         }
@@ -400,21 +405,21 @@ namespace FSLib.IPMessager.Core
             if ((item.LastTime - item.LastReport).TotalMilliseconds >= 250)
             {
                 item.LastReport = item.LastTime;
-                TaskItemProgressChanged?.Invoke(this, new FileTaskEventArgs(info, item, direction));
+                raise(() => TaskItemProgressChanged?.Invoke(this, new FileTaskEventArgs(info, item, direction)));
             }
         }
 
         private void Finish(FileTaskInfo info, FileTaskItem item, FileTransferDirection direction)
         {
             item.State = FileTaskItemState.Finished;
-            TaskItemProgressChanged?.Invoke(this, new FileTaskEventArgs(info, item, direction));
+            raise(() => TaskItemProgressChanged?.Invoke(this, new FileTaskEventArgs(info, item, direction)));
             SetState(info, item, FileTaskItemState.Finished, direction);
         }
 
         private void SetState(FileTaskInfo info, FileTaskItem item, FileTaskItemState state, FileTransferDirection direction)
         {
             item.State = state;
-            TaskItemStateChanged?.Invoke(this, new FileTaskEventArgs(info, item, direction));
+            raise(() => TaskItemStateChanged?.Invoke(this, new FileTaskEventArgs(info, item, direction)));
         }
     }
 }
