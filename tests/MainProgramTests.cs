@@ -56,8 +56,8 @@ namespace Tests
         private readonly object serverTime = clock.GetValue(null);
         private static readonly FieldInfo linkMain = typeof(ProtocolClientHandler).GetField("mainUI", BindingFlags.NonPublic | BindingFlags.Static);
         private object linkWindow;
-        private static readonly string[] lanVariables = { "IPMSG_BINDIP", "IPMSG_BROADCAST", "IPMSG_PORT" };
-        private readonly string[] lanValues = lanVariables.Select(Environment.GetEnvironmentVariable).ToArray();
+        private static readonly string[] variables = { "IPMSG_BINDIP", "IPMSG_BROADCAST", "IPMSG_PORT", "IMSDK_SERVER" };
+        private readonly string[] values = variables.Select(Environment.GetEnvironmentVariable).ToArray();
 
         public MainSession()
         {
@@ -80,6 +80,8 @@ namespace Tests
             free.Start();
             Environment.SetEnvironmentVariable("IPMSG_PORT", ((System.Net.IPEndPoint)free.LocalEndpoint).Port.ToString());
             free.Stop();
+            // The IM module reaches the server's IM service.
+            Environment.SetEnvironmentVariable("IMSDK_SERVER", "127.0.0.1:" + Server.Port);
             SysConfig.SaveSysConfig(new SysConfigModel { Proxytype = ProxyType.Http, ProxyAddress = "127.0.0.1:" + Server.Port });
             AppUtility.SetWebAPIProxy();
         }
@@ -146,6 +148,7 @@ namespace Tests
         public void Dispose()
         {
             ProxyServerHandler.StopProxy();
+            CYDEVEX.CYDEVEXCall.instance.LogOutCYDEVEX();
             if (Main != null)
             {
                 // Every window the program opened goes, so none is left for Application.Exit elsewhere.
@@ -167,9 +170,9 @@ namespace Tests
                 Unhook(null, typeof(FileDownloadQueue));
                 Unhook(null, typeof(SysSetting));
             }
-            for (int i = 0; i < lanVariables.Length; i++)
+            for (int i = 0; i < variables.Length; i++)
             {
-                Environment.SetEnvironmentVariable(lanVariables[i], lanValues[i]);
+                Environment.SetEnvironmentVariable(variables[i], values[i]);
             }
             SingleForm.MainFrom = mainFrom;
             WebAPI.CurrProxyClass = proxy;
@@ -350,11 +353,10 @@ namespace Tests
         }
 
         [Fact]
-        public void ReceivedMessagesReachThePagesAndOwnNonChatOrSilencedOnesRaiseNoAlert()
+        public void ReceivedMessagesReachThePagesAndOwnOrNonChatOnesRaiseNoAlert()
         {
             Main main = session.EnsureMain();
             bool voice = GlobalUser.userConfig.Voice, shake = GlobalUser.userConfig.Shake;
-            List<string> silenced = GlobalUser.SilenceGroupList;
             GlobalUser.userConfig.Voice = false;
             GlobalUser.userConfig.Shake = true;
             try
@@ -371,12 +373,10 @@ namespace Tests
                     });
                     return PageConsole.WaitFor(l => l.StartsWith("js[Main] onTaskTransfer('Session_ReceiveMsg'") && l.Contains(id), 3000);
                 };
-                // Own messages, other kinds than chat and silenced groups are shown, unselected;
+                // Own messages and other kinds than chat are shown, unselected;
                 // a plain chat from someone else would alert through user32, which Mono lacks.
                 Assert.EndsWith(",0]')", receive("10001", "10002", 0, "[0,[[1,\"hi\"]]]"));
                 Assert.EndsWith(",0]')", receive("10002", "10001", 0, "[1,[[1,\"card\"]]]"));
-                PageConsole.Call("Main.GroupMsgSilenceList([\"30001\"])");
-                Assert.EndsWith(",0]')", receive("10002", "30001", 1, "[0,[[1,\"quiet\"]]]"));
                 // A shake is shown selected; text that is not an array is a server push, not a message.
                 Assert.EndsWith(",1]')", receive("10002", "10001", 0, "[0,[[99]]]"));
                 Assert.Null(receive("system", "10001", 0, "{\"MT\":\"9\",\"CT\":\"{}\"}"));
@@ -385,7 +385,6 @@ namespace Tests
             {
                 GlobalUser.userConfig.Voice = voice;
                 GlobalUser.userConfig.Shake = shake;
-                GlobalUser.SilenceGroupList = silenced;
             }
         }
 

@@ -44,18 +44,10 @@ namespace CYDEVEX
         /// </summary>
         public event Action<ECMessage> ReceiveOpreateNoticeMessageEvent;
 
-        /// <summary>
-        /// The app's registration with the IM service.
-        /// </summary>
-        private const string AppKey = "8a48b5514e7a1b4d014e8c2f9d3a0711";
-        private const string AppToken = "5c0e7d2b91f64a38b7e1d94c3a6f2e80";
-
         private readonly ImClient client = new ImClient();
 
         private CYDEVEXCall()
         {
-            configInfo.appKey = AppKey;
-            configInfo.appToken = AppToken;
             client.StateChanged += Client_StateChanged;
             client.MessageReceived += Client_MessageReceived;
             client.SendReport += (reason, m) => instantmsgInterface?.onSendInstanceReportMessage(reason, ToECMessage(m));
@@ -174,6 +166,7 @@ namespace CYDEVEX
                 dateCreated = m.DateCreated,
                 msgId = m.MsgId,
                 userDataMsgId = m.RefMsgId,
+                sessionType = m.SessionType,
                 msgType = (ECMessageType)m.Type,
                 msgContent = m.Content,
                 userData = m.UserData

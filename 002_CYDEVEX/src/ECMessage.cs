@@ -25,7 +25,7 @@ namespace CYDEVEXDemo_CSharp
         public string msgId;
         /// <summary>For a notice: the id of the message it is about.</summary>
         public string userDataMsgId;
-        /// <summary>0 = between two users (the service has no group sessions).</summary>
+        /// <summary>0 = between two users, 1 = in a group (the receiver is the group's id).</summary>
         public int sessionType;
         /// <summary>Text or notice kind.</summary>
         public ECMessageType msgType;

@@ -202,7 +202,11 @@ namespace IMSdk
             }
             if (s == null) return NotLoggedIn;
             uint k = key;
-            queue.Add(() => WithDrawReport?.Invoke(k, Reason("/im/withdraw", new { Session = s, MsgId = msgId })));
+            queue.Add(() =>
+            {
+                int reason = Reason("/im/withdraw", new { Session = s, MsgId = msgId });
+                WithDrawReport?.Invoke(k, reason);
+            });
             return 0;
         }
 
@@ -334,7 +338,15 @@ namespace IMSdk
                 failed = false;
                 foreach (ImMessage m in r["Messages"].ToObject<List<ImMessage>>())
                 {
-                    MessageReceived?.Invoke(m);
+                    // A failing handler is the program's own error: reported, and fetching goes on.
+                    try
+                    {
+                        MessageReceived?.Invoke(m);
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.Error.WriteLine("IMSdk: " + ex);
+                    }
                 }
             }
         }

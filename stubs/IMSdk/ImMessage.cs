@@ -19,8 +19,10 @@ namespace IMSdk
         public string MsgId;
         /// <summary>Sender's user id.</summary>
         public string Sender;
-        /// <summary>Receiver's user id.</summary>
+        /// <summary>Receiver's user id, or the group's id for a group message.</summary>
         public string Receiver;
+        /// <summary>0 = between two users, 1 = in a group (set by the service).</summary>
+        public int SessionType;
         /// <summary>When the service took the message: milliseconds since 1970-01-01 UTC, as text.</summary>
         public string DateCreated;
         /// <summary><see cref="Text"/>, <see cref="Read"/> or <see cref="WithDraw"/>.</summary>

@@ -1,7 +1,8 @@
 // Stand-in for the IM cloud service (host im.example) that the IM SDK stand-in (stubs/IMSdk) talks
 // to: logs users in (data/users.json, user name = UserID) with the app's key and token, one session
-// a user (a login elsewhere replaces the old one), keeps each message for its receiver until
-// fetched (marked offline when the receiver had no live session), answers fetches (held up to 8 s
+// a user (a login elsewhere replaces the old one), keeps each message for its receiver (for a group
+// in data/groups.json, each other member) until fetched (marked offline when the receiver had no
+// live session), answers fetches (held up to 8 s
 // until something comes), withdraws within two minutes, passes read receipts on, and delivers the
 // server's own pushes. Kept in memory while the server runs.
 using System;
@@ -21,9 +22,13 @@ namespace StubServer
     /// </summary>
     public static class ImService
     {
-        private const string AppKey = "8a48b5514e7a1b4d014e8c2f9d3a0711";
-        private const string AppToken = "5c0e7d2b91f64a38b7e1d94c3a6f2e80";
-        private static readonly TimeSpan WithDrawWindow = TimeSpan.FromMinutes(2);
+        private const string AppKey = "YOUR_APP_KEY";
+        private const string AppToken = "YOUR_APP_TOKEN";
+
+        /// <summary>
+        /// How long after sending a message can be withdrawn.
+        /// </summary>
+        public static TimeSpan WithDrawWindow = TimeSpan.FromMinutes(2);
         private static readonly TimeSpan Live = TimeSpan.FromSeconds(30);
         private static readonly TimeSpan Hold = TimeSpan.FromSeconds(8);
         private static readonly string[] SessionCalls = { "/im/poll", "/im/send", "/im/withdraw", "/im/read", "/im/logout" };
@@ -45,6 +50,7 @@ namespace StubServer
             public string MsgId;
             public string Sender;
             public string Receiver;
+            public int SessionType;
             public string DateCreated;
             public int Type;
             public string RefMsgId;
@@ -155,15 +161,20 @@ namespace StubServer
 
         private static Response Send(Session s, ImMsg m, string dataDir)
         {
-            if (!IsUser(m.Receiver, dataDir))
+            JToken group = JArray.Parse(File.ReadAllText(Path.Combine(dataDir, "groups.json"))).FirstOrDefault(g => (string)g["GroupID"] == m.Receiver);
+            if (group == null && !IsUser(m.Receiver, dataDir))
             {
                 return Reply(560001);
             }
             m.Sender = s.User;
             m.Type = 1;
             m.RefMsgId = null;
-            Store(m);
-            sent[m.MsgId] = m;
+            m.SessionType = group == null ? 0 : 1;
+            Store(m, group?["Members"].Select(x => (string)x).Where(x => x != s.User));
+            if (group == null)
+            {
+                sent[m.MsgId] = m;
+            }
             return Response.Json(new { Reason = 200, m.DateCreated });
         }
 
@@ -196,15 +207,20 @@ namespace StubServer
         }
 
         /// <summary>
-        /// Stamps a message and puts it in its receiver's inbox, waking the receiver's fetch.
+        /// Stamps a message and puts it in its receiver's inbox (or a copy in each of users'),
+        /// waking the receivers' fetches.
         /// </summary>
-        private static void Store(ImMsg m)
+        private static void Store(ImMsg m, IEnumerable<string> users = null)
         {
             m.Time = DateTime.Now;
             m.DateCreated = ((long)(m.Time.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds).ToString();
             m.MsgId = m.MsgId ?? Guid.NewGuid().ToString("N");
-            m.Offline = !sessions.Values.Any(x => x.User == m.Receiver && !x.Replaced && DateTime.Now - x.Seen < Live);
-            Inbox(m.Receiver).Add(m);
+            foreach (string user in users ?? new[] { m.Receiver })
+            {
+                ImMsg kept = users == null ? m : JObject.FromObject(m).ToObject<ImMsg>();
+                kept.Offline = !sessions.Values.Any(x => x.User == user && !x.Replaced && DateTime.Now - x.Seen < Live);
+                Inbox(user).Add(kept);
+            }
             Monitor.PulseAll(sync);
         }
 
