@@ -57,16 +57,6 @@ namespace Tests
             }
         }
 
-        static T Show<T>(Func<T> make) where T : Form
-        {
-            return Ui.Invoke(() =>
-            {
-                T frm = make();
-                frm.Show();
-                return frm;
-            });
-        }
-
         static bool Has(string line)
         {
             return PageConsole.WaitFor(l => l == line, 3000) != null;
@@ -75,7 +65,7 @@ namespace Tests
         [Fact]
         public void OpenFrmOpensNamedSpecialAndPlainWindowsThatTheWindowFunctionsDrive()
         {
-            Show(() => new FrmNoResize("http://mdbox.web/Web/host.html", 400, 300));
+            Ui.Show(() => new FrmNoResize("http://mdbox.web/Web/host.html", 400, 300));
             SpecFrmModel spec = null;
             GlobalDelegate.OpenSpecFrmHandler onSpec = (url, w, h, key, name, canClose) => spec = key;
             GlobalDelegate.Instance.OpenSpecFrmEvent += onSpec;
@@ -110,7 +100,7 @@ namespace Tests
         [Fact]
         public void PersonalConfigSetByThePageIsSavedAndTheUserFunctionsAnswer()
         {
-            Show(() => new FrmCanResize("http://x.example/c.html", 300, 200));
+            Ui.Show(() => new FrmCanResize("http://x.example/c.html", 300, 200));
             string info = PageConsole.Call("FrmCanResize.getInfo()");
             Assert.Contains("\"UserID\":990101,\"Token\":\"tk\"", info);
             Assert.Contains("\"Auth\":[\"A1\"]", info);
@@ -139,7 +129,7 @@ namespace Tests
         [Fact]
         public void ExecuteFunAndEmitReachTheChosenWindows()
         {
-            SingleForm.MainFrom = Show(() => new BaseForm("http://x.example/main.html"));
+            SingleForm.MainFrom = Ui.Show(() => new BaseForm("http://x.example/main.html"));
             Ui.Invoke(() =>
             {
                 SingleForm.AddSingleFrm("efA", new FrmCanResize("http://x.example/a.html", 200, 100));
@@ -161,8 +151,7 @@ namespace Tests
         [Fact]
         public void OpenPluginAnswersByTheInstalledVersion()
         {
-            string pluginFile = Path.Combine(DataDir, "Plugin.json");
-            byte[] saved = File.Exists(pluginFile) ? File.ReadAllBytes(pluginFile) : null;
+            Saved saved = new Saved(Path.Combine(DataDir, "Plugin.json"));
             string root = AppUtility.StartupPath + "EfPluginTest" + Path.DirectorySeparatorChar;
             string dir = Path.Combine(root, "efTool", "1.2") + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(dir);
@@ -174,7 +163,7 @@ namespace Tests
             try
             {
                 Plugin.AddPlugin(new SysPluginModel { SoftKey = "efTool", Version = "1.2", SavePath = "EfPluginTest" + Path.DirectorySeparatorChar, BaseFile = "tool.exe" });
-                Show(() => new FrmCanResize("http://x.example/p.html", 300, 200));
+                Ui.Show(() => new FrmCanResize("http://x.example/p.html", 300, 200));
                 Assert.Contains("efTool", PageConsole.Call("FrmCanResize.GetLocalPlugin()"));
                 // 1 not installed, 2 another version, 0 this version, which opens.
                 Assert.Equal("1", PageConsole.Call("FrmCanResize.OpenPlugin({\"BaseFile\":\"tool.exe\",\"SoftKey\":\"efOther\",\"Version\":\"1.2\"})"));
@@ -190,14 +179,7 @@ namespace Tests
                 GlobalDelegate.Instance.OpenPluginEvent -= onOpen;
                 GlobalDelegate.Instance.LocalPluginExistsEvent -= onExists;
                 Directory.Delete(root, true);
-                if (saved != null)
-                {
-                    File.WriteAllBytes(pluginFile, saved);
-                }
-                else
-                {
-                    File.Delete(pluginFile);
-                }
+                saved.Dispose();
             }
         }
 
@@ -271,7 +253,7 @@ namespace Tests
             var server = new StubServer.Server(0, Path.Combine(AppUtility.StartupPath, "..", "stubs", "Server", "data"));
             ProxyClass proxy = WebAPI.CurrProxyClass;
             server.Start();
-            SingleForm.MainFrom = Show(() => new BaseForm("http://x.example/main.html"));
+            SingleForm.MainFrom = Ui.Show(() => new BaseForm("http://x.example/main.html"));
             // Each page load sets the saved proxy again, so the test's proxy comes after the load.
             Assert.True(Has("load[BaseForm] http://x.example/main.html"));
             Ui.Invoke(() => { });

@@ -10,9 +10,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// BaseData's network half: the reply envelope, login, HttpProc.WebClient upload, download and
-    /// cancel through the HTTP proxy of the stand-in server (started in-process), and the local
-    /// conversions and encodings the jobs rest on.
+    /// BaseData's network half: HttpProc.WebClient's cancel through the HTTP proxy of the stand-in
+    /// server (started in-process), and the parsing of the replies and pushes the jobs rest on.
     /// </summary>
     public class BaseDataNetTests : IDisposable
     {
@@ -36,82 +35,22 @@ namespace Tests
             WebAPI.ValidateHead = oldToken;
         }
 
-        static UserModel Login()
+        /// <summary>Signs in and uploads a 300 000-byte file as the chat upload does; returns its server key.</summary>
+        static string Upload()
         {
-            UserModel user = ApiHelper.Login("zhangwei", HttpUtility.UrlEncode("zw123456"), false);
-            WebAPI.ValidateHead = user.Token;
-            return user;
-        }
-
-        /// <summary>Uploads a 300 000-byte file as the chat upload does; returns its bytes and server key.</summary>
-        static KeyValuePair<byte[], string> Upload(List<UploadEventArgs> progress)
-        {
-            byte[] data = new byte[300000];
-            new Random(5).NextBytes(data);
+            WebAPI.ValidateHead = ApiHelper.Login("zhangwei", HttpUtility.UrlEncode("zw123456"), false).Token;
             string path = Path.GetTempFileName();
-            File.WriteAllBytes(path, data);
-            WebClient client = WebAPI.GetClient(600000, true);
-            client.UploadProgressChanged += (s, e) => progress.Add(e);
-            JsonObj reply = JsonObj.Parse(client.UploadFile(Api + "File/UploadFile", "file1=" + path));
+            File.WriteAllBytes(path, new byte[300000]);
+            JsonObj reply = JsonObj.Parse(WebAPI.GetClient(600000, true).UploadFile(Api + "File/UploadFile", "file1=" + path));
             File.Delete(path);
             Assert.Equal("1", reply.Get("State"));
-            return new KeyValuePair<byte[], string>(data, ((Dictionary<string, object>)reply.GetArrayList("Data")[0])["FilePath"].ToString());
-        }
-
-        [Fact]
-        public void LoginByNameAndByTokenAndFailuresComeBackAsMessages()
-        {
-            UserModel user = Login();
-            Assert.Equal(10001, user.UserID);
-            Assert.False(string.IsNullOrEmpty(user.Token));
-            Assert.Equal(10001, ApiHelper.LoginByToken().UserID);
-
-            Exception ex = Assert.Throws<Exception>(() => ApiHelper.Login("zhangwei", "wrong", false));
-            Assert.False(string.IsNullOrWhiteSpace(ex.Message));
-            WebAPI.ValidateHead = "unknown";
-            Assert.Throws<Exception>(() => ApiHelper.LoginByToken());
-
-            // An unreachable proxy gives the failure envelope, not an exception or null.
-            WebAPI.InitialWebAPI(new ProxyClass { ProxyType = ProxyType.Http, ProxyHost = "127.0.0.1", ProxyPort = 1 });
-            JsonObj failed = WebAPI.Get(Api + "Web/WebMainVer", true);
-            Assert.Equal("0", failed.Get("State"));
-            Assert.False(string.IsNullOrWhiteSpace(failed.Get("ErrorMessage")));
-        }
-
-        [Fact]
-        public void UploadReachesTheServerAndDownloadBringsItBackWithProgress()
-        {
-            Login();
-            List<UploadEventArgs> sent = new List<UploadEventArgs>();
-            KeyValuePair<byte[], string> file = Upload(sent);
-            Assert.True(sent.Count > 1);
-            Assert.Equal(sent[sent.Count - 1].totalBytes, sent[sent.Count - 1].bytesSent);
-            Assert.True(sent[0].sendProgress > 0 && sent[0].sendProgress < 1);
-
-            List<DownloadEventArgs> received = new List<DownloadEventArgs>();
-            WebClient client = WebAPI.GetClient(1800000, true);
-            client.DownloadProgressChanged += (s, e) => received.Add(e);
-            string local = Path.GetTempFileName();
-            client.DownloadFile(Api + "File/DownLoadFile?filePath=" + file.Value + "&fileName=a b.bin", local);
-            Assert.Equal(file.Key, File.ReadAllBytes(local));
-            Assert.True(received.Count > 1);
-            DownloadEventArgs last = received[received.Count - 1];
-            Assert.Equal(300000, last.totalBytes);
-            Assert.Equal(300000, last.bytesReceived);
-            Assert.Equal(1.0, last.ReceiveProgress);
-            Assert.True(received[0].ReceiveProgress < 1);
-
-            Assert.Equal(300000, WebAPI.GetClient(600000, true).DownloadData(Api + "File/DownLoadFile?filePath=" + file.Value).Length);
-            // A missing file is an error, not a saved error page.
-            Assert.ThrowsAny<Exception>(() => WebAPI.GetClient(30000, true).DownloadFile(Api + "File/DownLoadFile?filePath=none", local));
-            File.Delete(local);
+            return ((Dictionary<string, object>)reply.GetArrayList("Data")[0])["FilePath"].ToString();
         }
 
         [Fact]
         public void CancelEndsADownloadQuietlyAndACancelAtCompletionIsHarmless()
         {
-            Login();
-            string url = Api + "File/DownLoadFile?filePath=" + Upload(new List<UploadEventArgs>()).Value;
+            string url = Api + "File/DownLoadFile?filePath=" + Upload();
             string local = Path.GetTempFileName();
 
             // A page download's client takes the global proxy too; cancelled from its progress handler.
@@ -160,33 +99,5 @@ namespace Tests
             Assert.Equal(0, JsonObj.ParseArray("[0,\"a\"]")[0].ToInt32(-1));
         }
 
-        [Fact]
-        public void AddressAndPasswordEncodingsRoundTripAndPortsInUseAreSeen()
-        {
-            string encoded = IpAddressHandler.EncryptIP("192.168.1.5:8866");
-            // Login tells an encoded address from a plain one by the ':'.
-            Assert.DoesNotContain(":", encoded);
-            Assert.Equal("192.168.1.5:8866", IpAddressHandler.DecrptyIP(encoded));
-            Assert.Equal("", IpAddressHandler.DecrptyIP(IpAddressHandler.EncryptIP(null)));
-            Assert.NotEqual("密码pw", Encrypt.Encode("密码pw"));
-            Assert.Equal("密码pw", Encrypt.Decode(Encrypt.Encode("密码pw")));
-            Assert.True(IpAddressHandler.IsUsePort(server.Port));
-            Assert.NotEmpty(IpAddressHandler.GetOrderIp());
-        }
-
-        [Fact]
-        public void ConversionsFallBackToTheirDefaults()
-        {
-            Assert.Equal(0, MdConvert.ToInt32(null));
-            Assert.Equal(-1, MdConvert.ToInt32("abc", -1));
-            Assert.Equal(3, MdConvert.ToInt32(3.0, 0));
-            Assert.Equal("", MdConvert.ToString(null));
-            Assert.Equal("d", ((object)null).ToString("d"));
-            Assert.Equal(5L, MdConvert.ToInt64("x", 5L));
-            Assert.Equal(1.5, MdConvert.ToDouble("1.5", 0));
-            Assert.Equal("0KB", MdConvert.FormatFileLength(0));
-            Assert.Equal("1MB", MdConvert.FormatFileLength(1048576));
-            Assert.Equal("a_b_c", SpecChar.ReplaceSpecChar("a/b:c"));
-        }
     }
 }

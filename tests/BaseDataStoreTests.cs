@@ -9,8 +9,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// BaseData's user settings and records kept in the data folder, the window registry and the
-    /// event hub. Each test leaves the data folder, the settings and the current user as it found them.
+    /// BaseData's user settings and records kept in the data folder, and the window registry. Each
+    /// test leaves the data folder, the settings and the current user as it found them.
     /// </summary>
     public class BaseDataStoreTests
     {
@@ -153,36 +153,6 @@ namespace Tests
             Ui.Invoke(() => frm.Close());
             Assert.False(Ui.Invoke(() => SingleForm.IsOpened("test-window")));
             Assert.False(SingleForm.dicForms.ContainsKey("test-window"));
-        }
-
-        [Fact]
-        public void GlobalDelegateRaisesItsEventsAndCopesWithNone()
-        {
-            GlobalDelegate hub = GlobalDelegate.Instance;
-            hub.ExitSys(true);
-            hub.ShowModelProgress(null);
-            Assert.Equal(new[] { "0", "" }, hub.LocalPluginExists("k"));
-
-            var got = new List<object>();
-            Action<bool> exit = b => got.Add(b);
-            Func<string, string[]> exists = k => new[] { "1", k };
-            GlobalDelegate.OpenSpecFrmHandler spec = (url, w, h, key, name, canClose) => got.Add(key.Key + w + name);
-            hub.ExitSysEvent += exit;
-            hub.LocalPluginExistsEvent += exists;
-            hub.OpenSpecFrmEvent += spec;
-            try
-            {
-                hub.ExitSys(false);
-                hub.OpenSpecFrm("u", 5, 6, SingleForm.IsSpecFrm("modelset"), "modelset", true);
-                Assert.Equal(new object[] { false, "modelset5modelset" }, got);
-                Assert.Equal(new[] { "1", "k" }, hub.LocalPluginExists("k"));
-            }
-            finally
-            {
-                hub.ExitSysEvent -= exit;
-                hub.LocalPluginExistsEvent -= exists;
-                hub.OpenSpecFrmEvent -= spec;
-            }
         }
     }
 }

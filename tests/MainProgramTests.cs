@@ -9,6 +9,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using BaseControl;
@@ -18,6 +19,7 @@ using BaseUI.Forms;
 using BaseUI.UIHandler;
 using evtafen;
 using evtafen.Forms;
+using IMSdk;
 using Microsoft.Win32;
 using NetDimension.NanUI;
 using Starksoft.Aspen.Proxy;
@@ -97,12 +99,7 @@ namespace Tests
         public Login OpenLogin()
         {
             PageConsole.Clear();
-            Login login = Ui.Invoke(() =>
-            {
-                Login f = new Login();
-                f.Show();
-                return f;
-            });
+            Login login = Ui.Show(() => new Login());
             Assert.NotNull(PageConsole.WaitFor(l => l.StartsWith("js[Login] loadUserListAndConfig("), 10000));
             return login;
         }
@@ -133,12 +130,7 @@ namespace Tests
                 // The link handler keeps the first main window it saw; this run's is the one.
                 linkWindow = linkMain.GetValue(null);
                 linkMain.SetValue(null, null);
-                Main = Ui.Invoke(() =>
-                {
-                    Main m = new Main();
-                    m.Show();
-                    return m;
-                });
+                Main = Ui.Show(() => new Main());
                 Assert.NotNull(PageConsole.WaitFor(l => l.StartsWith("load[Main] http://"), 20000));
                 Assert.NotNull(PageConsole.WaitFor(l => l == "load[FrmNoResize] about:blank", 20000));
             }
@@ -250,6 +242,11 @@ namespace Tests
             Login login = session.OpenLogin();
             Assert.Contains("\"LoginName\":\"zhangwei\"", PageConsole.Lines.First(l => l.StartsWith("js[Login] loadUserListAndConfig(")));
             Assert.Equal("fn:bad(\"用户名或密码错误\")", MainSession.CallBack("Login.showMain(0,\"zhangwei\",\"nope\",\"0\",\"0\",0,\"\",fn:bad)", "bad"));
+            // A station out of reach: the failure comes back to the page as a message.
+            ProxyClass proxy = WebAPI.CurrProxyClass;
+            string off = MainSession.CallBack("Login.showMain(0,\"lina\",\"ln123456\",\"0\",\"0\",1,\"127.0.0.1:1\",fn:off)", "off");
+            WebAPI.CurrProxyClass = proxy;
+            Assert.Matches("^fn:off\\(\".+\"\\)$", off);
             Assert.Equal("fn:st(\"工作站只允许企业用户使用！\")", MainSession.CallBack("Login.showMain(0,\"zhangwei\",\"zw123456\",\"0\",\"0\",1,\"127.0.0.1:" + session.Server.Port + "\",fn:st)", "st"));
             Assert.Equal(ClientType.Client, SysConfig.GetSysConfig().clientType);
             Assert.Equal("\"" + IpAddressHandler.EncryptIP(SysConfig.GetSysConfig().StationAddress) + "\"", PageConsole.Call("Login.getStationAddress()"));
@@ -504,26 +501,19 @@ namespace Tests
             if (hadKey) command.SetValue("", old ?? "");
             else Registry.ClassesRoot.DeleteSubKeyTree("md");
 
-            // While online and not idle the heartbeat goes to the server at once; the idle time
-            // comes from user32, so where that is missing (Mono) nothing is sent.
-            bool hasIdleTime;
-            try
-            {
-                hasIdleTime = Win32.GetLastInputTime() < 300000;
-            }
-            catch (Exception)
-            {
-                hasIdleTime = false;
-            }
+            // The heartbeat needs the idle time from user32: where that can't be read (Mono), no
+            // beat is sent, online or not.
+            Assert.ThrowsAny<Exception>(() => Win32.GetLastInputTime());
+            bool online = GlobalUser.IsOnline;
             GlobalUser.IsOnline = true;
             HeartBeatHandler.StartHeartBeart();
             Thread.Sleep(1500);
-            GlobalUser.IsOnline = false;
-            Assert.Equal(hasIdleTime, File.Exists(session.Store("heartbeat", "10001.txt")));
+            GlobalUser.IsOnline = online;
+            Assert.False(File.Exists(session.Store("heartbeat", "10001.txt")));
         }
 
         [Fact]
-        public void CloseHidesOrExitsAsSetAndExitSavesTheSizesAndTheBallsPlace()
+        public void CloseHidesOrExitsAsSetAndTheNextStartRestoresWhatExitSaved()
         {
             Main main = session.EnsureMain();
             GlobalUser.userConfig.Exittype = ExitType.MinSize;
@@ -532,17 +522,50 @@ namespace Tests
             Ui.Invoke(() => SingleForm.ShowMainFrm());
             Assert.True(Ui.Invoke(() => main.Visible));
 
-            // exitSys in a program started as the user starts it: it ends, and the next start
-            // finds the sizes and the ball's place.
+            // exitSys in a program started as the user starts it: it ends, saving the sizes and the
+            // ball's place.
+            string file = Path.Combine(MainSession.DataDir, "User", "10002", "UserConfig.json");
+            RunAsLina((program, output) => program.StandardInput.WriteLine("Main.exitSys()"));
+            string saved = File.ReadAllText(file);
+            Assert.Matches("\"MainFormSize\": \"\\d+,\\d+\"", saved);
+            Assert.Contains("\"Exittype\": 2", saved);
+
+            // The next start takes what was saved (set apart here); a login elsewhere ends it after
+            // its warning, and it saves them again.
+            string[] sizes = { "\"MainFormSize\": \"1100,720\"", "\"FloatFrmSize\": \"428,547\"", "\"FloatFrmLocation\": \"70,80\"" };
+            foreach (string size in sizes)
+            {
+                saved = Regex.Replace(saved, size.Split(':')[0] + ": \"[^\"]*\"", size);
+            }
+            File.WriteAllText(file, saved);
+            RunAsLina((program, output) =>
+            {
+                ImClient elsewhere = new ImClient();
+                elsewhere.Login(CYDEVEX.CYDEVEXCall.instance.configInfo.appKey, CYDEVEX.CYDEVEXCall.instance.configInfo.appToken, "10002", 1, "");
+                WaitLine(output, "load[KickOffMessage] ");
+                program.StandardInput.WriteLine("KickOffMessage.SelectedExitWay(0)");
+                Assert.True(program.WaitForExit(20000));
+                elsewhere.Logout();
+            });
+            saved = File.ReadAllText(file);
+            Assert.All(sizes, size => Assert.Contains(size, saved));
+        }
+
+        /// <summary>
+        /// Starts evtafen.exe as the user starts it, signs lina in and, once her IM login is
+        /// through, hands the program and its output lines to end; it must end within 20 s.
+        /// </summary>
+        private void RunAsLina(Action<Process, BlockingCollection<string>> end)
+        {
             BlockingCollection<string> output = new BlockingCollection<string>();
-            using (Process program = StartProgram(output))
+            using (Process program = StartProgram(output, "IMSDK_SERVER=127.0.0.1:" + session.Server.Port))
             {
                 try
                 {
                     WaitLine(output, "js[Login] loadUserListAndConfig(");
                     program.StandardInput.WriteLine("Login.showMain(0,\"lina\",\"ln123456\",\"0\",\"0\",0,\"\",fn:cb)");
-                    WaitLine(output, "load[FrmNoResize] about:blank");
-                    program.StandardInput.WriteLine("Main.exitSys()");
+                    WaitLine(output, "js[Main] onSwitchOnlineState(1)");
+                    end(program, output);
                     Assert.True(program.WaitForExit(20000));
                 }
                 finally
@@ -550,10 +573,6 @@ namespace Tests
                     if (!program.HasExited) program.Kill();
                 }
             }
-            string saved = File.ReadAllText(Path.Combine(MainSession.DataDir, "User", "10002", "UserConfig.json"));
-            Assert.Matches("\"MainFormSize\": \"\\d+,\\d+\"", saved);
-            Assert.Matches("\"FloatFrmLocation\": \"\\d+,\\d+\"", saved);
-            Assert.Contains("\"Exittype\": 2", saved);
         }
 
         /// <summary>

@@ -43,12 +43,7 @@ namespace Tests
         private readonly Form mainFrom = SingleForm.MainFrom;
         private readonly int stepBuildMs = ModelApi.StepBuildMs;
         // One main window for all: the protocol handler keeps the first it sees.
-        private static readonly Form main = Ui.Invoke(() =>
-        {
-            Form f = new BaseForm("http://x.example/main.html");
-            f.Show();
-            return f;
-        });
+        private static readonly Form main = Ui.Show(() => new BaseForm("http://x.example/main.html"));
         private readonly List<Form> forms = new List<Form>();
 
         public ModelTests()
@@ -264,13 +259,15 @@ namespace Tests
             Assert.Equal(output + "GB_T 119 圆柱销-6x20.step", ModelHelper.listModel[0].SaveFileName);
 
             object chosen = null;
-            ModelType type = Show(() => new ModelType("http://x.example/modeltype.html", 200, 100, "1001", "6x20", 1));
+            ModelType type = Ui.Show(() => new ModelType("http://x.example/modeltype.html", 200, 100, "1001", "6x20", 1));
+            forms.Add(type);
             type.SelItem += (s, e) => chosen = s;
             PageConsole.Call("ModelType.ItemSel(\"Step\")");
             Assert.Equal("step", chosen);
             Assert.Equal(CreateType.Step, GlobalUser.userConfig.Createtype);
 
-            Lectotype lt = Show(() => new Lectotype("http://x.example/chooseparams.html", 0, 0, null));
+            Lectotype lt = Ui.Show(() => new Lectotype("http://x.example/chooseparams.html", 0, 0, null));
+            forms.Add(lt);
             lt.SelParms += (s, e) => chosen = s;
             PageConsole.Call("Lectotype.SelParams([1,\"直径\",\"8\",\"1001\"])");
             Assert.Equal(new object[] { 1, "直径", "8", "1001" }, ((List<object>)chosen).Select(x => x is double ? (object)Convert.ToInt32(x) : x));
@@ -331,17 +328,6 @@ namespace Tests
         {
             string[] names = values.Length == 1 ? new[] { "公称通径" } : new[] { "直径", "长度", "倒角角度" };
             return values.Select((v, i) => new LectoItem { ID = i + 1, Name = names[i], Value = v }).ToList();
-        }
-
-        private T Show<T>(Func<T> create) where T : Form
-        {
-            return Ui.Invoke(() =>
-            {
-                T f = create();
-                f.Show();
-                forms.Add(f);
-                return f;
-            });
         }
 
         private static void Until(Func<bool> done)

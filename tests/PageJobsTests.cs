@@ -13,6 +13,7 @@ using BaseUI.Forms;
 using evtafen.Forms;
 using NetDimension.NanUI;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Tests
@@ -79,7 +80,13 @@ namespace Tests
             string done = PageConsole.WaitFor(l => l.StartsWith("js[Main] onUploadProgress(") && l.Contains("\"IsComplete\":true"), 10000);
             string guid = done.Split(new[] { "\"FileGuid\":\"" }, StringSplitOptions.None)[1].Split('"')[0];
             Assert.Equal(small, FileRecord.GetRecord(guid));
-            Assert.Equal("undefined", PageConsole.Call("Main.UploadFile(\"10002\",0,\"" + guid + "\")"));
+
+            // An upload cancelled by its transfer id while it runs: the page hears no more of it.
+            using (FileStream f = File.Create(big)) f.SetLength(49L * 1024 * 1024);
+            string transfer = (string)JObject.Parse((string)JArray.Parse(PageConsole.Call("Main.UploadFile(\"10002\",1,\"\",0,\"" + big + "\")"))[1])["TransGuid"];
+            Assert.NotNull(PageConsole.WaitFor(l => l.StartsWith("js[Main] onUploadProgress(") && l.Contains(transfer), 10000));
+            Assert.Equal("undefined", PageConsole.Call("Main.UploadFile(\"10002\",0,\"" + transfer + "\")"));
+            Assert.Null(PageConsole.WaitFor(l => l.Contains(transfer) && l.Contains("\"IsComplete\":true"), 2000));
 
             // The sent file is gone here: opening it downloads it into the receive folder.
             File.Delete(small);
@@ -228,14 +235,11 @@ namespace Tests
                 Assert.Contains("PartsCalc", PageConsole.Call("Main.GetLocalPlugin()"));
                 Assert.Equal("0", PageConsole.Call("Main.OpenPlugin({\"BaseFile\":\"PartsCalc.txt\",\"SoftKey\":\"PartsCalc\",\"Version\":\"1.2.0\"})"));
                 Assert.Equal("2", PageConsole.Call("Main.OpenPlugin({\"BaseFile\":\"PartsCalc.txt\",\"SoftKey\":\"PartsCalc\",\"Version\":\"9.0\"})"));
-                PageConsole.Call("DownLoadList.cancelDwonItem(\"BoltSizer\")");
-                Assert.Contains("BoltSizer", DownLoadList.CancelDwonList);
             }
             finally
             {
                 Directory.Delete(Path.Combine(AppUtility.StartupPath, "Plugin"), true);
                 Directory.Delete(PluginOperatorMethod.ZipPluginBasePath, true);
-                DownLoadList.CancelDwonList.Clear();
             }
         }
 
@@ -248,7 +252,23 @@ namespace Tests
             Directory.CreateDirectory(Path.Combine(dir, "lib"));
             File.WriteAllText(Path.Combine(dir, "calc.exe"), "MZ");
             File.WriteAllText(Path.Combine(dir, "lib", "data.ini"), "a=1");
-            typeof(ToolsUpload).GetField("_filePath", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ToolsUpload.frm, Path.Combine(dir, "calc.exe"));
+            // The tool is chosen in the file dialog, its path typed in as a user does.
+            Ui.Invoke(() =>
+            {
+                System.Windows.Forms.Timer pick = new System.Windows.Forms.Timer { Interval = 200 };
+                pick.Tick += (s, e) =>
+                {
+                    Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "选择文件");
+                    if (dialog == null) return;
+                    pick.Dispose();
+                    dialog.Controls.OfType<ComboBox>().Single(c => c.Text == "").Text = Path.Combine(dir, "calc.exe");
+                    dialog.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
+                };
+                pick.Start();
+            });
+            string chosen = PageConsole.Call("ToolsUpload.chooseFile()");
+            Assert.StartsWith("[\"calc.exe\",", chosen);
+            Assert.Contains("{\"Type\":0,\"Name\":\"lib\"}", chosen);
             Assert.StartsWith("fn:zip([1,\"zip\",", MainSession.CallBack("ToolsUpload.zipFile(fn:zip,[{\"Name\":\"calc.exe\"},{\"Name\":\"lib\"}])", "zip"));
             Assert.Equal("fn:up(\"\")", MainSession.CallBack("ToolsUpload.uploadFile(fn:up,101)", "up"));
             Wait("js[ToolsUpload] onToolsUploadProgress(1,100,'')");

@@ -47,6 +47,19 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// Makes a form on the UI thread and shows it.
+        /// </summary>
+        public static T Show<T>(Func<T> make) where T : Form
+        {
+            return Invoke(() =>
+            {
+                T form = make();
+                form.Show();
+                return form;
+            });
+        }
+
         private static Control Start()
         {
             Control control = null;

@@ -88,6 +88,7 @@ namespace Tests
                 try
                 {
                     Assert.True(WaitUntil(() => Read(log).Contains("404")));
+                    Assert.False(File.Exists(Path.Combine(app, "update", "lantalio.zip")));
                     Assert.Equal("old", Read(Path.Combine(app, "UpdateNote.txt")));
                 }
                 finally
