@@ -55,8 +55,8 @@ namespace Tests
             try
             {
                 MessageHelper.Instance.LoginCYDEVEX();
-                Wait("js[Main] onSwitchOnlineState(0)");
-                Assert.Equal("js[Main] onShowInfo('" + CCErrorCode.ErrorDesc(ImClient.NetError.ToString()) + "')", Wait("js[Main] onShowInfo("));
+                MainSession.Wait("js[Main] onSwitchOnlineState(0)");
+                Assert.Equal("js[Main] onShowInfo('" + CCErrorCode.ErrorDesc(ImClient.NetError.ToString()) + "')", MainSession.Wait("js[Main] onShowInfo("));
                 Assert.False(GlobalUser.IsOnline);
 
                 // A workstation's IM goes through its station (here the server, as the proxy).
@@ -65,7 +65,7 @@ namespace Tests
                 sys.StationAddress = "127.0.0.1:" + session.Server.Port;
                 MessageHelper.Instance.IntializeCYDEVEX();
                 MessageHelper.Instance.LoginCYDEVEX();
-                Wait("js[Main] onSwitchOnlineState(1)");
+                MainSession.Wait("js[Main] onSwitchOnlineState(1)");
                 Assert.True(GlobalUser.IsOnline);
             }
             finally
@@ -83,10 +83,10 @@ namespace Tests
             string id = Send("10002", "[0,[[1,\"hi\"]]]");
             Assert.Equal("[0,[[1,\"hi\"]]]", Encoding.UTF8.GetString(Next(id).Content));
             string lost = Send("99999", "[0,[[1,\"x\"]]]");
-            Wait("js[Main] onFailedMsg('" + lost + "','" + CCErrorCode.ErrorDesc("560001") + "','99999')");
+            MainSession.Wait("js[Main] onFailedMsg('" + lost + "','" + CCErrorCode.ErrorDesc("560001") + "','99999')");
 
             // Withdrawn in time, and too late.
-            Wait("js[Main] onWithDrawMsg(" + WithDraw(id) + ",1,");
+            MainSession.Wait("js[Main] onWithDrawMsg(" + WithDraw(id) + ",1,");
             Assert.Equal(ImMessage.WithDraw, Next(null).Type);
             TimeSpan window = ImService.WithDrawWindow;
             ImService.WithDrawWindow = TimeSpan.Zero;
@@ -95,7 +95,7 @@ namespace Tests
                 string late = Send("10002", "[0,[[1,\"late\"]]]");
                 Next(late);
                 uint key = WithDraw(late);
-                Assert.Equal("js[Main] onWithDrawMsg(" + key + ",0,'撤回消息失败,只能撤回2分钟之内的消息')", Wait("js[Main] onWithDrawMsg(" + key + ","));
+                Assert.Equal("js[Main] onWithDrawMsg(" + key + ",0,'撤回消息失败,只能撤回2分钟之内的消息')", MainSession.Wait("js[Main] onWithDrawMsg(" + key + ","));
             }
             finally
             {
@@ -106,12 +106,12 @@ namespace Tests
             // sender, and the sender's withdrawal reaches the page.
             string card;
             peer.SendText("10001", Encoding.UTF8.GetBytes("[1,[[1,\"card\"]]]"), Encoding.UTF8.GetBytes("1"), out card);
-            Assert.Contains("\"MsgId\":\"" + card + "\"", Wait("js[Main] onTaskTransfer('Session_ReceiveMsg'"));
+            Assert.Contains("\"MsgId\":\"" + card + "\"", MainSession.Wait("js[Main] onTaskTransfer('Session_ReceiveMsg'"));
             Assert.Equal("0", PageConsole.Call("Main.SetMsgRead(\"" + card + "\")"));
             Assert.Equal(card, Next(null).RefMsgId);
             uint cardKey;
             peer.WithDraw(card, out cardKey);
-            string notice = Wait("js[Main] onReceiveOperateNoticeMsg(");
+            string notice = MainSession.Wait("js[Main] onReceiveOperateNoticeMsg(");
             Assert.Contains("\"MsgId\":\"" + card + "\"", notice);
             Assert.Contains("\"MsgType\":3", notice);
         }
@@ -133,7 +133,7 @@ namespace Tests
                 PageConsole.Call("Main.GroupMsgSilenceList([\"30001\"])");
                 string quiet;
                 peer.SendText("30001", Encoding.UTF8.GetBytes("[0,[[1,\"quiet\"]]]"), new byte[0], out quiet);
-                string shown = Wait("js[Main] onTaskTransfer('Session_ReceiveMsg'");
+                string shown = MainSession.Wait("js[Main] onTaskTransfer('Session_ReceiveMsg'");
                 Assert.Contains("\"MsgId\":\"" + quiet + "\",\"SessionType\":1", shown);
                 Assert.EndsWith(",0]')", shown);
 
@@ -185,13 +185,6 @@ namespace Tests
                 }
             }
             throw new TimeoutException("nothing for the other user");
-        }
-
-        private static string Wait(string start)
-        {
-            string line = PageConsole.WaitFor(l => l.StartsWith(start), 10000);
-            Assert.True(line != null, "no line " + start);
-            return line;
         }
     }
 }

@@ -114,8 +114,19 @@ namespace Tests
         }
 
         /// <summary>
+        /// The first page line since the last Clear that starts with start; fails after timeoutMs.
+        /// </summary>
+        public static string Wait(string start, int timeoutMs = 10000)
+        {
+            string line = PageConsole.WaitFor(l => l.StartsWith(start), timeoutMs);
+            Assert.True(line != null, "no line " + start);
+            return line;
+        }
+
+        /// <summary>
         /// The main window as Program opens it after the login window (zhangwei, remembered, auto
-        /// login), with the window size, the ball's place and the model folder of an earlier run.
+        /// login), with the window size, the ball's place and the model folder of an earlier run, once
+        /// it is signed in to the IM service.
         /// </summary>
         public Main EnsureMain()
         {
@@ -133,6 +144,8 @@ namespace Tests
                 Main = Ui.Show(() => new Main());
                 Assert.NotNull(PageConsole.WaitFor(l => l.StartsWith("load[Main] http://"), 20000));
                 Assert.NotNull(PageConsole.WaitFor(l => l == "load[FrmNoResize] about:blank", 20000));
+                // Signed in to the IM service too.
+                Assert.NotNull(PageConsole.WaitFor(l => l == "js[Main] onSwitchOnlineState(1)", 20000));
             }
             return Main;
         }

@@ -36,13 +36,6 @@ namespace Tests
             PageConsole.Clear();
         }
 
-        private static string Wait(string start, int timeoutMs = 10000)
-        {
-            string line = PageConsole.WaitFor(l => l.StartsWith(start), timeoutMs);
-            Assert.True(line != null, "no line " + start);
-            return line;
-        }
-
         private static void Raise(Control control, string method, EventArgs e)
         {
             Ui.Invoke(() => typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e }));
@@ -91,7 +84,7 @@ namespace Tests
             // The sent file is gone here: opening it downloads it into the receive folder.
             File.Delete(small);
             Assert.Equal("undefined", PageConsole.Call("Main.OpenFile(\"" + guid + "\",0,\"drawing.txt\",\"t1\")"));
-            Wait("js[Main] onDownloadProgress('" + guid + "',100,2,'t1')");
+            MainSession.Wait("js[Main] onDownloadProgress('" + guid + "',100,2,'t1')");
             Assert.True(SpinWait.SpinUntil(() => FileRecord.GetRecord(guid) != small, 3000));
             string received = FileRecord.GetRecord(guid);
             Assert.StartsWith(DirManage.Instance.ReceiveFileDir("md10001"), received);
@@ -100,7 +93,7 @@ namespace Tests
             Assert.Equal("\"0\"", PageConsole.Call("Main.OpenFile(\"NW123\",0,\"a.txt\",\"t2\")"));
             // A key the server lacks: the page hears of the error, no progress, and no file is left.
             PageConsole.Call("Main.OpenFile(\"lost1\",0,\"lost.txt\",\"t3\")");
-            Assert.Equal("js[Main] onDownloadProgress('lost1',90,1,'t3')", Wait("js[Main] onDownloadProgress('lost1'"));
+            Assert.Equal("js[Main] onDownloadProgress('lost1',90,1,'t3')", MainSession.Wait("js[Main] onDownloadProgress('lost1'"));
             Assert.False(File.Exists(DirManage.Instance.ReceiveFileDir("md10001") + "lost.txt"));
 
             Assert.StartsWith("[1,", PageConsole.Call("Main.AttachFileOp(1,\"" + guid + "\")"));
@@ -127,7 +120,7 @@ namespace Tests
             Raise(capture, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 60, 40, 0));
             Raise(capture, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 60, 40, 0));
             Raise(capture, "OnKeyDown", new KeyEventArgs(Keys.Enter));
-            string png = Wait("js[Main] onPasteImg('data:image/png;base64,").Split(',')[1].TrimEnd('\'', ')');
+            string png = MainSession.Wait("js[Main] onPasteImg('data:image/png;base64,").Split(',')[1].TrimEnd('\'', ')');
             using (Image image = Image.FromStream(new MemoryStream(Convert.FromBase64String(png))))
             {
                 Assert.Equal(new Size(50, 30), image.Size);
@@ -157,7 +150,7 @@ namespace Tests
             string desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
             bool hadDesktop = Directory.Exists(desktop);
             PageConsole.Call("Main.openFrm(\"http://mdbox.web/Web/setting.html\",600,420,0,\"globalsetting\",1)");
-            Wait("load[SysSetting] http://mdbox.web/Web/setting.html");
+            MainSession.Wait("load[SysSetting] http://mdbox.web/Web/setting.html");
             string[] saves =
             {
                 "\"autoLogin\",\"false\"", "\"closeType\",\"2\"", "\"topMost\",\"true\"", "\"twinkle\",\"false\"", "\"voice\",\"false\"",
@@ -176,7 +169,7 @@ namespace Tests
             }
             Assert.Equal(session.Temp + "\\", LoginUser.GetLoggUser(10001).DataPath);
             Assert.True(Ui.Invoke(() => main.TopMost));
-            Wait("js[Main] onTaskTransfer('ChangeSoftType','1')");
+            MainSession.Wait("js[Main] onTaskTransfer('ChangeSoftType','1')");
             Assert.True(File.Exists(Path.Combine(desktop, "evtafen.lnk")));
             Assert.Equal("1", PageConsole.Call("SysSetting.SaveUserConfig(\"SoftType\",0)"));
             Assert.False(File.Exists(Path.Combine(desktop, "evtafen.lnk")));
@@ -187,7 +180,7 @@ namespace Tests
             if (!hadDesktop) Directory.Delete(desktop);
 
             PageConsole.Call("SysSetting.RepairSw()");
-            Wait("js[SysSetting] onShowError('修复文件不存在");
+            MainSession.Wait("js[SysSetting] onShowError('修复文件不存在");
             JsonConvert.PopulateObject(config, GlobalUser.userConfig);
             UserConfig.SaveConfig();
             saved.Dispose();
@@ -202,14 +195,14 @@ namespace Tests
             UserModel user = GlobalUser.UserInfo;
             LoginUserModel record = LoginUser.GetLoggUser(10001);
             PageConsole.Call("Main.openFrm(\"http://mdbox.web/Web/myinfo.html\",500,400,0,\"updatemyinfo\",1)");
-            Wait("load[EditUserInfo]");
+            MainSession.Wait("load[EditUserInfo]");
             PageConsole.Call("EditUserInfo.SaveUserInfo(10002,\"别人\",0,\"other\",\"\")");
             Assert.Equal("张伟", user.RealName);
             PageConsole.Call("EditUserInfo.SaveUserInfo(10001,\"张伟伟\",0,\"zhangww\",\"签名\")");
             Assert.Equal(new[] { "张伟伟", "zhangww", "签名" }, new[] { user.RealName, user.UserName, user.Signature });
             LoginUserModel changed = LoginUser.GetLoggUser(10001);
             Assert.Equal(new[] { "张伟伟", "zhangww" }, new[] { changed.RealName, changed.LoginName });
-            Wait("js[Main] onTaskTransfer('UpdateUserInfo','{\"UserID\":10001");
+            MainSession.Wait("js[Main] onTaskTransfer('UpdateUserInfo','{\"UserID\":10001");
             user.RealName = "张伟";
             user.UserName = "zhangwei";
             user.Signature = "机械设计";
@@ -222,11 +215,11 @@ namespace Tests
             string plugin = "{\"SoftId\":101,\"SoftKey\":\"PartsCalc\",\"Name\":\"零件计算器\",\"Version\":\"1.2.0\",\"BaseFile\":\"PartsCalc.txt\",\"SavePath\":\"Plugin/\",\"SoftSize\":\"1KB\"}";
             Assert.StartsWith("[0,", PageConsole.Call("Main.LocalPluginExists(\"PartsCalc\")"));
             PageConsole.Call("Main.downloadPlugin(" + plugin + ")");
-            Wait("js[Main] onDownProgress({");
+            MainSession.Wait("js[Main] onDownProgress({");
             PageConsole.Call("Main.openFrm(\"http://mdbox.web/Web/downtips.html\",500,400,0,\"downtips\",1)");
-            Wait("js[DownLoadList] onAddDownloadItem('101','PartsCalc','零件计算器','1KB')");
-            Wait("js[DownLoadList] onShowProgress('101','0','00:00:00','100','success')");
-            Wait("js[DownLoadList] onDownComplate('PartsCalc')");
+            MainSession.Wait("js[DownLoadList] onAddDownloadItem('101','PartsCalc','零件计算器','1KB')");
+            MainSession.Wait("js[DownLoadList] onShowProgress('101','0','00:00:00','100','success')");
+            MainSession.Wait("js[DownLoadList] onDownComplate('PartsCalc')");
             string installed = Path.Combine(AppUtility.StartupPath, "Plugin", "PartsCalc", "1.2.0", "PartsCalc.txt");
             try
             {
@@ -247,37 +240,29 @@ namespace Tests
         public void ToolsAreZippedAndUploadedOnlyUpTo600MB()
         {
             PageConsole.Call("Main.openFrm(\"http://mdbox.web/Web/uploadtools.html\",500,400,0,\"uploadtools\",1)");
-            Wait("load[ToolsUpload]");
+            MainSession.Wait("load[ToolsUpload]");
             string dir = Path.Combine(session.Temp, "tool");
             Directory.CreateDirectory(Path.Combine(dir, "lib"));
             File.WriteAllText(Path.Combine(dir, "calc.exe"), "MZ");
             File.WriteAllText(Path.Combine(dir, "lib", "data.ini"), "a=1");
             // The tool is chosen in the file dialog, its path typed in as a user does.
-            Ui.Invoke(() =>
+            Func<Form> dialog = () => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "选择文件");
+            string chosen = Modal(() => PageConsole.Call("ToolsUpload.chooseFile()"), () => dialog() != null, () =>
             {
-                System.Windows.Forms.Timer pick = new System.Windows.Forms.Timer { Interval = 200 };
-                pick.Tick += (s, e) =>
-                {
-                    Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "选择文件");
-                    if (dialog == null) return;
-                    pick.Dispose();
-                    dialog.Controls.OfType<ComboBox>().Single(c => c.Text == "").Text = Path.Combine(dir, "calc.exe");
-                    dialog.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
-                };
-                pick.Start();
+                dialog().Controls.OfType<ComboBox>().Single(c => c.Text == "").Text = Path.Combine(dir, "calc.exe");
+                dialog().Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
             });
-            string chosen = PageConsole.Call("ToolsUpload.chooseFile()");
             Assert.StartsWith("[\"calc.exe\",", chosen);
             Assert.Contains("{\"Type\":0,\"Name\":\"lib\"}", chosen);
             Assert.StartsWith("fn:zip([1,\"zip\",", MainSession.CallBack("ToolsUpload.zipFile(fn:zip,[{\"Name\":\"calc.exe\"},{\"Name\":\"lib\"}])", "zip"));
             Assert.Equal("fn:up(\"\")", MainSession.CallBack("ToolsUpload.uploadFile(fn:up,101)", "up"));
-            Wait("js[ToolsUpload] onToolsUploadProgress(1,100,'')");
+            MainSession.Wait("js[ToolsUpload] onToolsUploadProgress(1,100,'')");
             using (FileStream f = File.Create(Path.Combine(dir, "huge.bin"))) f.SetLength(601L * 1024 * 1024);
             Assert.StartsWith("fn:big([0,\"压缩文件失败,文件大小不能超过600MB.\"", MainSession.CallBack("ToolsUpload.zipFile(fn:big,[{\"Name\":\"huge.bin\"}])", "big"));
             Ui.Invoke(() => ToolsUpload.frm.Close());
 
             PageConsole.Call("Main.openFrm(\"http://mdbox.web/Web/tooladd.html\",400,300,0,\"tool-add\",1)");
-            Wait("load[ToolAdd] http://mdbox.web/Web/tooladd.html");
+            MainSession.Wait("load[ToolAdd] http://mdbox.web/Web/tooladd.html");
             PageConsole.Call("Main.openFrm(\"http://mdbox.web/Web/tooladd.html\",400,300,0,\"tool-add\",1)");
             Thread.Sleep(300);
             Assert.Single(PageConsole.Lines, l => l == "load[ToolAdd] http://mdbox.web/Web/tooladd.html");
@@ -287,10 +272,10 @@ namespace Tests
         public void PicturesOpenInOneViewer()
         {
             PageConsole.Call("Main.ViewImg(\"http://mdbox.web/Web/viewpic.html\",\"http://pic.example/a.jpg\",600,450,[\"http://pic.example/a.jpg\",\"http://pic.example/b.jpg\"])");
-            Wait("load[ViewPic] http://mdbox.web/Web/viewpic.html");
-            Assert.Contains("b.jpg", Wait("js[ViewPic] onReceiveImg('http://pic.example/a.jpg'", 3000));
+            MainSession.Wait("load[ViewPic] http://mdbox.web/Web/viewpic.html");
+            Assert.Contains("b.jpg", MainSession.Wait("js[ViewPic] onReceiveImg('http://pic.example/a.jpg'", 3000));
             PageConsole.Call("Main.ViewImg(\"http://mdbox.web/Web/viewpic.html\",\"http://pic.example/b.jpg\",700,500,[\"http://pic.example/b.jpg\"])");
-            Wait("js[ViewPic] onReceiveImg('http://pic.example/b.jpg'", 3000);
+            MainSession.Wait("js[ViewPic] onReceiveImg('http://pic.example/b.jpg'", 3000);
             Assert.Single(PageConsole.Lines, l => l.StartsWith("load[ViewPic]"));
             Assert.Equal(2, PageConsole.Lines.Count(l => l.StartsWith("js[ViewPic] onReceiveImg(")));
         }
