@@ -176,15 +176,7 @@ namespace Tests
         /// </summary>
         private ImMessage Next(string id)
         {
-            ImMessage m;
-            while (got.TryTake(out m, 10000))
-            {
-                if (id == null || m.MsgId == id)
-                {
-                    return m;
-                }
-            }
-            throw new TimeoutException("nothing for the other user");
+            return MainProgramTests.Next(got, m => id == null || m.MsgId == id);
         }
     }
 }

@@ -67,7 +67,7 @@ namespace Tests
             string saved = Path.Combine(GlobalUser.logUserModel.DataPath, "report.txt");
             Assert.True(SpinWait.SpinUntil(() => FileRecord.GetRecord("NW" + pkg) == saved, 10000));
             Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(saved));
-            Assert.Equal(ulong.Parse(pkg), Next(lan.SendFinished, p => true));
+            Assert.Equal(ulong.Parse(pkg), MainProgramTests.Next(lan.SendFinished, p => true));
         }
 
         [Fact]
@@ -78,7 +78,7 @@ namespace Tests
             File.WriteAllText(Path.Combine(folder, "a.txt"), "part A");
             File.WriteAllBytes(Path.Combine(folder, "sub", "b.bin"), new byte[100000]);
             Call("SendLanFile", folder, PeerId, "Alice");
-            FileReceivedEventArgs offer = Next(lan.Offers, o => true);
+            FileReceivedEventArgs offer = MainProgramTests.Next(lan.Offers, o => true);
             Assert.Equal("Alice", offer.Message.NormalMsg);
             FileTaskItem item = offer.File.TaskList.Single();
             Assert.True(item.IsFolder);
@@ -103,7 +103,7 @@ namespace Tests
             Call("SendLanFile", empty, PeerId, "Alice");
             Js("onShowError(");
             Call("SendLanFile", lan.NewFile("y.txt", 10), PeerId, "Alice");
-            Assert.Equal("y.txt", Next(lan.Offers, o => true).File.TaskList[0].Name);
+            Assert.Equal("y.txt", MainProgramTests.Next(lan.Offers, o => true).File.TaskList[0].Name);
             Assert.Equal("0", Call("HostIsOnline", "900099"));
         }
 
@@ -139,14 +139,14 @@ namespace Tests
             try
             {
                 Call("SendLanFile", Path.Combine(lan.Dir, "big.bin"), PeerId, "Alice");
-                FileReceivedEventArgs offer = Next(lan.Offers, o => true);
+                FileReceivedEventArgs offer = MainProgramTests.Next(lan.Offers, o => true);
                 offer.File.TaskList[0].FullPath = Path.Combine(lan.Dir, "peer-big.bin");
                 lan.Peer.FileTaskManager.AddReceiveTask(offer.File);
                 Js("onSendLanFileRequest(");
                 Assert.True(SpinWait.SpinUntil(() => offer.File.TaskList[0].State == FileTaskItemState.Processing, 10000));
                 Call("CancleSendLanFile", PeerId, offer.File.PackageID.ToString());
                 hold.Set();
-                Assert.Equal(offer.File.PackageID, Next(lan.Cancelled, p => p == offer.File.PackageID));
+                Assert.Equal(offer.File.PackageID, MainProgramTests.Next(lan.Cancelled, p => p == offer.File.PackageID));
             }
             finally
             {
@@ -162,10 +162,10 @@ namespace Tests
             lan.Peer.PerformSendFile(Build(lan.NewFile("offer.txt", 100)), "Bob", false, false, lan.HelperHost);
             string pkg = MsgId(Js("onReceiveLanFileRequest("));
             Call("ReceiveLanFile", 0, pkg);
-            Assert.Equal(ulong.Parse(pkg), Next(lan.Released, p => true));
+            Assert.Equal(ulong.Parse(pkg), MainProgramTests.Next(lan.Released, p => true));
 
             Call("SendLanFile", lan.NewFile("offer2.txt", 100), PeerId, "Alice");
-            FileReceivedEventArgs offer = Next(lan.Offers, o => true);
+            FileReceivedEventArgs offer = MainProgramTests.Next(lan.Offers, o => true);
             lan.Peer.Commander.SendReleaseFilesSignal(lan.HelperHost, offer.File.PackageID);
             Js("onRemoveLanFile('" + offer.File.PackageID + "','" + PeerId + "')");
         }
@@ -178,7 +178,7 @@ namespace Tests
             lan.Peer.Online();
             string expected = IpAddressHandler.EncryptIP(SysConfig.GetSysConfig().LocalServerAddress);
             Assert.NotEmpty(expected);
-            Assert.Equal(expected, Next(lan.Texts, t => true));
+            Assert.Equal(expected, MainProgramTests.Next(lan.Texts, t => true));
 
             string received = null;
             EventHandler handler = (s, e) => received = ((MessageEventArgs)e).Message.NormalMsg;
@@ -212,7 +212,7 @@ namespace Tests
                     BlockingCollection<Host> hosts = new BlockingCollection<Host>();
                     station.Commander.LivedHost.HostOnline += (s, e) => hosts.Add(e.Host);
                     station.Online();
-                    Host login = Next(hosts, h => h.HostSub.Ipv4Address.Address.Equals(IPAddress.Parse("127.0.0.4")));
+                    Host login = MainProgramTests.Next(hosts, h => h.HostSub.Ipv4Address.Address.Equals(IPAddress.Parse("127.0.0.4")));
                     Assert.Equal("", login.GroupName);
 
                     string address = IpAddressHandler.EncryptIP("127.0.0.1:8888");
@@ -253,19 +253,6 @@ namespace Tests
         private static string Call(string function, params object[] args)
         {
             return PageConsole.Call("LanPage." + function + "(" + string.Join(", ", args.Select(a => a is string ? HttpUtility.JavaScriptStringEncode((string)a, true) : a.ToString())) + ")");
-        }
-
-        private static T Next<T>(BlockingCollection<T> items, Func<T, bool> match)
-        {
-            T item;
-            while (items.TryTake(out item, 10000))
-            {
-                if (match(item))
-                {
-                    return item;
-                }
-            }
-            throw new TimeoutException("nothing from the peer");
         }
 
         /// <summary>

@@ -613,13 +613,23 @@ namespace Tests
 
         internal static string WaitLine(BlockingCollection<string> output, string start)
         {
-            string line;
-            while (output.TryTake(out line, 30000))
+            return Next(output, l => l.StartsWith(start), 30000);
+        }
+
+        /// <summary>
+        /// The next item that matches, dropping the others; fails when none comes for timeoutMs.
+        /// </summary>
+        internal static T Next<T>(BlockingCollection<T> items, Func<T, bool> match, int timeoutMs = 10000)
+        {
+            T item;
+            while (items.TryTake(out item, timeoutMs))
             {
-                if (line.StartsWith(start)) return line;
+                if (match(item))
+                {
+                    return item;
+                }
             }
-            Assert.True(false, "no line " + start);
-            return null;
+            throw new TimeoutException("nothing that matched in " + timeoutMs + " ms");
         }
 
         [Fact]
