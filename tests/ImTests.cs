@@ -154,6 +154,22 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void AVoiceMessageIsFetchedIntoTheVoiceFolderAndItsEndReachesThePage()
+        {
+            // A voice of 15 frames (300 ms) the server has, and a key it lacks, for the same time.
+            byte[] voice = Encoding.ASCII.GetBytes("#!AMR\n").Concat(Enumerable.Range(0, 15).SelectMany(i => new byte[32].Select((b, j) => j == 0 ? (byte)0x3C : b))).ToArray();
+            Directory.CreateDirectory(session.Store("files"));
+            File.WriteAllBytes(session.Store("files", "v1.amr"), voice);
+            string time = DateTime.Now.Ticks.ToString();
+            PageConsole.Call("Main.PlayVoice(\"" + time + "\",\"lost.amr\",\"m0\",1)");
+            PageConsole.Call("Main.PlayVoice(\"" + time + "\",\"v1.amr\",\"m1\",1)");
+            MainSession.Wait("js[Main] onStopPlayVoice('m1')");
+            string dir = DirManage.Instance.ReceiveAmrDir(GlobalUser.UserInfo.Mdt, time);
+            Assert.Equal(new[] { dir + "v1.amr" }, Directory.GetFiles(dir));
+            Assert.Equal(voice, File.ReadAllBytes(dir + "v1.amr"));
+        }
+
         /// <summary>
         /// Sends a text from the page; returns the message's id.
         /// </summary>

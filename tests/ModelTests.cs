@@ -166,7 +166,8 @@ namespace Tests
                 Assert.Contains(line, saved);
             }
             Assert.True(File.Exists(DirManage.Instance.GetSwZipDir("1001", mxVer) + "mx.mdprt"));
-            Assert.Contains(File.ReadAllLines(Path.Combine(data, "store", "models", "downloads.txt")), l => l.Contains(JsonObj.Obj2Json(output + "8x30.sldprt")));
+            string record = Path.Combine(data, "store", "models", "downloads.txt");
+            Until(() => File.Exists(record) && File.ReadAllLines(record).Any(l => l.Contains(JsonObj.Obj2Json(output + "8x30.sldprt"))));
 
             // The old pack: its tables set the dimensions and the suppression.
             MxDownloadModel old = Create(CreateType.Feature, "1002", "DN50", true, "0", "50");
