@@ -158,7 +158,12 @@ namespace Tests
         public void AVoiceMessageIsFetchedIntoTheVoiceFolderAndItsEndReachesThePage()
         {
             // A voice of 15 frames (300 ms) the server has, and a key it lacks, for the same time.
-            byte[] voice = Encoding.ASCII.GetBytes("#!AMR\n").Concat(Enumerable.Range(0, 15).SelectMany(i => new byte[32].Select((b, j) => j == 0 ? (byte)0x3C : b))).ToArray();
+            byte[] voice = new byte[6 + 15 * 32];
+            Encoding.ASCII.GetBytes("#!AMR\n").CopyTo(voice, 0);
+            for (int i = 6; i < voice.Length; i += 32)
+            {
+                voice[i] = 0x3C;
+            }
             Directory.CreateDirectory(session.Store("files"));
             File.WriteAllBytes(session.Store("files", "v1.amr"), voice);
             string time = DateTime.Now.Ticks.ToString();
