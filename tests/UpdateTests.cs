@@ -66,8 +66,8 @@ namespace Tests
             {
                 try
                 {
-                    Assert.True(WaitUntil(() => Read(Path.Combine(app, "UpdateNote.txt")) == expected));
-                    Assert.False(Directory.Exists(Path.Combine(app, "update", "lantalio")));
+                    // The unpacked folder goes after the copy.
+                    Assert.True(WaitUntil(() => Read(Path.Combine(app, "UpdateNote.txt")) == expected && !Directory.Exists(Path.Combine(app, "update", "lantalio"))));
                     Assert.False(File.Exists(Path.Combine(app, "updateLog.txt")));
                     // The window stays open to report the outcome.
                     Assert.False(updater.HasExited);
