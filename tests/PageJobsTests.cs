@@ -245,13 +245,18 @@ namespace Tests
             Directory.CreateDirectory(Path.Combine(dir, "lib"));
             File.WriteAllText(Path.Combine(dir, "calc.exe"), "MZ");
             File.WriteAllText(Path.Combine(dir, "lib", "data.ini"), "a=1");
-            // The tool is chosen in the file dialog, its path typed in as a user does.
+            // The tool is chosen in the file dialog, its path typed in as a user does. The dialog
+            // opens in the Desktop folder, which every Windows account has.
+            string desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+            bool hadDesktop = Directory.Exists(desktop);
+            Directory.CreateDirectory(desktop);
             Func<Form> dialog = () => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "选择文件");
             string chosen = Modal(() => PageConsole.Call("ToolsUpload.chooseFile()"), () => dialog() != null, () =>
             {
                 dialog().Controls.OfType<ComboBox>().Single(c => c.Text == "").Text = Path.Combine(dir, "calc.exe");
                 dialog().Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
             });
+            if (!hadDesktop) Directory.Delete(desktop);
             Assert.StartsWith("[\"calc.exe\",", chosen);
             Assert.Contains("{\"Type\":0,\"Name\":\"lib\"}", chosen);
             Assert.StartsWith("fn:zip([1,\"zip\",", MainSession.CallBack("ToolsUpload.zipFile(fn:zip,[{\"Name\":\"calc.exe\"},{\"Name\":\"lib\"}])", "zip"));
