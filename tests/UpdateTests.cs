@@ -83,7 +83,8 @@ namespace Tests
         public void MissingPackageIsLoggedAndABadArgumentEndsTheUpdater()
         {
             string log = Path.Combine(app, "updateLog.txt");
-            using (Process updater = Run("1-127.0.0.1-" + server.Port + "-http://download.example/update/nothing.zip"))
+            // A package address with a '-' in it.
+            using (Process updater = Run("1-127.0.0.1-" + server.Port + "-http://download.example/update/no-thing.zip"))
             {
                 try
                 {
@@ -102,6 +103,15 @@ namespace Tests
                 Assert.NotEqual(0, updater.ExitCode);
             }
             Assert.Equal("old", Read(Path.Combine(app, "UpdateNote.txt")));
+
+            // A program file that is in use and cannot be replaced fails the update.
+            string unpacked = Path.Combine(app, "unpacked");
+            Directory.CreateDirectory(unpacked);
+            File.WriteAllText(Path.Combine(unpacked, "UpdateNote.txt"), "new");
+            using (new FileStream(Path.Combine(app, "UpdateNote.txt"), FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                Assert.Throws<IOException>(() => Update.UpdateUtility.CopyDirectory(unpacked, app));
+            }
         }
         /// <summary>
         /// Runs open on the UI thread and answers the update dialog it shows: ticks "ignore this

@@ -5,6 +5,7 @@ namespace Update
     using System.Windows.Forms;
     using System.Threading;
     using System.Diagnostics;
+    using System.Text.RegularExpressions;
     using BaseData;
 
     /// <summary>
@@ -29,11 +30,12 @@ namespace Update
 
             int proxyType = 0;
             int port = 0;
-            // The argument must be "type-host-port-url" with exactly four dash-separated parts. A
-            // host or address containing '-' makes the count differ, and the process is killed.
-            if (mainArgs.Length == 1 && mainArgs[0].Split('-').Length == 4)
+            // The argument must be "type-host-port-url"; the host and the url may themselves
+            // contain '-'. Any other argument kills the process.
+            Match arg = Regex.Match(mainArgs.Length == 1 ? mainArgs[0] : "", @"^(\d*)-(.*)-(\d*)-(\w+://.*)$");
+            if (arg.Success)
             {
-                string[] args = mainArgs[0].Split('-');
+                string[] args = { arg.Groups[1].Value, arg.Groups[2].Value, arg.Groups[3].Value, arg.Groups[4].Value };
                 Int32.TryParse(args[0], out proxyType);
                 Int32.TryParse(args[2], out port);
 

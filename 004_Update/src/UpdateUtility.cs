@@ -288,7 +288,8 @@ namespace Update
                 }
                 catch (Exception)
                 {
-
+                    // A file that cannot be replaced fails the update, which is then reported.
+                    throw;
                 }
             }
 
