@@ -19,7 +19,8 @@ namespace Tests
             var info = new ProcessStartInfo("mono", "\"" + Path.Combine(dir, "RepairMdReg.exe") + "\" " + args)
             {
                 UseShellExecute = false,
-                WorkingDirectory = dir
+                // Started from another folder, as by a shortcut: the entry still names the launcher beside the tool.
+                WorkingDirectory = Path.GetTempPath()
             };
             return Process.Start(info);
         }

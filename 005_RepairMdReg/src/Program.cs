@@ -38,9 +38,9 @@ namespace RepairMdReg
                     try
                     {
                         ProcessStartInfo psi = new ProcessStartInfo();
-                        // Relative file name, so the elevated copy is found through the current
-                        // folder.
-                        psi.FileName = "RepairMdReg.exe";
+                        // The tool's own full path, so the elevated copy is found wherever it was
+                        // started from.
+                        psi.FileName = Application.ExecutablePath;
                         psi.Arguments = "mdreg";
                         // The "runas" verb asks for elevation; declining the prompt throws, which
                         // is swallowed so this instance still exits.
@@ -83,17 +83,17 @@ namespace RepairMdReg
             static bool UseParam = true;
             static string RegName = "md";
             /// <summary>
-            /// Taken once from the working directory, so the launcher must sit in the folder the
-            /// tool is started from.
+            /// The tool's own folder, where the launcher sits beside it.
             /// </summary>
-            static string Path = Directory.GetCurrentDirectory();
+            static string Path = Application.StartupPath;
             static string EvtafenPath = Path + "\\evtafen.exe";
 
             public static void RepairRegister()
             {
-                // The open handle is replaced by the next line's key; only CreateSubKey's result
-                // is used, and it opens the key when it already exists.
+                // The open handle is closed and replaced by the next line's key; only CreateSubKey's
+                // result is used, and it opens the key when it already exists.
                 RegistryKey EvtafenClass = Registry.ClassesRoot.OpenSubKey(RegName, true);
+                EvtafenClass?.Close();
                 EvtafenClass = Registry.ClassesRoot.CreateSubKey(RegName);
                 EvtafenClass.SetValue("URL Protocol", "", RegistryValueKind.String);
                 RegistryKey Shell = EvtafenClass.CreateSubKey("shell");
@@ -106,6 +106,10 @@ namespace RepairMdReg
                 // its first argument.
                 if (UseParam) val += " \"%1\"";
                 command.SetValue("", val);
+                command.Close();
+                open.Close();
+                Shell.Close();
+                EvtafenClass.Close();
                 MessageBox.Show("注册表修复成功！", "启明设计宝注册表修复工具", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
         }
