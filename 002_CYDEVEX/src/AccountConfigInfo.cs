@@ -9,7 +9,7 @@ namespace CYDEVEX
 	/// </summary>
 	public class AccountConfigInfo
 	{
-        private string configFileName = "";
+        private string configFileName = AppDomain.CurrentDomain.BaseDirectory + "config.txt";
 
 
         /// <summary>
@@ -66,8 +66,8 @@ namespace CYDEVEX
 				string stRead = sr.ReadLine();
 				while (stRead != null)
 				{
-					// Blank lines and lines starting with # are comments and are skipped.
-					if (stRead != "" && !stRead.StartsWith("#"))
+					// Blank lines, lines starting with # (comments) and lines without '=' are skipped.
+					if (stRead != "" && !stRead.StartsWith("#") && stRead.Contains("="))
 					{
 						// Every '=' splits, so a value keeps only the text between the first and
 						// second '='; key and value are compared untrimmed, so spaces around '='
