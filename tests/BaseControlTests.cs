@@ -202,6 +202,15 @@ namespace Tests
                     return bmp;
                 };
                 var states = new[] { ControlStates.Normal, ControlStates.Hover, ControlStates.Pressed }.Select(st => paint(st).GetPixel(1, 1)).ToList();
+                // A new normal image brightens and darkens anew.
+                Bitmap light = new Bitmap(60, 24);
+                using (Graphics g = Graphics.FromImage(light))
+                {
+                    g.Clear(Color.FromArgb(200, 200, 200));
+                }
+                button.NormalImage = light;
+                states.AddRange(new[] { ControlStates.Hover, ControlStates.Pressed }.Select(st => paint(st).GetPixel(1, 1)));
+                button.NormalImage = normal;
                 button.ForeColor = Color.Black;
                 button.Text = "WWW";
                 Bitmap caption = paint(ControlStates.Normal);
@@ -212,9 +221,9 @@ namespace Tests
                 states.Add(Color.FromArgb(button.Width, button.Height, 0));
                 return states.ToArray();
             });
-            Assert.Equal(new[] { 100, 120, 80 }, pixels.Take(3).Select(c => (int)c.R));
-            Assert.True(pixels[3].R < 60 && pixels[4].R > 160);
-            Assert.Equal(new[] { 60, 24 }, new[] { (int)pixels[5].R, (int)pixels[5].G });
+            Assert.Equal(new[] { 100, 120, 80, 220, 180 }, pixels.Take(5).Select(c => (int)c.R));
+            Assert.True(pixels[5].R < 60 && pixels[6].R > 160);
+            Assert.Equal(new[] { 60, 24 }, new[] { (int)pixels[7].R, (int)pixels[7].G });
         }
 
         [Fact]

@@ -19,6 +19,7 @@ namespace BaseControl
 		private Image _NormalImage;
 		private Image _HoverImage;
 		private Image _PressedImage;
+		private Image derivedHoverImage, derivedPressedImage;
 		private ControlStates controlStates;
 		private bool _AdaptImage;
 		private StringFormat stringFormat;
@@ -58,6 +59,7 @@ namespace BaseControl
 				if ((this._NormalImage != value))
 				{
 					this._NormalImage = value;
+					this.derivedHoverImage = this.derivedPressedImage = null;
 					this.SetControlSize();
 					this.Invalidate();
 				}
@@ -309,10 +311,10 @@ namespace BaseControl
 						}
 						else
 						{
-							// The derived image is stored in the field, so later paints reuse it
-							// instead of building it again.
-							this._HoverImage = ImageEffects.BrightnessChange(20, this._NormalImage);
-							g.DrawImage(this._HoverImage, new Rectangle(new Point(), this.Size));
+							// The derived image is kept until NormalImage changes, so later paints
+							// reuse it instead of building it again.
+							if (this.derivedHoverImage == null) this.derivedHoverImage = ImageEffects.BrightnessChange(20, this._NormalImage);
+							g.DrawImage(this.derivedHoverImage, new Rectangle(new Point(), this.Size));
 						}
 						break;
 					case ControlStates.Pressed:
@@ -322,8 +324,8 @@ namespace BaseControl
 						}
 						else
 						{
-							this._PressedImage = ImageEffects.BrightnessChange(-20, this._NormalImage);
-							g.DrawImage(this._PressedImage, new Rectangle(new Point(), this.Size));
+							if (this.derivedPressedImage == null) this.derivedPressedImage = ImageEffects.BrightnessChange(-20, this._NormalImage);
+							g.DrawImage(this.derivedPressedImage, new Rectangle(new Point(), this.Size));
 						}
 						break;
 				}
@@ -377,9 +379,10 @@ namespace BaseControl
 
 						textImage = new Bitmap(Width, Height);
 						using (Graphics g = Graphics.FromImage(textImage))
+						using (SolidBrush brush = new SolidBrush(ForeColor))
 						{
 							g.TextRenderingHint = TextRenderingHint;
-							g.DrawString(Text, Font, new SolidBrush(ForeColor), new Rectangle(0, 0, Width, Height), stringFormat);
+							g.DrawString(Text, Font, brush, new Rectangle(0, 0, Width, Height), stringFormat);
 						}
 
 						break;

@@ -380,7 +380,8 @@ namespace BaseControl
         private void SaveClipboard(object sender, CfrV8HandlerExecuteEventArgs e)
         {
             string text = NanUIHelper.GetValue(e.Arguments[0]).ToString("");
-            Clipboard.SetText(text);
+            // SetText refuses empty text; saving "" empties the clipboard.
+            if (text == "") Clipboard.Clear(); else Clipboard.SetText(text);
         }
         /// <summary>
         /// 获取剪贴板文件路径
@@ -598,9 +599,9 @@ namespace BaseControl
                             AppUtility.OpenSelFile(fileName);
                         }
                     }
-                    catch (Exception)
+                    catch (Exception error)
                     {
-
+                        ShowInfo("文件保存失败, " + error.Message, InfoState.Error);
                     }
                 });
             }
@@ -822,10 +823,14 @@ namespace BaseControl
                   }
                   if (frm.IsLoading)
                   {
-                      frm.LoadHandler.OnLoadEnd += (s1, e1) =>
+                      // Loads the address once, after the first page load ends.
+                      CfxOnLoadEndEventHandler reload = null;
+                      reload = (s1, e1) =>
                       {
+                          frm.LoadHandler.OnLoadEnd -= reload;
                           frm.LoadUrl(url);
                       };
+                      frm.LoadHandler.OnLoadEnd += reload;
                   }
                   else
                   {

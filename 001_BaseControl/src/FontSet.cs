@@ -37,6 +37,8 @@ namespace BaseControl
         [DllImport("gdi32", EntryPoint = "AddFontResource")]
         public static extern int AddFontResource(string lpFileName);
 
+        private static PrivateFontCollection fontCollection;
+
         /// <summary>
         /// 获取指定字体
         /// </summary>
@@ -44,14 +46,17 @@ namespace BaseControl
         /// <param name="fontstyle">字体风格</param>
         public static Font GetFont(float fontsize = 12f, FontStyle fontstyle = FontStyle.Regular)
         {
-            // Each call copies the font bytes into a new unmanaged block and a new private
-            // collection; AddMemoryFont needs that block to stay valid while the returned Font is
-            // in use, and it is never freed here.
-            byte[] fontData = Properties.Resources.msyh;
-            PrivateFontCollection fontCollection = new PrivateFontCollection();
-            IntPtr fontPtr = Marshal.AllocHGlobal(fontData.Length);
-            Marshal.Copy(fontData, 0, fontPtr, fontData.Length);
-            fontCollection.AddMemoryFont(fontPtr, fontData.Length);
+            // The first call copies the font bytes into an unmanaged block and a private
+            // collection that every later call shares; AddMemoryFont needs that block to stay
+            // valid while the returned Fonts are in use, so it is kept for the program's life.
+            if (fontCollection == null)
+            {
+                byte[] fontData = Properties.Resources.msyh;
+                fontCollection = new PrivateFontCollection();
+                IntPtr fontPtr = Marshal.AllocHGlobal(fontData.Length);
+                Marshal.Copy(fontData, 0, fontPtr, fontData.Length);
+                fontCollection.AddMemoryFont(fontPtr, fontData.Length);
+            }
             // Families[0] assumes the resource holds at least one font family.
             return new Font(fontCollection.Families[0], fontsize, fontstyle);
         }

@@ -18,8 +18,9 @@ namespace BaseControl
         {
             int hRgn = 0;
             hRgn = Win32.CreateRoundRectRgn(0, 0, form.Width, form.Height, rgnRadius, rgnRadius);
-            Win32.SetWindowRgn(form.Handle, hRgn, true);
-            Win32.DeleteObject(hRgn);
+            // Once set, the region belongs to the system; it is deleted here only when setting fails.
+            if (Win32.SetWindowRgn(form.Handle, hRgn, true) == 0)
+                Win32.DeleteObject(hRgn);
         }
 
         /// <summary>
@@ -77,9 +78,11 @@ namespace BaseControl
 
 
             Point[] point_ = points.ToArray();
-            GraphicsPath g = new GraphicsPath();
-            g.AddPolygon(point_);
-            form.Region = new Region(g);
+            using (GraphicsPath g = new GraphicsPath())
+            {
+                g.AddPolygon(point_);
+                form.Region = new Region(g);
+            }
         }
 
         /// <summary>
@@ -87,11 +90,10 @@ namespace BaseControl
         /// </summary>
         public static void SetWindowRegion(this Form form, int Radius)
         {
-            GraphicsPath FormPath = new GraphicsPath();
             Rectangle rect = new Rectangle(0, 0, form.Width, form.Height);
 
-            FormPath = GetRoundedRectPath(rect, Radius);
-            form.Region = new Region(FormPath);
+            using (GraphicsPath FormPath = GetRoundedRectPath(rect, Radius))
+                form.Region = new Region(FormPath);
         }
 
         private static GraphicsPath GetRoundedRectPath(Rectangle rect, int radius)

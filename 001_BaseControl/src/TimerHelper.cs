@@ -16,11 +16,19 @@ namespace BaseControl
             Timer timer = new Timer();
             timer.Interval = 1000;
             timer.Tick += Caculate;
-            // The server call runs off the UI thread. The timer is started on the main form's
-            // thread because WinForms timers tick on the thread that starts them.
+            // The server call runs off the UI thread; if it fails, the clock runs from local time.
+            // The timer is started on the main form's thread because WinForms timers tick on the
+            // thread that starts them.
             Task.Factory.StartNew(() =>
             {
-                serverTime = BaseData.ApiHelper.GetServerTime();
+                try
+                {
+                    serverTime = BaseData.ApiHelper.GetServerTime();
+                }
+                catch (Exception)
+                {
+                    serverTime = DateTime.Now;
+                }
                 BaseData.SingleForm.MainFrom.Invoke(new Action(() =>
                 {
                     timer.Start();
