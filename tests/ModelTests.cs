@@ -233,6 +233,13 @@ namespace Tests
             Thread.Sleep(500);
             Assert.True(m.IsWaitServerMsg);
             Assert.False(File.Exists(output + "9x40.step"));
+
+            // The list window the user closed opens anew when asked for again.
+            DownModelList closed = DownModelList.frm;
+            Ui.Invoke(() => closed.Close());
+            Ui.Invoke(() => DownModelList.ShowInstance("http://x.example/modeldown.html", 600, 400, true));
+            Assert.True(closed.IsDisposed);
+            Assert.False(DownModelList.frm.IsDisposed);
         }
 
         [Fact]

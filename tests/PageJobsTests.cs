@@ -91,6 +91,31 @@ namespace Tests
             Assert.EndsWith("drawing.txt", received);
             Assert.Equal("part list", File.ReadAllText(received));
             Assert.Equal("\"0\"", PageConsole.Call("Main.OpenFile(\"NW123\",0,\"a.txt\",\"t2\")"));
+            // A name with folder parts is saved in the receive folder under its own name.
+            File.WriteAllText(session.Store("files", "up1"), "named");
+            PageConsole.Call("Main.OpenFile(\"up1\",0,\"../up.txt\",\"t4\")");
+            MainSession.Wait("js[Main] onDownloadProgress('up1',100,2,'t4')");
+            Assert.Equal("named", File.ReadAllText(DirManage.Instance.ReceiveFileDir("md10001") + "up.txt"));
+            // Save As over a file the user agrees to replace.
+            string saved = Path.Combine(dir, "saved.txt");
+            File.WriteAllText(saved, "old");
+            string shown = Path.GetFileName(received);
+            Func<Form> dialog = () => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Controls.OfType<ComboBox>().Any(c => c.Text == shown));
+            System.Windows.Forms.Timer replace = Ui.Invoke(() =>
+            {
+                System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 100 };
+                t.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f => f.Controls.OfType<Button>().First().PerformClick());
+                t.Start();
+                return t;
+            });
+            Modal(() => PageConsole.Call("Main.OpenFile(\"" + guid + "\",1,\"" + shown + "\",\"t5\")"), () => dialog() != null, () =>
+            {
+                Form save = dialog();
+                save.Controls.OfType<ComboBox>().Single(c => c.Text == shown).Text = saved;
+                save.Controls.OfType<Button>().Single(b => b.Text == "Save").PerformClick();
+            });
+            Ui.Invoke(() => replace.Dispose());
+            Assert.Equal("part list", File.ReadAllText(saved));
             // A key the server lacks: the page hears of the error, no progress, and no file is left.
             PageConsole.Call("Main.OpenFile(\"lost1\",0,\"lost.txt\",\"t3\")");
             Assert.Equal("js[Main] onDownloadProgress('lost1',90,1,'t3')", MainSession.Wait("js[Main] onDownloadProgress('lost1'"));

@@ -14,7 +14,8 @@ namespace BaseUI
     {
         /// <summary>
         /// Active downloads, keyed by Guid. Removing an entry cancels that download: the progress
-        /// handler checks for it on every callback and cancels the client once it is gone.
+        /// handler checks for it on every callback and cancels the client once it is gone. The
+        /// list is used from several threads, always under a lock on it.
         /// </summary>
         public static List<MsgFileDownModel> DownloadList { get; internal set; } = new List<MsgFileDownModel>();
 
@@ -28,11 +29,14 @@ namespace BaseUI
         {
             // A Guid that is already queued is ignored, so a repeated request never starts a
             // second download of the same file.
-            if(DownloadList.Find(x => x.Guid == model.Guid)!=null)
+            lock (DownloadList)
             {
-                return;
+                if(DownloadList.Find(x => x.Guid == model.Guid)!=null)
+                {
+                    return;
+                }
+                DownloadList.Add(model);
             }
-            DownloadList.Add(model);
             // InitDownLoad blocks until the transfer ends, so each download runs on its own task.
             Task.Factory.StartNew(() => {
                 try
@@ -42,10 +46,9 @@ namespace BaseUI
                 }
                 catch (Exception)
                 {
-                    // InitDownLoad reports its own transfer errors. This catches failures outside
-                    // that, such as creating the save directory, and frees the Guid so it can be
-                    // queued again.
-                    DownloadList.RemoveAll(x => x.Guid == model.Guid);
+                    // InitDownLoad reports its own errors. This catches failures outside that, such
+                    // as creating the client, and frees the Guid so it can be queued again.
+                    RemoveDownload(model.Guid);
                 }
             });
         }
@@ -56,7 +59,10 @@ namespace BaseUI
         /// <param name="guid"></param>
         public static void RemoveDownload(string guid)
         {
-            DownloadList.RemoveAll(x=>x.Guid==guid);
+            lock (DownloadList)
+            {
+                DownloadList.RemoveAll(x=>x.Guid==guid);
+            }
         }
 
         internal partial class DownLoadFile
@@ -104,17 +110,19 @@ namespace BaseUI
                 //开始定时器
                 timer.Start();
                 string saveFile = Model.FileFullName;
-                string saveDir = Path.GetDirectoryName(saveFile);
-                if (!Directory.Exists(saveDir))
-                {
-                    Directory.CreateDirectory(saveDir);
-                }
-                // The server finds the file by Model.Guid. Only the file name of the local save
-                // path is sent, not its directory.
-                string url = "http://api50.partscloud.example/api/v1/File/DownLoadFile?filePath=" + Model.Guid + @"&fileName=" + Path.GetFileName(saveFile);
-
+                // A save directory that cannot be created is reported as an error like a failed
+                // transfer, and the finally below stops the timer and frees the client.
                 try
                 {
+                    string saveDir = Path.GetDirectoryName(saveFile);
+                    if (!Directory.Exists(saveDir))
+                    {
+                        Directory.CreateDirectory(saveDir);
+                    }
+                    // The server finds the file by Model.Guid. Only the file name of the local save
+                    // path is sent, not its directory, URL-encoded.
+                    string url = "http://api50.partscloud.example/api/v1/File/DownLoadFile?filePath=" + Model.Guid + @"&fileName=" + System.Web.HttpUtility.UrlEncode(Path.GetFileName(saveFile));
+
                     Client.DownloadFile(url, saveFile);
                     // If the progress handler cancelled the client and DownloadFile still returned
                     // normally, the final event reports Cancel instead of Success.
@@ -154,7 +162,12 @@ namespace BaseUI
             {
                 // The entry is missing only after RemoveDownload. IsCancel then blocks further
                 // progress events and turns the final event into Cancel.
-                if (DownloadList.Find((x) => x.Guid == Model.Guid) == null)
+                bool removed;
+                lock (DownloadList)
+                {
+                    removed = DownloadList.Find((x) => x.Guid == Model.Guid) == null;
+                }
+                if (removed)
                 {
                     Client.Cancel();
                     IsCancel = true;

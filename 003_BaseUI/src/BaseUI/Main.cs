@@ -320,6 +320,9 @@ namespace BaseUI
             if (waitPluginList.Count > 0)
             {
                 Forms.DownLoadList fm = Forms.DownLoadList.CreateInstance(url, width, height, waitPluginList[0]);
+                // The window adds the first plugin once its page has loaded; the others follow it.
+                List<SysPluginModel> others = waitPluginList.Skip(1).ToList();
+                fm.LoadHandler.OnLoadEnd += (s, e) => others.ForEach(fm.AddDownItem);
                 fm.IsCanClose = canclose;
                 SingleForm.ShowActive(fm);
                 waitPluginList.Clear();
@@ -460,14 +463,17 @@ namespace BaseUI
                 }
                 if (isShake)
                 {
-                    if (!GlobalUser.userConfig.Shake) return;
-                    Invoke(new Action(() =>
+                    // With shaking turned off the message is still shown, without the shake.
+                    if (GlobalUser.userConfig.Shake)
                     {
-                        if (WindowState == FormWindowState.Minimized) WindowState = FormWindowState.Normal;
-                        Show();
-                        Activate();
-                        AppUtility.ShakeWindow(this);
-                    }));
+                        Invoke(new Action(() =>
+                        {
+                            if (WindowState == FormWindowState.Minimized) WindowState = FormWindowState.Normal;
+                            Show();
+                            Activate();
+                            AppUtility.ShakeWindow(this);
+                        }));
+                    }
                     ShowMsg(msg, true);
                     return;
                 }
@@ -848,7 +854,8 @@ namespace BaseUI
         {
             string guid = HttpUtility.UrlDecode(e.Arguments[0].StringValue);
             bool isSaveAs = (NanUIHelper.GetValue(e.Arguments[1])).ToInt32(0) == 1;
-            string name = NanUIHelper.GetValue(e.Arguments[2]).ToString();
+            // Only the file name is kept, so a name with folder parts stays in the receive folder.
+            string name = Path.GetFileName(NanUIHelper.GetValue(e.Arguments[2]).ToString());
             string transId = (NanUIHelper.GetValue(e.Arguments[3])).ToString("");
             //如果文件已下载，则直接获取该文件的本地存储地址
             string fileAddr = FileRecord.GetRecord(guid);
@@ -864,7 +871,7 @@ namespace BaseUI
                     string saveFile = SysDialog.SelectSaveFile(name, string.IsNullOrWhiteSpace(fileExt) ? "所有文件(*.*)|*.*" : ("*" + fileExt + "|*" + fileExt));
                     if (!string.IsNullOrWhiteSpace(saveFile))
                     {
-                        File.Copy(fileAddr, saveFile);
+                        File.Copy(fileAddr, saveFile, true);
                     }
                 }
                 else

@@ -67,12 +67,12 @@ namespace CADSecDev
 
         /// <summary>
         /// 特征模型：打开 mainFile,设置 dimVal 的尺寸和属性,另存为 saveFile(扩展名随 mainFile,
-        /// 装配体为 .sldasm),saveFile 随之改变。mainFile 不是 SolidWorks 文件(如 step)时没有可驱动的尺寸,
-        /// 文件已在 saveFile,即为结果。
+        /// 装配体为 .sldasm),saveFile 随之改变。mainFile 不是 SolidWorks 文件(如 step)或没有 dimVal(老库单规格包)时
+        /// 没有可驱动的尺寸,文件已在 saveFile,即为结果。
         /// </summary>
         public static void swFeatureModelDrive2(string mainFile, ref string saveFile, DimensionValue dimVal, ref string msg, ref bool hasError)
         {
-            if (!IsSwFile(mainFile))
+            if (!IsSwFile(mainFile) || dimVal == null)
             {
                 hasError = false;
                 return;

@@ -49,6 +49,34 @@ namespace IWshRuntimeLibrary
         }
         
         /// <summary>
+        /// Description and Hotkey, get and set: four slots.
+        /// </summary>
+        void _VtblGap1_4();
+        
+        /// <summary>
+        /// Only these four members are declared; the gap placeholders keep each one in its vtable
+        /// slot, and TypeIdentifier lets this local copy stand in for the shell interop type.
+        /// </summary>
+        [DispId(1003)]
+        string IconLocation
+        {
+            [DispId(1003)]
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(UnmanagedType.BStr)]
+            get;
+            [DispId(1003)]
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [param: In]
+            [param: MarshalAs(UnmanagedType.BStr)]
+            set;
+        }
+        
+        /// <summary>
+        /// RelativePath, set only: one slot.
+        /// </summary>
+        void _VtblGap2_1();
+        
+        /// <summary>
         /// The path the shortcut launches; it is a separate DispId from Arguments.
         /// </summary>
         [DispId(1005)]
@@ -59,24 +87,6 @@ namespace IWshRuntimeLibrary
             [return: MarshalAs(UnmanagedType.BStr)]
             get;
             [DispId(1005)]
-            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-            [param: In]
-            [param: MarshalAs(UnmanagedType.BStr)]
-            set;
-        }
-        
-        /// <summary>
-        /// Only these four members are declared; TypeIdentifier lets this local copy stand in for
-        /// the shell interop type.
-        /// </summary>
-        [DispId(1003)]
-        string IconLocation
-        {
-            [DispId(1003)]
-            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-            [return: MarshalAs(UnmanagedType.BStr)]
-            get;
-            [DispId(1003)]
             [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
             [param: In]
             [param: MarshalAs(UnmanagedType.BStr)]

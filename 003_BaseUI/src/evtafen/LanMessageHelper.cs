@@ -261,7 +261,9 @@ namespace evtafen
                         build.BuildExtendMessage();
                         if (build.TaskItems.Length == 0)
                         {
-                            this.MainUI.ShowInfo("请选择有效的文件进行传输!", BaseControl.BaseNanUI.InfoState.Error);
+                            this.MainUI.Invoke(new Action(delegate {
+                                this.MainUI.ShowInfo("请选择有效的文件进行传输!", BaseControl.BaseNanUI.InfoState.Error);
+                            }));
                         }
                         else
                         {
@@ -567,7 +569,11 @@ namespace evtafen
         {
             // Matches on both id and IPv4 address, so an offline notice from another machine using
             // the same id leaves the entry in place.
-            listHost.RemoveAll(x => (x.GroupName == e.Host.GroupName) && (x.HostSub.Ipv4Address == e.Host.HostSub.Ipv4Address));
+            // Under the same lock as the online notice, which adds to listHost.
+            lock (this.objHostOnline)
+            {
+                listHost.RemoveAll(x => (x.GroupName == e.Host.GroupName) && (x.HostSub.Ipv4Address == e.Host.HostSub.Ipv4Address));
+            }
             if (this.MainUI != null)
             {
                 NetDimension.NanUI.Formium mainUI = this.MainUI;

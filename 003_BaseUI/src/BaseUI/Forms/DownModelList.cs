@@ -261,7 +261,7 @@ namespace BaseUI.Forms
         //获取模型下载窗口
         public static void ShowInstance(string url, int width, int heigth, bool canclose)
         {
-            if (frm == null)
+            if (frm == null || frm.IsDisposed)
             {
                 frm = new DownModelList(url, width, heigth);
                 frm.IsCanClose = canclose;
@@ -280,6 +280,7 @@ namespace BaseUI.Forms
             {
                 components.Dispose();
             }
+            GlobalDelegate.Instance.ShowModelProgressEvent -= Instance_ShowModelProgressEvent;
             base.Dispose(disposing);
         }
 
