@@ -261,8 +261,8 @@ namespace BaseUI
             string local = path + fi.Name;
             if (!File.Exists(local))
             {
-                // The remote path is appended to the query string as given.
-                WebAPI.GetClient(30000, true).DownloadFile("http://api.example/api/v1/File/DownLoadFile?filePath=" + file, local);
+                // The remote path is URL-encoded into the query string.
+                WebAPI.GetClient(30000, true).DownloadFile("http://api.example/api/v1/File/DownLoadFile?filePath=" + System.Web.HttpUtility.UrlEncode(file), local);
             }
             // Playback always uses the local copy, whether it was just downloaded or already
             // cached.
@@ -296,8 +296,7 @@ namespace BaseUI
         /// <param name="confirm">确认状态，1 申请通过 2 拒绝</param>
         public void onEventGroupNoticeReplyApplyJoin(string groupId, string groupName, string admin, string member, int confirm)
         {
-            // confirm is not included in this payload.
-            dynamic m = new { groupId, groupName, admin, member };
+            dynamic m = new { groupId, groupName, admin, member, confirm };
             NewMsgEvent?.Invoke(NewMsgType.GroupNotice, JsonConvert.SerializeObject(m), GroupNoticeType.ReplyApplyJoin);
         }
 

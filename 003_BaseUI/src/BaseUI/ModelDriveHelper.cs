@@ -388,7 +388,7 @@ namespace BaseUI
                     {
                         // Records every downloaded model that reached driving, whether driving
                         // succeeded or not, with the final path.
-                        if (mxModel.IsNeedDown)ModelHelper.AddDownRecord(mxModel.ProdId, mxModel.ProdName, mxModel.SkuName, mxModel.CreateType, true, true, saveFile);
+                        if (mxModel.IsNeedDown)ModelHelper.AddDownRecord(mxModel.ProdId, mxModel.ProdName, mxModel.SkuName, mxModel.CreateType, true, isOld, saveFile);
 
                     }
                 }

@@ -403,6 +403,7 @@ namespace BaseUI
                     {
                         ((BaseNanUI)SingleForm.MainFrom).ShowInfo("模型保存目录无法创建,请在设置中选择正确的保存路径!", BaseNanUI.InfoState.Error);
                     }));
+                    listModel.Remove(addModel);
                     return;
                 }
                 newName = Path.Combine(ExtractDir, newName + (createType == BaseData.CreateType.SolidWorks ? ".sldprt" : ".step"));
@@ -435,6 +436,7 @@ namespace BaseUI
                     if (dimVal == null)
                     {
                         ((BaseNanUI)SingleForm.MainFrom).ShowInfo("未获取到有效的模型参数信息,无法生成模型,请重试.", BaseNanUI.InfoState.Error);
+                        listModel.Remove(addModel);
                         return;
                     }
                     dimVal = AddMorePropetrys(dimVal, compName, prodName, skuName, IsStandard);
@@ -450,6 +452,7 @@ namespace BaseUI
             catch (Exception ex)
             {
                 ((BaseNanUI)SingleForm.MainFrom).ShowInfo("下载模型错误, " + ex.Message, BaseNanUI.InfoState.Error);
+                listModel.Remove(addModel);
                 return;
             }
             #endregion

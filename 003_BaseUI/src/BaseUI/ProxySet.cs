@@ -125,7 +125,7 @@ namespace BaseUI
         {
             try
             {
-                TcpClient client = new TcpClient();
+                TcpClient client = null;
                 IProxyClient proxyClient = null;
 
                 // Every type other than Socket5 is tested as an HTTP proxy.

@@ -78,7 +78,8 @@ namespace BaseUI
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
 
             Rectangle itemBound = GetItemRect(e.Item);
-            g.FillRectangle(e.Item.Selected && e.Item.Enabled ? new SolidBrush(SelectedItemBrush) : new SolidBrush(Color.White), itemBound);
+            using (SolidBrush brush = e.Item.Selected && e.Item.Enabled ? new SolidBrush(SelectedItemBrush) : new SolidBrush(Color.White))
+                g.FillRectangle(brush, itemBound);
         }
 
         protected override void OnRenderItemImage(ToolStripItemImageRenderEventArgs e)
@@ -104,11 +105,13 @@ namespace BaseUI
             var tool = e.ToolStrip;
             if (tool is MenuStrip)
             {
-                g.DrawRectangle(new Pen(Color.FromArgb(0xFF, 0xFF, 0xFF)), new Rectangle(e.AffectedBounds.X, e.AffectedBounds.Y, e.AffectedBounds.Width - 1, e.AffectedBounds.Height - 1));
+                using (Pen pen = new Pen(Color.FromArgb(0xFF, 0xFF, 0xFF)))
+                    g.DrawRectangle(pen, new Rectangle(e.AffectedBounds.X, e.AffectedBounds.Y, e.AffectedBounds.Width - 1, e.AffectedBounds.Height - 1));
             }
             else
             {
-                g.DrawRectangle(new Pen(Color.FromArgb(0xFF, 0xF0, 0xF2, 0xF7)), new Rectangle(e.AffectedBounds.X, e.AffectedBounds.Y, e.AffectedBounds.Width - 1, e.AffectedBounds.Height - 1));
+                using (Pen pen = new Pen(Color.FromArgb(0xFF, 0xF0, 0xF2, 0xF7)))
+                    g.DrawRectangle(pen, new Rectangle(e.AffectedBounds.X, e.AffectedBounds.Y, e.AffectedBounds.Width - 1, e.AffectedBounds.Height - 1));
             }
         }
         protected override void OnRenderToolStripBackground(ToolStripRenderEventArgs e)

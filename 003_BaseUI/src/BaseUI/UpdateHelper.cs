@@ -196,6 +196,7 @@ namespace BaseUI
             }
             catch (Exception ex)
             {
+                AppUtility.WriteLog("lantalio_update", "启动更新程序失败," + ex.Message);
                 CloseUpdateExe();
             }
         }

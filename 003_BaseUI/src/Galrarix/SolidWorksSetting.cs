@@ -159,7 +159,7 @@ namespace Galrarix
                 var arr = folderPath.Split(';');
                 foreach (var item in arr)
                 {
-                    if (item.IndexOf("\\WeldProfiles") != -1)
+                    if (item.ToLower().IndexOf("\\weldprofiles") != -1)
                     {
                         sValue += userDefindPath + ";";
                     }

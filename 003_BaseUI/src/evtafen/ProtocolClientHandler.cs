@@ -227,7 +227,8 @@ namespace evtafen
             //解析后台传的参数
             if (!string.IsNullOrEmpty(selVals))
             {
-                selVals.Split(';').ToList().ForEach(par =>
+                // Empty segments and segments without ':' carry no value and are skipped.
+                selVals.Split(';').Where(par => par.Contains(":")).ToList().ForEach(par =>
                 {
                     configEntity.SelConfigs.Add(new ConfigEntityKey() { ID = MdConvert.ToInt32(par.Split(':')[0], 0), Value = par.Split(':')[1] });
                 });

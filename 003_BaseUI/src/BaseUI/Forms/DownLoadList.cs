@@ -82,7 +82,7 @@ namespace BaseUI.Forms
             }
             else
             {
-                base.ExecuteJavascript("onAddDownloadItem('" + pluginModel.SoftId + "','" + pluginModel.SoftKey + "','" + pluginModel.Name + "','" + pluginModel.SoftSize + "')");
+                base.ExecuteJavascript("onAddDownloadItem('" + pluginModel.SoftId + "','" + pluginModel.SoftKey + "','" + System.Web.HttpUtility.JavaScriptStringEncode(pluginModel.Name) + "','" + pluginModel.SoftSize + "')");
                 PluginOperator(pluginModel);
             }
 
@@ -109,6 +109,9 @@ namespace BaseUI.Forms
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex.Message);
+                    // The plugin is no longer downloading, and the page hears of the failure.
+                    DownloadList.Remove(pluginInfo.SoftKey);
+                    ShowProgress(pluginInfo.SoftId.ToString(), "0", "00:00:00", 90, "exception");
                 }
             });
         }

@@ -48,7 +48,8 @@ namespace BaseUI.Forms
             {
                 byte[] currentState = new byte[256];
                 GetKeyboardState(currentState);
-                return currentState[20] == 1;
+                // The low bit is the toggle state; the high bit only says the key is held down.
+                return (currentState[20] & 1) == 1;
             }
         }
         #region 私有方法

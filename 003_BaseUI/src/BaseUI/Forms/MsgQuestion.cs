@@ -32,12 +32,14 @@ namespace BaseUI.Forms
         /// </summary>
         public static DialogResult ShowQuestion(string msg,string title ="提示",string cancle="取消",string sure ="确定",bool isQuestion=true)
         {
-            MsgQuestion msgQ = new MsgQuestion();
-            msgQ.LoadHandler.OnLoadEnd += (s, e) =>
+            using (MsgQuestion msgQ = new MsgQuestion())
             {
-                msgQ.ExecuteJavascript($"loadConfirm('{EscapeJs(msg)}','{EscapeJs(title)}','{EscapeJs(cancle)}','{EscapeJs(sure)}',{(isQuestion?"1":"0")})");
-            };
-            return msgQ.ShowDialog();
+                msgQ.LoadHandler.OnLoadEnd += (s, e) =>
+                {
+                    msgQ.ExecuteJavascript($"loadConfirm('{EscapeJs(msg)}','{EscapeJs(title)}','{EscapeJs(cancle)}','{EscapeJs(sure)}',{(isQuestion?"1":"0")})");
+                };
+                return msgQ.ShowDialog();
+            }
         }
 
         /// <summary>

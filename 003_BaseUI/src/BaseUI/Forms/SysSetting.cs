@@ -72,6 +72,7 @@ namespace BaseUI.Forms
                 // The exit code must match a RepairSwCode value; an unknown code makes Enum.Parse
                 // throw, which lands in the catch below.
                 var result = (RepairSwCode)Enum.Parse(typeof(RepairSwCode), process.ExitCode.ToString());
+                process.Dispose();
                 string resultMsg = "SolidWorks修复成功！";
                 switch (result)
                 {

@@ -66,7 +66,8 @@ namespace evtafen.Controls
                 if (IsSelect)
                     g.FillRectangle(Brushes.LightBlue, this.ClientRectangle);
                 else
-                    g.FillRectangle(new SolidBrush(Color.FromArgb(242, 242, 242)), this.ClientRectangle);
+                    using (SolidBrush hover = new SolidBrush(Color.FromArgb(242, 242, 242)))
+                        g.FillRectangle(hover, this.ClientRectangle);
             }
             else
             {
@@ -78,6 +79,7 @@ namespace evtafen.Controls
             // Text starts at x=50, to the right of the 40x40 logo drawn at (5,5).
             g.DrawString(UserModel.RealName, this.Font, Brushes.Black, new PointF(50, 8));
             g.DrawString(UserModel.Mdt, FontU16, Brushes.Gray, new PointF(50, 28));
+            FontU16.Dispose();
 
             // The separator sits on y=49, the last pixel row of the 50-pixel-high control.
             g.DrawLine(Pens.LightGray, new Point(0, 49), new Point(this.Width, 49));

@@ -75,11 +75,9 @@ namespace evtafen.Forms
                 {
                     //计算文件大小
                     long totalSize = 0;
-                    // Each file adds the MB value from ToFormatLength cast to long, which drops
-                    // the fraction. Three files of 0.9 MB add 0, and only a total above 600 is
-                    // rejected.
+                    // Each file adds its size in bytes, and only a total above 600 MB is rejected.
                     GetAllFileSzie(listZipInfo, ref totalSize);
-                    if (totalSize > 600L)
+                    if (totalSize > 600L * 1024 * 1024)
                     {
                         errorStr = "压缩文件失败,文件大小不能超过600MB.";
                         return;
@@ -169,7 +167,7 @@ namespace evtafen.Forms
                     }
                     else
                     {
-                        size += (long)BaseData.MdConvert.ToFormatLength(item, MdConvert.FileSize.MB);
+                        size += new FileInfo(item).Length;
                     }
 
                 }
