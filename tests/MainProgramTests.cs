@@ -449,13 +449,7 @@ namespace Tests
             string owner = "";
             SpinWait.SpinUntil(() => !IpAddressHandler.IsUseProxyPort(ref owner), 90000);
             // Where the port is taken the page's call asks in a message box; closed here, it stays unanswered.
-            System.Windows.Forms.Timer closer = Ui.Invoke(() =>
-            {
-                System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 200 };
-                t.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f => f.Close());
-                t.Start();
-                return t;
-            });
+            System.Windows.Forms.Timer closer = Ui.AnswerMessageBoxes(box => box.Close());
             string reply = PageConsole.Call("Main.GetStationConfig()");
             Ui.Invoke(() => closer.Dispose());
             Assert.StartsWith("[0,[\"", reply);

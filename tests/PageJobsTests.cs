@@ -60,6 +60,26 @@ namespace Tests
             });
         }
 
+        /// <summary>
+        /// Modal for a file dialog. Where it has no folder to open in, it opens in the Desktop
+        /// folder, which every Windows account has; without it the dialog stops on a message box.
+        /// The folder is made for the call and removed again if it was not there.
+        /// </summary>
+        private static T FileDialog<T>(Func<T> show, Func<bool> isUp, Action close)
+        {
+            string desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+            bool hadDesktop = Directory.Exists(desktop);
+            Directory.CreateDirectory(desktop);
+            try
+            {
+                return Modal(show, isUp, close);
+            }
+            finally
+            {
+                if (!hadDesktop) Directory.Delete(desktop);
+            }
+        }
+
         [Fact]
         public void ChatFilesGoUpAndComeDownIntoTheReceiveFolder()
         {
@@ -101,14 +121,8 @@ namespace Tests
             File.WriteAllText(saved, "old");
             string shown = Path.GetFileName(received);
             Func<Form> dialog = () => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Controls.OfType<ComboBox>().Any(c => c.Text == shown));
-            System.Windows.Forms.Timer replace = Ui.Invoke(() =>
-            {
-                System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 100 };
-                t.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f => f.Controls.OfType<Button>().First().PerformClick());
-                t.Start();
-                return t;
-            });
-            Modal(() => PageConsole.Call("Main.OpenFile(\"" + guid + "\",1,\"" + shown + "\",\"t5\")"), () => dialog() != null, () =>
+            System.Windows.Forms.Timer replace = Ui.AnswerMessageBoxes(box => box.Controls.OfType<Button>().First().PerformClick());
+            FileDialog(() => PageConsole.Call("Main.OpenFile(\"" + guid + "\",1,\"" + shown + "\",\"t5\")"), () => dialog() != null, () =>
             {
                 Form save = dialog();
                 save.Controls.OfType<ComboBox>().Single(c => c.Text == shown).Text = saved;
@@ -270,18 +284,13 @@ namespace Tests
             Directory.CreateDirectory(Path.Combine(dir, "lib"));
             File.WriteAllText(Path.Combine(dir, "calc.exe"), "MZ");
             File.WriteAllText(Path.Combine(dir, "lib", "data.ini"), "a=1");
-            // The tool is chosen in the file dialog, its path typed in as a user does. The dialog
-            // opens in the Desktop folder, which every Windows account has.
-            string desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-            bool hadDesktop = Directory.Exists(desktop);
-            Directory.CreateDirectory(desktop);
+            // The tool is chosen in the file dialog, its path typed in as a user does.
             Func<Form> dialog = () => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "选择文件");
-            string chosen = Modal(() => PageConsole.Call("ToolsUpload.chooseFile()"), () => dialog() != null, () =>
+            string chosen = FileDialog(() => PageConsole.Call("ToolsUpload.chooseFile()"), () => dialog() != null, () =>
             {
                 dialog().Controls.OfType<ComboBox>().Single(c => c.Text == "").Text = Path.Combine(dir, "calc.exe");
                 dialog().Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
             });
-            if (!hadDesktop) Directory.Delete(desktop);
             Assert.StartsWith("[\"calc.exe\",", chosen);
             Assert.Contains("{\"Type\":0,\"Name\":\"lib\"}", chosen);
             Assert.StartsWith("fn:zip([1,\"zip\",", MainSession.CallBack("ToolsUpload.zipFile(fn:zip,[{\"Name\":\"calc.exe\"},{\"Name\":\"lib\"}])", "zip"));

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -57,6 +58,27 @@ namespace Tests
                 T form = make();
                 form.Show();
                 return form;
+            });
+        }
+
+        /// <summary>
+        /// Answers every message box that comes up with answer, on the UI thread, until the returned
+        /// timer is disposed there.
+        /// </summary>
+        public static System.Windows.Forms.Timer AnswerMessageBoxes(Action<Form> answer)
+        {
+            return Invoke(() =>
+            {
+                System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                    {
+                        answer(box);
+                    }
+                };
+                timer.Start();
+                return timer;
             });
         }
 
