@@ -17,7 +17,7 @@ namespace Update
         /// <summary>
         /// Held in a static field so the mutex is not collected and released while the window runs.
         /// </summary>
-        private static System.Threading.Mutex m;
+        private static System.Threading.Mutex mutex;
         /// <summary>
         /// 主函数
         /// </summary>
@@ -79,7 +79,7 @@ namespace Update
             bool createNew;
             // Only the first process to create this named mutex proceeds. It is taken only after
             // release information is fetched, so a second copy still fetches before exiting.
-            m = new Mutex(true, "MdBoxUpdate", out createNew);   
+            mutex = new Mutex(true, "MdBoxUpdate", out createNew);   
             if(createNew)
             {
                 up.StartUpdate();

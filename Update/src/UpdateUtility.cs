@@ -167,9 +167,8 @@ namespace Update
                     Directory.CreateDirectory(UpdatePath);
                 }
                 //云助手最新下载链接
-                var url = updateurl;
-                client.DownloadFile(url, UpdatePath + "lantalio.zip");
-                var r = ReplaceMainProgram();
+                client.DownloadFile(updateurl, UpdatePath + "lantalio.zip");
+                ReplaceMainProgram();
                 if (CurrUpdateState == UpdateState.Running)
                 {//正常状态进度完毕
                     CurrUpdateState = UpdateState.UpdateFull;
