@@ -22,7 +22,7 @@ namespace RepairMdReg
             AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
             // Only the "mdreg" argument triggers the repair; any other launch exits without
             // touching the registry.
-            if (Args.Length != 0 && Args[0].ToString() == "mdreg")
+            if (Args.Length != 0 && Args[0] == "mdreg")
             {
                 WindowsIdentity identity = WindowsIdentity.GetCurrent();
                 WindowsPrincipal principal = new WindowsPrincipal(identity);
