@@ -175,7 +175,7 @@ namespace BaseControl
             this.Chromium.KeyboardHandler.OnKeyEvent += KeyboardHandler_OnKeyEvent;
             //设置前端函数
             //执行前端代码
-            this.GlobalObject.AddFunction("closeWindow").Execute += ClseForm;
+            this.GlobalObject.AddFunction("closeWindow").Execute += CloseForm;
             //打开窗体--使用location.href打开也可以，js打开
             this.GlobalObject.AddFunction("openFrm").Execute += OpenForm;
             //退出--js调用
@@ -620,9 +620,9 @@ namespace BaseControl
             string msgState = NanUIHelper.GetValue(e.Arguments[2]).ToString("");
             string fileLink = NanUIHelper.GetValue(e.Arguments[3]).ToString("");
             string time = "";
-            bool issucess = CYDEVEXCall.instance.sendInstanceTextMessage(toAccID, txt, msgState, ref time);
+            bool isSuccess = CYDEVEXCall.instance.sendInstanceTextMessage(toAccID, txt, msgState, ref time);
             CfrV8Value result = CfrV8Value.CreateArray(4);
-            result.SetValue(0, CfrV8Value.CreateInt(issucess ? 1 : 0));
+            result.SetValue(0, CfrV8Value.CreateInt(isSuccess ? 1 : 0));
             result.SetValue(1, CfrV8Value.CreateString(time));
             result.SetValue(2, CfrV8Value.CreateString(TimerHelper.GetTime.ToString("yyyy-MM-dd HH:mm:ss")));
             result.SetValue(3, CfrV8Value.CreateString(fileLink));
@@ -806,7 +806,7 @@ namespace BaseControl
             //url width height canresize name canclose
             string url = NanUIHelper.GetValue(e.Arguments[0]).ToString("");
             int width = NanUIHelper.GetValue(e.Arguments[1]).ToInt32(0);
-            int heigth = NanUIHelper.GetValue(e.Arguments[2]).ToInt32(0);
+            int height = NanUIHelper.GetValue(e.Arguments[2]).ToInt32(0);
             bool canresize = NanUIHelper.GetValue(e.Arguments[3]).ToInt32(0) > 0;
             var name = NanUIHelper.GetValue(e.Arguments[4]).ToString("");
             bool canclose = NanUIHelper.GetValue(e.Arguments[5]).ToInt32(0) >0;
@@ -815,11 +815,11 @@ namespace BaseControl
                   BaseNanUI frm=null;
                   if (canresize)
                   {
-                      frm= new FrmCanResize(url, width, heigth);
+                      frm= new FrmCanResize(url, width, height);
                   }
                   else
                   {
-                      frm = new FrmNoResize(url, width, heigth);
+                      frm = new FrmNoResize(url, width, height);
                   }
                   if (frm.IsLoading)
                   {
@@ -839,7 +839,7 @@ namespace BaseControl
 
 
                   frm.Width = width;
-                  frm.Height = heigth;
+                  frm.Height = height;
                   frm.IsCanClose = canclose;
                   frm.Tag = name;
                   return frm;
@@ -853,7 +853,7 @@ namespace BaseControl
                 }
                 else if (SingleForm.IsSpecFrm(name) != null)
                 {
-                    GlobalDelegate.Instance.OpenSpecFrm(url, width, heigth, SingleForm.IsSpecFrm(name), name, canclose);
+                    GlobalDelegate.Instance.OpenSpecFrm(url, width, height, SingleForm.IsSpecFrm(name), name, canclose);
                 }
                 else
                 {
@@ -887,7 +887,7 @@ namespace BaseControl
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void ClseForm(object sender, CfrV8HandlerExecuteEventArgs e)
+        private void CloseForm(object sender, CfrV8HandlerExecuteEventArgs e)
         {
             this.Close();
         }

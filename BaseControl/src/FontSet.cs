@@ -112,28 +112,28 @@ namespace BaseControl
         /// <summary>
         /// 安装某种字体
         /// </summary>
-        /// <param name="fontSourePath">安装文件源位置</param>
+        /// <param name="fontSourcePath">安装文件源位置</param>
         /// <returns>安装成功/失败</returns>
-        public static bool InstallFont(string fontSourePath)
+        public static bool InstallFont(string fontSourcePath)
         {
             //安装后的位置
-            var desFile = string.Format(@"{0}\fonts\{1}", System.Environment.GetEnvironmentVariable("WINDIR"), System.IO.Path.GetFileName(fontSourePath));
+            var desFile = string.Format(@"{0}\fonts\{1}", System.Environment.GetEnvironmentVariable("WINDIR"), System.IO.Path.GetFileName(fontSourcePath));
             // Also returns true when the font already exists or the source file is missing; the
             // native call results are not checked, so only an exception gives false.
             try
             {
                 //准备安装的字体未安装，并且字体文件存在
-                if (!System.IO.File.Exists(desFile) && System.IO.File.Exists(fontSourePath))
+                if (!System.IO.File.Exists(desFile) && System.IO.File.Exists(fontSourcePath))
                 {
                     // If the destination appears between the check and the copy, File.Copy throws
                     // and the method returns false.
-                    System.IO.File.Copy(fontSourePath, desFile);
+                    System.IO.File.Copy(fontSourcePath, desFile);
                     int result;
                     //立即生效（广播发出安装了新的字体，其他程序就可以使用该字体），不需要重启windows
                     result = AddFontResource(desFile);
                     result = SendMessage(0xFFFF, 0x001D, 0, 0);
                     // win.ini文件里登记一下该字体
-                    result = WriteProfileString("fonts", System.IO.Path.GetFileName(fontSourePath) + "(TrueType)", System.IO.Path.GetFileNameWithoutExtension(fontSourePath));
+                    result = WriteProfileString("fonts", System.IO.Path.GetFileName(fontSourcePath) + "(TrueType)", System.IO.Path.GetFileNameWithoutExtension(fontSourcePath));
 
                 }
             }

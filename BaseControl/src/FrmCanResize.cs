@@ -9,12 +9,12 @@ namespace BaseControl
         public FrmCanResize() : base()
         {
         }
-        public FrmCanResize(string url, int width, int heigth) : base(url, true)
+        public FrmCanResize(string url, int width, int height) : base(url, true)
         {
             InitializeComponent();
 
             this.Width = width;
-            this.Height = heigth;
+            this.Height = height;
 
             Chromium.DisplayHandler.OnTitleChange += DisplayHandler_OnTitleChange;
         }

@@ -11,12 +11,12 @@ namespace BaseControl
         {
         }
 
-        public FrmNoResize(string url, int width, int heigth) : base(url)
+        public FrmNoResize(string url, int width, int height) : base(url)
         {
             InitializeComponent();
 
             this.Width = width;
-            this.Height = heigth;
+            this.Height = height;
 
             Chromium.DisplayHandler.OnTitleChange += DisplayHandler_OnTitleChange;
         }

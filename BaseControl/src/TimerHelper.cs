@@ -15,7 +15,7 @@ namespace BaseControl
         {
             Timer timer = new Timer();
             timer.Interval = 1000;
-            timer.Tick += Caculate;
+            timer.Tick += Calculate;
             // The server call runs off the UI thread; if it fails, the clock runs from local time.
             // The timer is started on the main form's thread because WinForms timers tick on the
             // thread that starts them.
@@ -49,7 +49,7 @@ namespace BaseControl
                 return serverTime;
             }
         }
-        private static void Caculate(object sender, EventArgs e)
+        private static void Calculate(object sender, EventArgs e)
         {
             serverTime=serverTime.AddSeconds(1);
         }
