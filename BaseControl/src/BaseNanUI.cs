@@ -227,7 +227,7 @@ namespace BaseControl
             //另存为
             this.GlobalObject.AddFunction("SaveAsFile").Execute += SaveAsFile;
             //检测消息是否可以发送
-            this.GlobalObject.AddFunction("MsgIsCanSend").Execute += BaseNanUI_Execute;
+            this.GlobalObject.AddFunction("MsgIsCanSend").Execute += MsgIsCanSend;
 
             //设置调试状态
             this.GlobalObject.AddFunction("SetDebug").Execute += SetDebug;
@@ -330,12 +330,12 @@ namespace BaseControl
         private void SelectFile(object sender, CfrV8HandlerExecuteEventArgs e)
         {
             OpenFileDialog OpenFileDlg = new OpenFileDialog();
-            string filter = "";
+            string fileName = "";
             if (OpenFileDlg.ShowDialog() == DialogResult.OK)
             {
-                filter = OpenFileDlg.FileName;
+                fileName = OpenFileDlg.FileName;
             }
-            e.SetReturnValue(CfrV8Value.CreateString(filter));
+            e.SetReturnValue(CfrV8Value.CreateString(fileName));
         }
         /// <summary>
         /// 选择文件夹
@@ -528,7 +528,7 @@ namespace BaseControl
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void BaseNanUI_Execute(object sender, CfrV8HandlerExecuteEventArgs e)
+        private void MsgIsCanSend(object sender, CfrV8HandlerExecuteEventArgs e)
         {
             string str = NanUIHelper.GetValue(e.Arguments[0]).ToString("");
             if (Encoding.Default.GetByteCount(str) > 2000)
@@ -568,14 +568,14 @@ namespace BaseControl
         private void SaveAsFile(object sender, CfrV8HandlerExecuteEventArgs e)
         {
             string fileName = SpecChar.ReplaceSpecChar(NanUIHelper.GetValue(e.Arguments[0]).ToString(""));
-            string ex = "." + NanUIHelper.GetValue(e.Arguments[1]).ToString("");
+            string extension = "." + NanUIHelper.GetValue(e.Arguments[1]).ToString("");
             if (string.IsNullOrWhiteSpace(fileName))
             {
-                fileName = "mdbox_" + DateTime.Now.ToString("yyyyMMddHHmmssffff") + ex;
+                fileName = "mdbox_" + DateTime.Now.ToString("yyyyMMddHHmmssffff") + extension;
             }
             else
             {
-                fileName += ex;
+                fileName += extension;
             }
             string url = NanUIHelper.GetValue(e.Arguments[2]).ToString("");
             fileName = SysDialog.SelectSaveFile(fileName, "所有文件(*.*)|*.*");
@@ -585,7 +585,7 @@ namespace BaseControl
             }
             if (string.IsNullOrWhiteSpace(Path.GetExtension(fileName)))
             {
-                fileName += ex;
+                fileName += extension;
             }
             if (!string.IsNullOrWhiteSpace(fileName))
             {
@@ -973,7 +973,7 @@ namespace BaseControl
         {
             var json = e.Arguments[0];
 
-            SysPluginModel obj = new SysPluginModel()
+            SysPluginModel plugin = new SysPluginModel()
             {
                 BaseFile = NanUIHelper.GetValue(json.GetValue("BaseFile")).ToString(),
                 SoftKey = NanUIHelper.GetValue(json.GetValue("SoftKey")).ToString(),
@@ -985,17 +985,17 @@ namespace BaseControl
             int isUpdate = 1;
             foreach (var m in lists)
             {
-                var json2 = m as Dictionary<string,object>;
-                if(MdConvert.ToString(json2["softKey"], "").Equals(obj.SoftKey))
+                var localPlugin = m as Dictionary<string,object>;
+                if(MdConvert.ToString(localPlugin["softKey"], "").Equals(plugin.SoftKey))
                 {
                     //相同插件
                     isUpdate = 2;
-                    if (MdConvert.ToString(json2["softVer"], "").Equals(obj.Version))
+                    if (MdConvert.ToString(localPlugin["softVer"], "").Equals(plugin.Version))
                     {
                         isUpdate = 0;
                     }
                     //更新使用旧路径
-                    obj.SavePath = json2["softPath"].ToString();
+                    plugin.SavePath = localPlugin["softPath"].ToString();
                     break;
                 }
             }
@@ -1003,23 +1003,23 @@ namespace BaseControl
             e.SetReturnValue(CfrV8Value.CreateInt(isUpdate));
             if (isUpdate == 0)
             {
-                GlobalDelegate.Instance.OpenPlugin(obj);
+                GlobalDelegate.Instance.OpenPlugin(plugin);
             }
         }
 
         private void downloadPlugin(object sender, CfrV8HandlerExecuteEventArgs e)
         {
-            SysPluginModel obj = NanUIData.GetPlugin(e);
-            GlobalDelegate.Instance.DownloadPlugin(obj);
+            SysPluginModel plugin = NanUIData.GetPlugin(e);
+            GlobalDelegate.Instance.DownloadPlugin(plugin);
         }
 
         private void LocalPluginExists(object sender, CfrV8HandlerExecuteEventArgs e)
         {
             string softkey = NanUIHelper.GetValue(e.Arguments[0]).ToString();
-            var oldPluginUrl = GlobalDelegate.Instance.LocalPluginExists(softkey);
+            var localPlugin = GlobalDelegate.Instance.LocalPluginExists(softkey);
             CfrV8Value result = CfrV8Value.CreateArray(2);
-            result.SetValue(0, CfrV8Value.CreateInt((oldPluginUrl[0] + "").ToInt32(0)));
-            result.SetValue(1, CfrV8Value.CreateString((string)oldPluginUrl[1]));
+            result.SetValue(0, CfrV8Value.CreateInt((localPlugin[0] + "").ToInt32(0)));
+            result.SetValue(1, CfrV8Value.CreateString((string)localPlugin[1]));
             e.SetReturnValue(result);
         }
 

@@ -78,10 +78,10 @@ namespace BaseControl
 
 
             Point[] point_ = points.ToArray();
-            using (GraphicsPath g = new GraphicsPath())
+            using (GraphicsPath path = new GraphicsPath())
             {
-                g.AddPolygon(point_);
-                form.Region = new Region(g);
+                path.AddPolygon(point_);
+                form.Region = new Region(path);
             }
         }
 
