@@ -1019,7 +1019,7 @@ namespace BaseControl
             var localPlugin = GlobalDelegate.Instance.LocalPluginExists(softkey);
             CfrV8Value result = CfrV8Value.CreateArray(2);
             result.SetValue(0, CfrV8Value.CreateInt((localPlugin[0] + "").ToInt32(0)));
-            result.SetValue(1, CfrV8Value.CreateString((string)localPlugin[1]));
+            result.SetValue(1, CfrV8Value.CreateString(localPlugin[1]));
             e.SetReturnValue(result);
         }
 

@@ -103,9 +103,8 @@ namespace BaseControl
             GraphicsPath path = new GraphicsPath();
             try
             {
-                int curve = 0;
+                int curve = GetAdjustedCurve(rect, radiusMode, radius);
                 int border = 0;
-                curve = GetAdjustedCurve(rect, radiusMode, radius);
                 // Zero means mode None or radius <= 0. With border 0, Inflate leaves rect
                 // unchanged.
                 if (curve == 0)

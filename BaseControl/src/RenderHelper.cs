@@ -16,8 +16,7 @@ namespace BaseControl
         /// </summary>
         public static void SetFormRoundRectRgn(Form form, int rgnRadius)
         {
-            int hRgn = 0;
-            hRgn = Win32.CreateRoundRectRgn(0, 0, form.Width, form.Height, rgnRadius, rgnRadius);
+            int hRgn = Win32.CreateRoundRectRgn(0, 0, form.Width, form.Height, rgnRadius, rgnRadius);
             // Once set, the region belongs to the system; it is deleted here only when setting fails.
             if (Win32.SetWindowRgn(form.Handle, hRgn, true) == 0)
                 Win32.DeleteObject(hRgn);
@@ -77,10 +76,9 @@ namespace BaseControl
             points.Add(new Point(0, height - 5));
 
 
-            Point[] point_ = points.ToArray();
             using (GraphicsPath path = new GraphicsPath())
             {
-                path.AddPolygon(point_);
+                path.AddPolygon(points.ToArray());
                 form.Region = new Region(path);
             }
         }
