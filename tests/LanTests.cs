@@ -110,7 +110,7 @@ namespace Tests
         [Fact]
         public void Cancel_BySenderStopsTheTransferOnBothSides()
         {
-            // The peer, sending, cancels at its first block as the program's CancleSendFile does.
+            // The peer, sending, cancels at its first block as the program's CancelSendFile does.
             EventHandler<FileTaskEventArgs> cancel = (s, e) =>
             {
                 if (e.Direction == FileTransferDirection.Send && lan.Peer.FileTaskManager.SendTask.Remove(e.PackageID))

@@ -90,7 +90,7 @@ namespace BaseUI
         /// </summary>
         private void CancleFileDownLoad(object sender, CfrV8HandlerExecuteEventArgs e)
         {
-            evtafen.UIHandler.FileDownLoad.Cancle(NanUIHelper.GetValue(e.Arguments[0]).ToString(""));
+            evtafen.UIHandler.FileDownLoad.Cancel(NanUIHelper.GetValue(e.Arguments[0]).ToString(""));
         }
     }
 }

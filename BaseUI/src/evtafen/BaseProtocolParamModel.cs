@@ -53,12 +53,12 @@ namespace evtafen
 			urlParams = urlParams.Replace('+', '╬');
 			UrlParams = AppUtility.UrlDecoder(urlParams);
 			UrlParams=UrlParams.Replace('╬', '+');
-			string urlPortocolStart = "md://message/?";
+			string urlProtocolStart = "md://message/?";
 			// The prefix is checked on the raw input, so an encoded prefix is not recognized.
-			if (urlParams.StartsWith(urlPortocolStart))
+			if (urlParams.StartsWith(urlProtocolStart))
 			{
 				IsUrlProtocolParam = true;
-				Params = UrlParams.Substring(UrlParams.IndexOf(urlPortocolStart) + urlPortocolStart.Length);
+				Params = UrlParams.Substring(UrlParams.IndexOf(urlProtocolStart) + urlProtocolStart.Length);
 				Params.Split('&').ToList().ForEach(str =>
 				{
 					var ss = str.Split('=');

@@ -69,11 +69,11 @@ namespace evtafen
             return (value ?? "").Replace("\\", "\\\\").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n");
         }
 
-        private void CancleSendLanFile(object sender, CfrV8HandlerExecuteEventArgs e)
+        private void CancelSendLanFile(object sender, CfrV8HandlerExecuteEventArgs e)
         {
             string userId = BaseData.NanUIHelper.GetValue(e.Arguments[0]).ToString();
             ulong packageId = (ulong)BaseData.MdConvert.ToInt64(BaseData.NanUIHelper.GetValue(e.Arguments[1]), 0L);
-            this.CancleSendFile(userId, packageId);
+            this.CancelSendFile(userId, packageId);
         }
 
         private void ReceiveLanFile(object sender, CfrV8HandlerExecuteEventArgs e)
@@ -91,7 +91,7 @@ namespace evtafen
                 {
                     case 0:
                         this.listReceiveTask.Remove(info);
-                        this.CancleReceiveFile(info.RemoteHost.GroupName, packageId);
+                        this.CancelReceiveFile(info.RemoteHost.GroupName, packageId);
                         break;
 
                     case 1:
@@ -230,7 +230,7 @@ namespace evtafen
                 this.mainUI.GlobalObject.AddFunction("HostIsOnline").Execute += new CfrV8HandlerExecuteEventHandler(this.HostIsOnline);
                 this.mainUI.GlobalObject.AddFunction("SendLanFile").Execute += new CfrV8HandlerExecuteEventHandler(this.SendLanFile);
                 this.mainUI.GlobalObject.AddFunction("ReceiveLanFile").Execute += new CfrV8HandlerExecuteEventHandler(this.ReceiveLanFile);
-                this.mainUI.GlobalObject.AddFunction("CancleSendLanFile").Execute += new CfrV8HandlerExecuteEventHandler(this.CancleSendLanFile);
+                this.mainUI.GlobalObject.AddFunction("CancleSendLanFile").Execute += new CfrV8HandlerExecuteEventHandler(this.CancelSendLanFile);
             }
         }
 
@@ -283,7 +283,7 @@ namespace evtafen
             }
         }
 
-        public void CancleSendFile(string userId, ulong packageId)
+        public void CancelSendFile(string userId, ulong packageId)
         {
             // The local send task is dropped before the peer is told, so a cancel still takes
             // effect locally when the peer has already gone offline.
@@ -361,7 +361,7 @@ namespace evtafen
         /// Removes every trace of the package and signals the peer; if the host is no longer
         /// listed, nothing is removed at all.
         /// </summary>
-        public void CancleReceiveFile(string userId, ulong packageId)
+        public void CancelReceiveFile(string userId, ulong packageId)
         {
             Host host = listHost.Find(x => x.GroupName == userId);
             if (host != null)

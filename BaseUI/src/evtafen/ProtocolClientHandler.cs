@@ -263,14 +263,14 @@ namespace evtafen
             }
 
             //检查是否已经存在模型
-            var exsitType = ModelExist.NewModel;
+            var existType = ModelExist.NewModel;
             if (MdConvert.ToInt32(isNew, 0) > 0)//是网页新建
             {
-                exsitType = ApiHelper.CheckModelExist(prodID, SpecChar.ReplaceSpecChar(skuName));//获取模型是否存在
-                if (exsitType != ModelExist.NewModel)//当前存在模型
+                existType = ApiHelper.CheckModelExist(prodID, SpecChar.ReplaceSpecChar(skuName));//获取模型是否存在
+                if (existType != ModelExist.NewModel)//当前存在模型
                 {
                     //特征创建提示
-                    if (createType == CreateType.Feature && exsitType != ModelExist.NewFeature)
+                    if (createType == CreateType.Feature && existType != ModelExist.NewFeature)
                     {
                         MainUI.Invoke(new Action(() =>
                         {
@@ -278,7 +278,7 @@ namespace evtafen
                         }));
                         return;
                     }
-                    else if (createType == CreateType.Step && exsitType == ModelExist.NewStep)//Step创建提示
+                    else if (createType == CreateType.Step && existType == ModelExist.NewStep)//Step创建提示
                     {
                         MainUI.Invoke(new Action(() =>
                         {
@@ -297,7 +297,7 @@ namespace evtafen
                         lstPs,
                         string.IsNullOrEmpty(compName),
                         version,
-                        exsitType == ModelExist.BothModel || exsitType == ModelExist.NewModel,
+                        existType == ModelExist.BothModel || existType == ModelExist.NewModel,
                         isNew,
                         0,
                         prodName,

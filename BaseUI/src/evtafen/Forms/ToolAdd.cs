@@ -9,7 +9,7 @@ namespace evtafen.Forms
     {
         private static ToolAdd frm = null;
 
-        private ToolAdd(string url, int width, int heigth) : base(url, width, heigth)
+        private ToolAdd(string url, int width, int height) : base(url, width, height)
         {
             Text = "添加工具";
         }
@@ -17,11 +17,11 @@ namespace evtafen.Forms
         /// <summary>
         /// 单实例显示：未打开时按页面地址和大小新建，已打开时激活
         /// </summary>
-        public static void ShowInstance(string url, int width, int heigth, bool canclose)
+        public static void ShowInstance(string url, int width, int height, bool canclose)
         {
             if (frm == null)
             {
-                frm = new ToolAdd(url, width, heigth);
+                frm = new ToolAdd(url, width, height);
                 frm.FormClosed += (s, e) =>
                 {
                     frm = null;

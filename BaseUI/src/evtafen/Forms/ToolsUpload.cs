@@ -31,10 +31,10 @@ namespace evtafen.Forms
         private string _filePath = "";
         private double uploadProgress = 0;
         private Timer timer = null;
-        private bool uploadIng = false;
+        private bool uploading = false;
         private System.ComponentModel.IContainer components = null;
 
-        private ToolsUpload(string url, int width, int heigth) : base(url, width, heigth)
+        private ToolsUpload(string url, int width, int height) : base(url, width, height)
         {
             InitializeComponent();
 
@@ -76,7 +76,7 @@ namespace evtafen.Forms
                     //计算文件大小
                     long totalSize = 0;
                     // Each file adds its size in bytes, and only a total above 600 MB is rejected.
-                    GetAllFileSzie(listZipInfo, ref totalSize);
+                    GetAllFileSize(listZipInfo, ref totalSize);
                     if (totalSize > 600L * 1024 * 1024)
                     {
                         errorStr = "压缩文件失败,文件大小不能超过600MB.";
@@ -86,8 +86,8 @@ namespace evtafen.Forms
                     // UploadFile reads this path and deletes the file once the upload finishes.
                     this._zipPath = DirManage.Instance.GetTempDir() + Guid.NewGuid().ToString("N") + ".zip";
                     ZipHelper helper = new ZipHelper();
-                    bool sucess = helper.ZipManyFilesDictorys(listZipInfo, this._zipPath);
-                    if (!sucess)
+                    bool success = helper.ZipManyFilesDictorys(listZipInfo, this._zipPath);
+                    if (!success)
                     {
                         errorStr = "压缩文件失败,请重试.";
                     }
@@ -145,7 +145,7 @@ namespace evtafen.Forms
         /// </summary>
         /// <param name="list"></param>
         /// <param name="size"></param>
-        private void GetAllFileSzie(List<string> list, ref long size)
+        private void GetAllFileSize(List<string> list, ref long size)
         {
             if (list.Count > 0)
             {
@@ -163,7 +163,7 @@ namespace evtafen.Forms
                         {
                             subList.Add(file.FullName);
                         }
-                        GetAllFileSzie(subList, ref size);
+                        GetAllFileSize(subList, ref size);
                     }
                     else
                     {
@@ -230,7 +230,7 @@ namespace evtafen.Forms
         /// </summary>
         private async void UploadFile(object sender, global::Chromium.Remote.Event.CfrV8HandlerExecuteEventArgs e)
         {
-            uploadIng = true;
+            uploading = true;
             timer = new Timer();
             timer.Interval = 300;
             this.timer.Tick += (s, ee) => { this.ExecuteJavascript("onToolsUploadProgress(0," + uploadProgress + ",'')"); };
@@ -286,7 +286,7 @@ namespace evtafen.Forms
                     //弹出进度条层
                     this.timer.Start();
                 });
-                uploadIng = true;
+                uploading = true;
                 WebClient webClient = WebAPI.GetClient(1800000, true);
                 webClient.UploadProgressChanged += (s, e) =>
                 {
@@ -330,7 +330,7 @@ namespace evtafen.Forms
             }
             finally
             {
-                uploadIng = false;
+                uploading = false;
                 // The archive is deleted whether the upload succeeded or not, so each upload needs
                 // a fresh ZipFile call.
                 try { if (File.Exists(this._zipPath)) { File.Delete(this._zipPath); } } catch (Exception ex) { }
@@ -364,7 +364,7 @@ namespace evtafen.Forms
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
             // Closing is refused while an upload is running.
-            if (this.uploadIng)
+            if (this.uploading)
             {
                 ShowInfo("工具正在上传中，请稍后操作", InfoState.Info);
                 e.Cancel = true;
@@ -375,11 +375,11 @@ namespace evtafen.Forms
         /// <summary>
         /// 单实例显示模式
         /// </summary>
-        public static void ShowInstance(string url, int width, int heigth, bool canclose)
+        public static void ShowInstance(string url, int width, int height, bool canclose)
         {
             if (frm == null)
             {
-                frm = new ToolsUpload(url, width, heigth);
+                frm = new ToolsUpload(url, width, height);
                 frm.FormClosed += (s, e) =>
                 {
                     // Clearing frm lets the next ShowInstance create a new form.

@@ -14,7 +14,7 @@ namespace evtafen.Forms
         /// <summary>
         /// The maximum size is the working area of the screen the form is on at construction time.
         /// </summary>
-        public ViewPic(string url,int width, int heigth, List<string> list) : base(url, width, heigth)
+        public ViewPic(string url,int width, int height, List<string> list) : base(url, width, height)
         {
             this.listUrl = list;
             InitializeComponent();
@@ -65,7 +65,7 @@ namespace evtafen.Forms
         /// A maximized window is restored first so the new Width and Height take effect. Before the
         /// page has loaded, only the fields are set, and OnLoadEnd delivers them later.
         /// </summary>
-        public void SetImgUrl(string imgurl, int width, int heigth, List<string> list)
+        public void SetImgUrl(string imgurl, int width, int height, List<string> list)
         {
             this.listUrl = list;
             this.imgUrl = imgurl;
@@ -75,7 +75,7 @@ namespace evtafen.Forms
             }
 
             this.Width = width;
-            this.Height = heigth;
+            this.Height = height;
             if (isLoaded)
             {
                 this.ExecuteJavascript("onReceiveImg('" + EscapeJsString(imgUrl) + "','" + EscapeJsString(JsonObj.Obj2Json(listUrl)) + "')");

@@ -40,7 +40,7 @@ namespace evtafen.UIHandler
         /// <summary>
         /// 取消下载文件
         /// </summary>
-        public static void Cancle(string key)
+        public static void Cancel(string key)
         {
             if (dicClient.ContainsKey(key))
             {
@@ -63,7 +63,7 @@ namespace evtafen.UIHandler
 
             timerSpeed = new System.Timers.Timer();
             timerSpeed.Interval = 500;
-            timerSpeed.Elapsed += CaculateSpeed;
+            timerSpeed.Elapsed += CalculateSpeed;
 
             DownClient = new WebClient(true);//使用全局编码类型
             dicClient[model.GUID] = DownClient;
@@ -71,11 +71,11 @@ namespace evtafen.UIHandler
         }
 
         /// <summary>
-        /// 定时CaculateSpeed
+        /// 定时CalculateSpeed
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void CaculateSpeed(object sender, ElapsedEventArgs e)
+        private void CalculateSpeed(object sender, ElapsedEventArgs e)
         {
             //Notice Web
             NoticeWeb();
@@ -124,7 +124,7 @@ namespace evtafen.UIHandler
                 timerSpeed.Dispose();
                 FileDownModel.IsComplete = true;
                 NoticeWeb();//通知窗体下载状态
-                Cancle(FileDownModel.GUID);
+                Cancel(FileDownModel.GUID);
             }
         }
 
