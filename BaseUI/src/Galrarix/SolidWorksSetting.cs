@@ -75,15 +75,15 @@ namespace Galrarix
 
             // This is built from the process working directory, not the assembly location, so it
             // only points at the install folder when the program runs from there.
-            string userDefindPath = System.IO.Directory.GetCurrentDirectory() + "\\恒远模板";
+            string userDefinedPath = System.IO.Directory.GetCurrentDirectory() + "\\恒远模板";
             //判断配置文件模板搜索目录
             string folderPath = swApp.GetUserPreferenceStringValue((int)swUserPreferenceStringValue_e.swFileLocationsDocumentTemplates);//模板文件的位置
             // With no entry for the folder yet, the new path is appended: "C:\A" becomes
             // "C:\A;<current directory>\恒远模板".
             if (folderPath.IndexOf("\\恒远模板") == -1)
             {
-                userDefindPath = folderPath + ";" + userDefindPath;
-                swApp.SetUserPreferenceStringValue((int)swUserPreferenceStringValue_e.swFileLocationsDocumentTemplates, userDefindPath);
+                userDefinedPath = folderPath + ";" + userDefinedPath;
+                swApp.SetUserPreferenceStringValue((int)swUserPreferenceStringValue_e.swFileLocationsDocumentTemplates, userDefinedPath);
             }
             else
             {
@@ -96,7 +96,7 @@ namespace Galrarix
                 {
                     if (item.IndexOf("恒远模板") != -1)
                     {
-                        sValue += userDefindPath + ";";
+                        sValue += userDefinedPath + ";";
                     }
                     else
                     {
@@ -125,7 +125,7 @@ namespace Galrarix
                 throw new Exception("没有打开SolidWorks, 无法设置, 请按如下步骤手工设置:\n\n【工具】》【选项】》【文件位置】》【添加】》选择本软件安装目录下的文件夹【恒远】完成设置。");
             }
             SetUseMDTemplate();
-            SWHandler swHandler = new SWHandler();
+            new SWHandler();
 
         }
 
@@ -144,14 +144,14 @@ namespace Galrarix
             string userTemplateAssemblyPath = swApp.GetUserPreferenceStringValue((int)swUserPreferenceStringValue_e.swDefaultTemplateAssembly);
             string userTemplateDrawingPath = swApp.GetUserPreferenceStringValue((int)swUserPreferenceStringValue_e.swDefaultTemplateDrawing);
 
-            string userDefindPath = System.IO.Directory.GetCurrentDirectory() + "\\WeldProfiles";
+            string userDefinedPath = System.IO.Directory.GetCurrentDirectory() + "\\WeldProfiles";
             //判断配置文件焊件轮廓路径
             string folderPath = swApp.GetUserPreferenceStringValue((int)swUserPreferenceStringValue_e.swFileLocationsWeldmentProfiles);//焊件轮廓的位置
             // This presence check ignores case.
             if (folderPath.ToLower().IndexOf("\\weldprofiles") == -1)
             {
-                userDefindPath = folderPath + ";" + userDefindPath;
-                swApp.SetUserPreferenceStringValue((int)swUserPreferenceStringValue_e.swFileLocationsWeldmentProfiles, userDefindPath);
+                userDefinedPath = folderPath + ";" + userDefinedPath;
+                swApp.SetUserPreferenceStringValue((int)swUserPreferenceStringValue_e.swFileLocationsWeldmentProfiles, userDefinedPath);
             }
             else
             {
@@ -161,7 +161,7 @@ namespace Galrarix
                 {
                     if (item.ToLower().IndexOf("\\weldprofiles") != -1)
                     {
-                        sValue += userDefindPath + ";";
+                        sValue += userDefinedPath + ";";
                     }
                     else
                     {
@@ -192,13 +192,13 @@ namespace Galrarix
             string userTemplateAssemblyPath = swApp.GetUserPreferenceStringValue((int)swUserPreferenceStringValue_e.swDefaultTemplateAssembly);
             string userTemplateDrawingPath = swApp.GetUserPreferenceStringValue((int)swUserPreferenceStringValue_e.swDefaultTemplateDrawing);
 
-            string userDefindPath = System.IO.Directory.GetCurrentDirectory() + "\\恒远材质";
+            string userDefinedPath = System.IO.Directory.GetCurrentDirectory() + "\\恒远材质";
             //判断配置文件材料数据库路径
             string folderPath = swApp.GetUserPreferenceStringValue((int)swUserPreferenceStringValue_e.swFileLocationsMaterialDatabases);//材料数据库的位置
             if (folderPath.IndexOf("\\恒远材质") == -1)
             {
-                userDefindPath = folderPath + ";" + userDefindPath;
-                swApp.SetUserPreferenceStringValue((int)swUserPreferenceStringValue_e.swFileLocationsMaterialDatabases, userDefindPath);
+                userDefinedPath = folderPath + ";" + userDefinedPath;
+                swApp.SetUserPreferenceStringValue((int)swUserPreferenceStringValue_e.swFileLocationsMaterialDatabases, userDefinedPath);
             }
             else
             {
@@ -208,7 +208,7 @@ namespace Galrarix
                 {
                     if (item.IndexOf("恒远材质") != -1)
                     {
-                        sValue += userDefindPath + ";";
+                        sValue += userDefinedPath + ";";
                     }
                     else
                     {
