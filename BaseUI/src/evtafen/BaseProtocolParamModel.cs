@@ -61,18 +61,18 @@ namespace evtafen
 				Params = UrlParams.Substring(UrlParams.IndexOf(urlProtocolStart) + urlProtocolStart.Length);
 				Params.Split('&').ToList().ForEach(str =>
 				{
-					var ss = str.Split('=');
+					var pair = str.Split('=');
 					string startStr = "token=";
 					// The token value may contain '=', so everything after "token=" is kept whole,
 					// not only the part before the next '='.
 					if (str.StartsWith(startStr))
 					{
-						ss = new string[] {"token", str.Substring(str.IndexOf(startStr) + startStr.Length) };
+						pair = new string[] {"token", str.Substring(str.IndexOf(startStr) + startStr.Length) };
 					}
 					// The first value of a repeated key wins; pairs without '=' are dropped.
-					if (ss.Length > 1 && !DicParams.ContainsKey(ss[0]))
+					if (pair.Length > 1 && !DicParams.ContainsKey(pair[0]))
 					{
-						DicParams.Add(ss[0], ss[1]);
+						DicParams.Add(pair[0], pair[1]);
 					}
 				});
 

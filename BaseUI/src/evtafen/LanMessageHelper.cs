@@ -80,14 +80,14 @@ namespace evtafen
         {
             // Action code from the page: 0 declines, 1 saves into the user's data path, 2 asks the
             // user for a target; any other value does nothing.
-            int num = BaseData.MdConvert.ToInt32(BaseData.NanUIHelper.GetValue(e.Arguments[0]), 0);
+            int action = BaseData.MdConvert.ToInt32(BaseData.NanUIHelper.GetValue(e.Arguments[0]), 0);
             ulong packageId = (ulong)BaseData.MdConvert.ToInt64(BaseData.NanUIHelper.GetValue(e.Arguments[1]), 0L);
             // Only offers already announced through FileReceived can be acted on; an unknown
             // package id is ignored.
             FileTaskInfo info = this.listReceiveTask.Find(x => x.PackageID == packageId);
             if (info != null)
             {
-                switch (num)
+                switch (action)
                 {
                     case 0:
                         this.listReceiveTask.Remove(info);
@@ -105,12 +105,12 @@ namespace evtafen
 
                     case 2:
                     {
-                        string str = info.TaskList[0].IsFolder ? SysDialog.SelectFolder("选择目录", "") : SysDialog.SelectSaveFile(info.TaskList[0].Name, "所有文件(*.*)|*.*");
+                        string targetPath = info.TaskList[0].IsFolder ? SysDialog.SelectFolder("选择目录", "") : SysDialog.SelectSaveFile(info.TaskList[0].Name, "所有文件(*.*)|*.*");
                         // If the dialog is cancelled, the offer stays pending in listReceiveTask
                         // and can be answered again.
-                        if (!string.IsNullOrEmpty(str))
+                        if (!string.IsNullOrEmpty(targetPath))
                         {
-                            info.TaskList[0].FullPath = str;
+                            info.TaskList[0].FullPath = targetPath;
                             this.ipmClient.Commander.FileTaskManager.AddReceiveTask(info);
                         }
                         break;
@@ -123,11 +123,11 @@ namespace evtafen
 
         private void SendLanFile(object sender, CfrV8HandlerExecuteEventArgs e)
         {
-            string str = BaseData.NanUIHelper.GetValue(e.Arguments[0]).ToString();
-            string str2 = BaseData.NanUIHelper.GetValue(e.Arguments[1]).ToString();
+            string filePath = BaseData.NanUIHelper.GetValue(e.Arguments[0]).ToString();
+            string userId = BaseData.NanUIHelper.GetValue(e.Arguments[1]).ToString();
             string userName = BaseData.NanUIHelper.GetValue(e.Arguments[2]).ToString();
-            string[] filelist = new string[] { str };
-            this.SendFile(filelist, str2, userName);
+            string[] filelist = new string[] { filePath };
+            this.SendFile(filelist, userId, userName);
         }
 
         private void HostIsOnline(object sender, CfrV8HandlerExecuteEventArgs e)
@@ -524,20 +524,20 @@ namespace evtafen
 
         private void FileTaskManager_TaskItemProgressChanged(object sender, FileTaskEventArgs e)
         {
-            TimeSpan span;
-            TimeSpan span2;
-            double num4;
-            int num5;
-            // Only the third and fourth outputs are used: num4 as bytes per second, num5 as
-            // percent, e.g. 1048576 gives "1MB/S" if FormatFileLength uses those units.
-            e.TaskItem.GetStateInfo(out span, out span2, out num4, out num5);
+            TimeSpan elapsed;
+            TimeSpan remaining;
+            double bytesPerSecond;
+            int percent;
+            // Only the third and fourth outputs are used; a bytesPerSecond of 1048576, e.g.,
+            // gives "1MB/S" if FormatFileLength uses those units.
+            e.TaskItem.GetStateInfo(out elapsed, out remaining, out bytesPerSecond, out percent);
             LanFileModel jsonObj = new LanFileModel
             {
                 FileName = e.TaskList[0].Name,
                 Size = BaseData.MdConvert.FormatFileLength((long) e.TaskList[0].TotalSize),
                 IsSend = e.Direction == FileTransferDirection.Send,
-                Speed = BaseData.MdConvert.FormatFileLength((long) num4) + "/S",
-                Progress = (double)num5,
+                Speed = BaseData.MdConvert.FormatFileLength((long) bytesPerSecond) + "/S",
+                Progress = (double)percent,
                 MsgID = e.PackageID,
                 IsComplete = false,
                 TargetUser = e.Host.GroupName,

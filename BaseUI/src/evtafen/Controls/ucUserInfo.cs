@@ -75,11 +75,11 @@ namespace evtafen.Controls
             }
 
 
-            Font FontU16 = new Font(this.Font.FontFamily, 10);
+            Font mdtFont = new Font(this.Font.FontFamily, 10);
             // Text starts at x=50, to the right of the 40x40 logo drawn at (5,5).
             g.DrawString(UserModel.RealName, this.Font, Brushes.Black, new PointF(50, 8));
-            g.DrawString(UserModel.Mdt, FontU16, Brushes.Gray, new PointF(50, 28));
-            FontU16.Dispose();
+            g.DrawString(UserModel.Mdt, mdtFont, Brushes.Gray, new PointF(50, 28));
+            mdtFont.Dispose();
 
             // The separator sits on y=49, the last pixel row of the 50-pixel-high control.
             g.DrawLine(Pens.LightGray, new Point(0, 49), new Point(this.Width, 49));

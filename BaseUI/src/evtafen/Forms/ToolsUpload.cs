@@ -62,10 +62,10 @@ namespace evtafen.Forms
             List<string> listZipInfo = new List<string>();
             for (int i = 0; i < src.ArrayLength; i++)
             {
-                var orgstore = src.GetValue(i);
+                var entry = src.GetValue(i);
                 // Names are resolved against the folder of the last chosen file, so ChooseFile
                 // must have run first.
-                listZipInfo.Add(Path.Combine(Path.GetDirectoryName(this._filePath), BaseData.MdConvert.ToString(BaseData.NanUIHelper.GetValue(orgstore.GetValue("Name")))));
+                listZipInfo.Add(Path.Combine(Path.GetDirectoryName(this._filePath), BaseData.MdConvert.ToString(BaseData.NanUIHelper.GetValue(entry.GetValue("Name")))));
             }
 
             //压缩文件
@@ -302,11 +302,11 @@ namespace evtafen.Forms
                     }
                 };
                 result = webClient.UploadFile("http://api.example/api/v1/Tools/ToolUpload_File?softId=" + softId, "file1=" + src);
-                var str = JsonObj.Parse(result);
-                if (str.Get("State") == "1")
+                var json = JsonObj.Parse(result);
+                if (json.Get("State") == "1")
                 {
                     // A State of "1" alone is not enough; Data must also be true.
-                    if (str.Get("Data").ToLower() != "true")
+                    if (json.Get("Data").ToLower() != "true")
                     {
                         result = "上传文件失败，请重试";
                     }
@@ -317,7 +317,7 @@ namespace evtafen.Forms
                 }
                 else
                 {
-                    result = str.Get("ErrorMessage");
+                    result = json.Get("ErrorMessage");
                     if (string.IsNullOrWhiteSpace(result))
                     {
                         result = "上传文件失败，请重试";
