@@ -126,8 +126,7 @@ namespace evtafen
             string filePath = BaseData.NanUIHelper.GetValue(e.Arguments[0]).ToString();
             string userId = BaseData.NanUIHelper.GetValue(e.Arguments[1]).ToString();
             string userName = BaseData.NanUIHelper.GetValue(e.Arguments[2]).ToString();
-            string[] filelist = new string[] { filePath };
-            this.SendFile(filelist, userId, userName);
+            this.SendFile(new string[] { filePath }, userId, userName);
         }
 
         private void HostIsOnline(object sender, CfrV8HandlerExecuteEventArgs e)
@@ -489,32 +488,26 @@ namespace evtafen
         private void FileTaskModule_FileSystemOperationError(object sender, FileSystemOperationErrorEventArgs e)
         {
             this.MainUI.Invoke(new Action(delegate {
-                BaseControl.BaseNanUI mainUI;
                 switch (e.OperationType)
                 {
                     case FileSystemOperationType.GetFileData:
-                        mainUI = this.MainUI;
-                        mainUI.ShowInfo("文件发送失败,无法读取文件或文件不存在!", BaseControl.BaseNanUI.InfoState.Error);
+                        this.MainUI.ShowInfo("文件发送失败,无法读取文件或文件不存在!", BaseControl.BaseNanUI.InfoState.Error);
                         break;
 
                     case FileSystemOperationType.ReadFileData:
-                        mainUI = this.MainUI;
-                        mainUI.ShowInfo("文件发送失败,读取目录或文件出错!", BaseControl.BaseNanUI.InfoState.Error);
+                        this.MainUI.ShowInfo("文件发送失败,读取目录或文件出错!", BaseControl.BaseNanUI.InfoState.Error);
                         break;
 
                     case FileSystemOperationType.CreateFileStructure:
-                        mainUI = this.MainUI;
-                        mainUI.ShowInfo("文件接收失败,无权限创建目录或文件夹目录过长,请更换目录后重新操作!", BaseControl.BaseNanUI.InfoState.Error);
+                        this.MainUI.ShowInfo("文件接收失败,无权限创建目录或文件夹目录过长,请更换目录后重新操作!", BaseControl.BaseNanUI.InfoState.Error);
                         break;
 
                     case FileSystemOperationType.WriteDataToStream:
-                        mainUI = this.MainUI;
-                        mainUI.ShowInfo("文件接收失败,无法创建文件或文件被占用,请更换目录后重新操作!", BaseControl.BaseNanUI.InfoState.Error);
+                        this.MainUI.ShowInfo("文件接收失败,无法创建文件或文件被占用,请更换目录后重新操作!", BaseControl.BaseNanUI.InfoState.Error);
                         break;
 
                     case FileSystemOperationType.SwitchTo:
-                        mainUI = this.MainUI;
-                        mainUI.ShowInfo("文件接收失败,写入文件失败,请更换目录后重新操作!", BaseControl.BaseNanUI.InfoState.Error);
+                        this.MainUI.ShowInfo("文件接收失败,写入文件失败,请更换目录后重新操作!", BaseControl.BaseNanUI.InfoState.Error);
                         break;
                     default:
                         break;
@@ -537,7 +530,7 @@ namespace evtafen
                 Size = BaseData.MdConvert.FormatFileLength((long) e.TaskList[0].TotalSize),
                 IsSend = e.Direction == FileTransferDirection.Send,
                 Speed = BaseData.MdConvert.FormatFileLength((long) bytesPerSecond) + "/S",
-                Progress = (double)percent,
+                Progress = percent,
                 MsgID = e.PackageID,
                 IsComplete = false,
                 TargetUser = e.Host.GroupName,
