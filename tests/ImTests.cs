@@ -63,7 +63,7 @@ namespace Tests
                 SysConfigModel sys = SysConfig.GetSysConfig();
                 sys.clientType = ClientType.WorkStation;
                 sys.StationAddress = "127.0.0.1:" + session.Server.Port;
-                MessageHelper.Instance.IntializeCYDEVEX();
+                MessageHelper.Instance.InitializeCYDEVEX();
                 MessageHelper.Instance.LoginCYDEVEX();
                 MainSession.Wait("js[Main] onSwitchOnlineState(1)");
                 Assert.True(GlobalUser.IsOnline);

@@ -513,7 +513,7 @@ namespace Tests
             Assert.ThrowsAny<Exception>(() => Win32.GetLastInputTime());
             bool online = GlobalUser.IsOnline;
             GlobalUser.IsOnline = true;
-            HeartBeatHandler.StartHeartBeart();
+            HeartBeatHandler.StartHeartBeat();
             Thread.Sleep(1500);
             GlobalUser.IsOnline = online;
             Assert.False(File.Exists(session.Store("heartbeat", "10001.txt")));
@@ -631,7 +631,7 @@ namespace Tests
         {
             HotKeyHelper hotKeys = new HotKeyHelper();
             int calls = 0;
-            hotKeys.Regist(IntPtr.Zero, 3, Keys.A, () => calls++);
+            hotKeys.Register(IntPtr.Zero, 3, Keys.A, () => calls++);
             hotKeys.ProcessHotKey(Message.Create(IntPtr.Zero, 0x0312, IntPtr.Zero, (IntPtr)(((int)Keys.A << 16) | 3)));
             hotKeys.ProcessHotKey(Message.Create(IntPtr.Zero, 0x0312, IntPtr.Zero, (IntPtr)(((int)Keys.B << 16) | 3)));
             hotKeys.ProcessHotKey(Message.Create(IntPtr.Zero, 0x0100, IntPtr.Zero, (IntPtr)(((int)Keys.A << 16) | 3)));

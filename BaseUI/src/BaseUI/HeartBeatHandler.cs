@@ -15,7 +15,7 @@ namespace BaseUI
         /// <summary>
         /// 开始发送心跳
         /// </summary>
-        public static void StartHeartBeart()
+        public static void StartHeartBeat()
         {
             // The loop never ends and has no stop. Each call starts another loop that sends its
             // own heartbeats.

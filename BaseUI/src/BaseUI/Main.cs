@@ -82,8 +82,8 @@ namespace BaseUI
                 ShowQuestionCounter;
             MessageHelper.Instance.NewMsgEvent += new MessageHelper.MsgEventHandler(ReceiveNewMsg);
             GlobalObject.AddFunction("SetMsgRead").Execute += SetMsgRead;
-            GlobalObject.AddFunction("WidthDrawMsg").Execute += WidthDrawMsg;
-            GlobalObject.AddFunction("CaptrueImg").Execute += CaptrueImg;
+            GlobalObject.AddFunction("WidthDrawMsg").Execute += WithDrawMsg;
+            GlobalObject.AddFunction("CaptrueImg").Execute += CaptureImg;
             GlobalObject.AddFunction("SaveFont").Execute += SaveFont;
             GlobalObject.AddFunction("GetFont").Execute += (sender, e) =>
             {
@@ -135,7 +135,7 @@ namespace BaseUI
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void WidthDrawMsg(object sender, CfrV8HandlerExecuteEventArgs e)
+        private void WithDrawMsg(object sender, CfrV8HandlerExecuteEventArgs e)
         {
             int result = CYDEVEXCall.instance.WithDrawMessage(e.Arguments[0].StringValue, out var msgId);
             CfrV8Value jsFunctionResult = CfrV8Value.CreateArray(2);
@@ -182,7 +182,7 @@ namespace BaseUI
             _cxtMenu = new ContextMenuUtility(false);
             ContextMenuStrip = _cxtMenu.contextMenu;
             //心跳   
-            HeartBeatHandler.StartHeartBeart();
+            HeartBeatHandler.StartHeartBeat();
             //开启其他定时任务
             TimerHelper.StartTimer();
             //开启热键监听
@@ -199,7 +199,7 @@ namespace BaseUI
             //登录IM，此过程可能需要时间
             Invoke(new Action(() =>
             {
-                MessageHelper.Instance.IntializeCYDEVEX();
+                MessageHelper.Instance.InitializeCYDEVEX();
                 MessageHelper.Instance.LoginCYDEVEX(false);
             }));
             Invoke(new Action(() =>
@@ -621,7 +621,7 @@ namespace BaseUI
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void CaptrueImg(object sender, CfrV8HandlerExecuteEventArgs e)
+        private void CaptureImg(object sender, CfrV8HandlerExecuteEventArgs e)
         {
             try
             {
@@ -630,7 +630,7 @@ namespace BaseUI
                 Task.Factory.StartNew(() =>
                 {
                     Thread.Sleep(100);
-                    this.RequireUIThread(CaptrueImage);
+                    this.RequireUIThread(CaptureImage);
                 });
             }
             catch (Exception)
@@ -643,7 +643,7 @@ namespace BaseUI
         /// 开启截图
         /// </summary>
         /// <returns></returns>
-        private void CaptrueImage()
+        private void CaptureImage()
         {
             FrmCapture m_capture = new FrmCapture()
             {
@@ -677,7 +677,7 @@ namespace BaseUI
                 UserConfig.SaveConfig();
                 if (_isHideFrm)
                 {
-                    Task.Factory.StartNew(gd);
+                    Task.Factory.StartNew(ReshowAfterCapture);
                 }
                 _capture.FormClosed -= M_capture_FormClosed;
             }
@@ -953,7 +953,7 @@ namespace BaseUI
             jsFunctionResult.SetValue(2, CfrV8Value.CreateString(""));
             if (model.clientType == ClientType.Client)
             {
-                string porxyAddr = "";
+                string proxyAddr = "";
                 if (!IsStartProxy)
                 {
                     IsStartProxy = true;
@@ -988,8 +988,8 @@ namespace BaseUI
                             ipListResult.SetValue(i, IpAddressHandler.EncryptIP(ipList[i]));
                         }
                         jsFunctionResult.SetValue(1, ipListResult);
-                        porxyAddr = ProxyServerHandler.StartProxy();
-                        jsFunctionResult.SetValue(2, porxyAddr);
+                        proxyAddr = ProxyServerHandler.StartProxy();
+                        jsFunctionResult.SetValue(2, proxyAddr);
                     }
                 }
             }
@@ -1002,15 +1002,15 @@ namespace BaseUI
         /// <param name="weburl"></param>
         /// <param name="imgurl"></param>
         /// <param name="width"></param>
-        /// <param name="heigth"></param>
+        /// <param name="height"></param>
         /// <param name="list"></param>
-        private void ViewImage(string weburl, string imgurl, int width, int heigth, List<string> list)
+        private void ViewImage(string weburl, string imgurl, int width, int height, List<string> list)
         {
             if (_frmViewImg is null)
             {
-                _frmViewImg = new ViewPic(weburl, width, heigth, list);
+                _frmViewImg = new ViewPic(weburl, width, height, list);
             }
-            _frmViewImg.SetImgUrl(imgurl, width, heigth, list);
+            _frmViewImg.SetImgUrl(imgurl, width, height, list);
             SingleForm.ShowActive(_frmViewImg);
         }
         /// <summary>
@@ -1022,7 +1022,7 @@ namespace BaseUI
             _hotKey = new HotKeyHelper();
             this.RequireUIThread(() =>
             {
-                _hotKey.Regist(Handle, 3, Keys.A, CaptrueImage);
+                _hotKey.Register(Handle, 3, Keys.A, CaptureImage);
             });
         }
 
@@ -1127,13 +1127,13 @@ namespace BaseUI
             var url = NanUIHelper.GetValue(e.Arguments[0]).ToString();
             int width = (NanUIHelper.GetValue(e.Arguments[1])).ToInt32(0);
             int left = (NanUIHelper.GetValue(e.Arguments[2])).ToInt32(0);
-            int heigth = (NanUIHelper.GetValue(e.Arguments[3])).ToInt32(0);
+            int height = (NanUIHelper.GetValue(e.Arguments[3])).ToInt32(0);
             string json = (NanUIHelper.GetValue(e.Arguments[4])).ToString("");
             string flag = (NanUIHelper.GetValue(e.Arguments[5])).ToString("");
             int type = (NanUIHelper.GetValue(e.Arguments[6])).ToInt32(0);
             if (modelType == null)
             {
-                modelType = new Forms.ModelType(url, width, heigth, json, flag, type);
+                modelType = new Forms.ModelType(url, width, height, json, flag, type);
                 modelType.SelItem += ModelType_SelItem;
             }
             else
@@ -1178,7 +1178,7 @@ namespace BaseUI
                 item.Values.Add((NanUIHelper.GetValue(leItems.GetValue(i))).ToString(""));
             }
             item.ProdId = (NanUIHelper.GetValue(leitem.GetValue(3))).ToString("");
-            int girdy = (NanUIHelper.GetValue(e.Arguments[5])).ToInt32(0);
+            int left = (NanUIHelper.GetValue(e.Arguments[5])).ToInt32(0);
             if (!isLoadlt)
             {
                 isLoadlt = true;
@@ -1187,7 +1187,7 @@ namespace BaseUI
             int gln = this.Left + this.Width;
             if (gln + width > Screen.PrimaryScreen.Bounds.Width)
             {
-                gln = this.Left + (this.Width - girdy - width);
+                gln = this.Left + (this.Width - left - width);
             }
             if (this.Top > positionYOffset)
                 positionYOffset = this.Top;

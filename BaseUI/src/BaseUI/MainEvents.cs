@@ -29,7 +29,7 @@ namespace BaseUI
             GlobalDelegate.Instance.RefreshPluginEvent += RefreshPlugin;
             SysSetting.ChangeSoftTypeEvent += ChangeSoftType;
             main.GlobalObject.AddFunction("FileDownLoad").Execute += FileDownLoad;
-            main.GlobalObject.AddFunction("CancleFileDownLoad").Execute += CancleFileDownLoad;
+            main.GlobalObject.AddFunction("CancleFileDownLoad").Execute += CancelFileDownLoad;
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace BaseUI
         /// <summary>
         /// 取消页面发起的下载（参数为 GUID）
         /// </summary>
-        private void CancleFileDownLoad(object sender, CfrV8HandlerExecuteEventArgs e)
+        private void CancelFileDownLoad(object sender, CfrV8HandlerExecuteEventArgs e)
         {
             evtafen.UIHandler.FileDownLoad.Cancel(NanUIHelper.GetValue(e.Arguments[0]).ToString(""));
         }

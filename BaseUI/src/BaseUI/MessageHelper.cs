@@ -68,7 +68,7 @@ namespace BaseUI
         /// List&lt;dynamic&gt; for MsgFeedBack, and a JSON string for GroupNotice. The third
         /// argument only matters for GroupNotice.
         /// </summary>
-        public delegate void MsgEventHandler(NewMsgType type, object msgModel, GroupNoticeType gorupNoticeType = GroupNoticeType.None);
+        public delegate void MsgEventHandler(NewMsgType type, object msgModel, GroupNoticeType groupNoticeType = GroupNoticeType.None);
         public event MsgEventHandler NewMsgEvent;
 
         public static MessageHelper Instance
@@ -94,7 +94,7 @@ namespace BaseUI
         }
 
         //初始化CCPCall类
-        public void IntializeCYDEVEX()
+        public void InitializeCYDEVEX()
         {
             // The proxy is applied before this object is registered as the login and message
             // callback target, so callbacks start only after proxy settings are in place.

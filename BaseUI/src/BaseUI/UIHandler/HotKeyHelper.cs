@@ -24,7 +24,7 @@ namespace BaseUI.UIHandler
         /// <summary>
         /// 注册热键，modifiers：1 Alt、2 Ctrl、4 Shift（3 为 Ctrl+Alt）
         /// </summary>
-        public void Regist(IntPtr hWnd, int modifiers, Keys key, Action callback)
+        public void Register(IntPtr hWnd, int modifiers, Keys key, Action callback)
         {
             hotKeys[new KeyValuePair<int, Keys>(modifiers, key)] = callback;
             try
