@@ -39,7 +39,7 @@ namespace BaseUI
                 WebClient client = WebAPI.GetClient(600*1000,true);
 
 				// A second upload with the same TransGuid replaces the stored client, so
-				// CancleUpload can only cancel the newest one.
+				// CancelUpload can only cancel the newest one.
 				if(dicClient.ContainsKey(fileModel.TransGuid))
 				{
 					dicClient[fileModel.TransGuid] = client;
@@ -64,7 +64,7 @@ namespace BaseUI
 				};
 				string res = client.UploadFile(fileModel.ServerUrl, "file1=" + fileModel.FilePath);
 
-				// CancleUpload removed the entry while the upload ran, so the result is not
+				// CancelUpload removed the entry while the upload ran, so the result is not
 				// reported to the page.
 				if(!dicClient.ContainsKey(fileModel.TransGuid))
 				{//主动取消了，不做通知处理
@@ -125,7 +125,7 @@ namespace BaseUI
             finally
 			{
 				//清除
-				CancleUpload(fileModel.TransGuid);
+				CancelUpload(fileModel.TransGuid);
 			}
 		}
 
@@ -146,7 +146,7 @@ namespace BaseUI
 		/// 取消上传
 		/// </summary>
 		/// <param name="transGuid"></param>
-		public static void CancleUpload(string transGuid)
+		public static void CancelUpload(string transGuid)
 		{
 			// Does nothing for an unknown TransGuid, so it is a no-op when the finally block runs
 			// after a cancellation.

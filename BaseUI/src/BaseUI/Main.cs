@@ -728,7 +728,7 @@ namespace BaseUI
             if (!isSend)//是否取消发送
             {
                 string transGuid = NanUIHelper.GetValue(e.Arguments[2]).ToString("");
-                FileUploadHandler.CancleUpload(transGuid);
+                FileUploadHandler.CancelUpload(transGuid);
                 return;
             }
             //调用附件上传器

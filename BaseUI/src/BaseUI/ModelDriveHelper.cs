@@ -28,17 +28,17 @@ namespace BaseUI
         public bool IsStart { get; set; } = false;
         private Timer timerVirtual = null;
         /// <summary>
-        /// The 0–100 progress is split: maxVirualPro is the part covered by the simulated server
+        /// The 0–100 progress is split: maxVirtualPro is the part covered by the simulated server
         /// wait, maxRealProgress the part left for the download.
         /// </summary>
-        private int maxVirualPro = 0;
+        private int maxVirtualPro = 0;
         /// <summary>
         /// 真实的进度
         /// </summary>
         private int maxRealProgress = 0;
 
         public WebClient client = null;
-        private bool isCancleDown = false;
+        private bool isCancelDown = false;
 
         //下载速度
         private string Speed = "";
@@ -84,7 +84,7 @@ namespace BaseUI
 
                 //别的模式
                 maxRealProgress = 100 - (int)mxModel.Progress;
-                maxVirualPro = (int)mxModel.Progress;
+                maxVirtualPro = (int)mxModel.Progress;
                                  
                 //skuname,替换无效字符
                 string prodId = mxModel.ProdId;
@@ -402,8 +402,8 @@ namespace BaseUI
         {
             // Next's upper bound is exclusive, so the target is 90–95. For every target,
             // virtualPro is 3.
-            maxVirualPro = new Random().Next(90, 96);
-            int virtualPro = maxVirualPro / 30;
+            maxVirtualPro = new Random().Next(90, 96);
+            int virtualPro = maxVirtualPro / 30;
             int timerVirCount = 1;
             SingleForm.MainFrom.Invoke(new Action(() => {
                 timerVirtual = new Timer();
@@ -416,7 +416,7 @@ namespace BaseUI
                     {
                         timerVirtual.Enabled = false;
                         timerVirtual.Dispose();
-                        mxModel.Progress = maxVirualPro;
+                        mxModel.Progress = maxVirtualPro;
                     }
                     else
                     {
@@ -438,11 +438,11 @@ namespace BaseUI
         /// <summary>
         /// 取消下载
         /// </summary>
-        public void CancleDown()
+        public void CancelDown()
         {
             if(client != null)
             {
-                isCancleDown = true;
+                isCancelDown = true;
                 client.Cancel();
                 // Unsubscribing stops further progress and speed updates from the cancelled
                 // client.
@@ -502,7 +502,7 @@ namespace BaseUI
         }
 
         /// <summary>
-        /// Calls without a progress value pass 0, which resets Progress to maxVirualPro, or to 0 if
+        /// Calls without a progress value pass 0, which resets Progress to maxVirtualPro, or to 0 if
         /// there was no simulated phase.
         /// </summary>
         private void ShowTips(string tips, double progress = 0.0)
@@ -510,7 +510,7 @@ namespace BaseUI
             mxModel.OpDesc = tips;
 
 
-            // Example: with maxVirualPro 93 and maxRealProgress 7, a fraction of 0.5 shows 96.5. A
+            // Example: with maxVirtualPro 93 and maxRealProgress 7, a fraction of 0.5 shows 96.5. A
             // fraction of 1 is pinned to 100.
             if (maxRealProgress == 100)
             {//说明进度没变化
@@ -524,7 +524,7 @@ namespace BaseUI
                 }
                 else
                 {
-                    mxModel.Progress = maxVirualPro + maxRealProgress * progress;
+                    mxModel.Progress = maxVirtualPro + maxRealProgress * progress;
                 }
             }
 

@@ -224,7 +224,7 @@ namespace BaseUI
         /// <summary>
         /// 添加更多属性
         /// </summary>
-        public static DimensionValue AddMorePropetrys(DimensionValue dimVal, string compName, string prodName, string skuName, bool isStandard)
+        public static DimensionValue AddMoreProperties(DimensionValue dimVal, string compName, string prodName, string skuName, bool isStandard)
         {
             if (!isStandard)
             {
@@ -439,7 +439,7 @@ namespace BaseUI
                         listModel.Remove(addModel);
                         return;
                     }
-                    dimVal = AddMorePropetrys(dimVal, compName, prodName, skuName, IsStandard);
+                    dimVal = AddMoreProperties(dimVal, compName, prodName, skuName, IsStandard);
                 }
                 else
                 {

@@ -175,11 +175,11 @@ namespace BaseUI
             timer.Start();
             client.DownloadProgressChanged += new WebClientDownloadEvent(delegate (object s, DownloadEventArgs e)
             {
-                if (DownLoadList.CancelDwonList.Contains(pluginModel.SoftKey))
+                if (DownLoadList.CancelDownList.Contains(pluginModel.SoftKey))
                 {
                     client.Cancel();
                     IsCancel = true;
-                    DownLoadList.CancelDwonList.Remove(pluginModel.SoftKey);
+                    DownLoadList.CancelDownList.Remove(pluginModel.SoftKey);
                 }
                 else
                 {
@@ -249,7 +249,7 @@ namespace BaseUI
             finally
             {
                 timer.Stop();
-                DownLoadList.Form().DownComplate(pluginModel.SoftKey);
+                DownLoadList.Form().DownComplete(pluginModel.SoftKey);
                 DownLoadList.DownloadList.Remove(pluginModel.SoftKey);
             }
         }

@@ -18,7 +18,7 @@ namespace BaseUI.Forms
         //正在下载的列表
         public static List<String> DownloadList = new List<string>();
         //被取消掉的下载列表
-        public static List<String> CancelDwonList = new List<String>();
+        public static List<String> CancelDownList = new List<String>();
 
         private static DownLoadList frm = null;
 
@@ -63,8 +63,8 @@ namespace BaseUI.Forms
         /// <param name="e"></param>
         private void DownLoadList_FormClosing(object sender, FormClosingEventArgs e)
         {
-            CancelDwonList.AddRange(DownloadList);
-            CancelDwonList = CancelDwonList.Distinct().ToList();
+            CancelDownList.AddRange(DownloadList);
+            CancelDownList = CancelDownList.Distinct().ToList();
             DownloadList.Clear();
         }
 
@@ -74,7 +74,7 @@ namespace BaseUI.Forms
         /// <param name="pluginModel">要下载的插件</param>
         public void AddDownItem(SysPluginModel pluginModel)
         {
-            if (CancelDwonList.Contains(pluginModel.SoftKey)) CancelDwonList.Remove(pluginModel.SoftKey);
+            if (CancelDownList.Contains(pluginModel.SoftKey)) CancelDownList.Remove(pluginModel.SoftKey);
 
             if (DownloadList.Contains(pluginModel.SoftKey))
             {
@@ -143,10 +143,10 @@ namespace BaseUI.Forms
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void cancelDwonItem(object sender, Chromium.Remote.Event.CfrV8HandlerExecuteEventArgs e)
+        private void cancelDownItem(object sender, Chromium.Remote.Event.CfrV8HandlerExecuteEventArgs e)
         {
             string url = MdConvert.ToString(BaseData.NanUIHelper.GetValue(e.Arguments[0]), "");
-            CancelDwonList.Add(url);
+            CancelDownList.Add(url);
             DownloadList.Remove(url);
         }
 
@@ -155,7 +155,7 @@ namespace BaseUI.Forms
         /// </summary>
         private void RegisterEvents()
         {
-            base.GlobalObject.AddFunction("cancelDwonItem").Execute += cancelDwonItem;
+            base.GlobalObject.AddFunction("cancelDwonItem").Execute += cancelDownItem;
         }
 
         //触发状态栏的提示信息
@@ -169,7 +169,7 @@ namespace BaseUI.Forms
         /// 下载完成回调
         /// </summary>
         /// <param name="softKey"></param>
-        public void DownComplate(string softKey)
+        public void DownComplete(string softKey)
         {
             if (this.WindowState == FormWindowState.Minimized) this.WindowState = FormWindowState.Normal;
 

@@ -62,7 +62,7 @@ namespace BaseUI.Forms
                 }
                 if (model != null)
                 {
-                    model.CancleDown();
+                    model.CancelDown();
                     ModelHelper.listModelDown.Remove(model);
                 }
 
@@ -72,12 +72,12 @@ namespace BaseUI.Forms
             this.GlobalObject.AddFunction("DriverModel").Execute += DriverModel;
             this.GlobalObject.AddFunction("OpenFileDir").Execute += OpenFileDir;
             this.GlobalObject.AddFunction("ReDownModel").Execute += ReDownModel;
-            this.GlobalObject.AddFunction("ReDriverModel").Execute += ReDirverModel;
+            this.GlobalObject.AddFunction("ReDriverModel").Execute += ReDriverModel;
             GlobalDelegate.Instance.ShowModelProgressEvent += Instance_ShowModelProgressEvent;
             this.LoadHandler.OnLoadEnd += LoadHandler_OnLoadEnd;
         }
 
-        private void ReDirverModel(object sender, CfrV8HandlerExecuteEventArgs e)
+        private void ReDriverModel(object sender, CfrV8HandlerExecuteEventArgs e)
         {
             string prodId = MdConvert.ToString(NanUIHelper.GetValue(e.Arguments[0]), "");
             string skuName = MdConvert.ToString(NanUIHelper.GetValue(e.Arguments[1]), "");
