@@ -38,9 +38,9 @@ namespace BaseUI
                 {
                     string prodId = resp_json.Get("ProdID");
                     string skuname= MdConvert.ToString(resp_json.Get("SkuName"),"");
-                    ConfigEntity entiy = new ConfigEntity();
-                    entiy.ProdID = prodId;
-                    entiy.SelConfigs = new List<ConfigEntityKey>();
+                    ConfigEntity entity = new ConfigEntity();
+                    entity.ProdID = prodId;
+                    entity.SelConfigs = new List<ConfigEntityKey>();
                     if (!string.IsNullOrEmpty(skuname))
                     {
                             // Only downloads that match both ProdID and SkuName, are not local

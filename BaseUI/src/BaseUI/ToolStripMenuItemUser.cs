@@ -49,10 +49,10 @@ namespace BaseUI
                 gfs.DrawString(tempModel.Name, this.Font, Brushes.Black, newRec1);
 
                 //构建文字显示的矩形区域
-                RectangleF newRec22 = new RectangleF(startX + stringSize.Width - 2, margin, mrTemp.Width - stringSize.Width + 2, stringSize.Height);
+                RectangleF newRec2 = new RectangleF(startX + stringSize.Width - 2, margin, mrTemp.Width - stringSize.Width + 2, stringSize.Height);
 
                 //绘制文字
-                gfs.DrawString("(" + tempModel.Mdt + ")", this.Font, Brushes.Gray, newRec22);
+                gfs.DrawString("(" + tempModel.Mdt + ")", this.Font, Brushes.Gray, newRec2);
 
 
                 //构建文字显示的矩形区域

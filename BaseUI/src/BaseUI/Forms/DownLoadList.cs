@@ -29,14 +29,14 @@ namespace BaseUI.Forms
         /// </summary>
         /// <param name="url"></param>
         /// <param name="width"></param>
-        /// <param name="heigth"></param>
-        private DownLoadList(string url, int width, int heigth, SysPluginModel model) : base(url, width, heigth)
+        /// <param name="height"></param>
+        private DownLoadList(string url, int width, int height, SysPluginModel model) : base(url, width, height)
         {
             this.InitializeComponent();
 
             RegisterEvents();
             this.Width = width;
-            this.Height = heigth;
+            this.Height = height;
 
             this.FormClosing += DownLoadList_FormClosing;
             this.LoadHandler.OnLoadEnd += LoadHandler_OnLoadEnd;
@@ -182,13 +182,13 @@ namespace BaseUI.Forms
         /// </summary>
         /// <param name="url"></param>
         /// <param name="width"></param>
-        /// <param name="heigth"></param>
+        /// <param name="height"></param>
         /// <returns></returns>
-        public static DownLoadList CreateInstance(string url, int width, int heigth,SysPluginModel model)
+        public static DownLoadList CreateInstance(string url, int width, int height,SysPluginModel model)
         {
             if (frm == null || frm.IsDisposed)
             {
-                frm = new DownLoadList(url, width, heigth, model);
+                frm = new DownLoadList(url, width, height, model);
             }
             return frm;
         }

@@ -27,13 +27,13 @@ namespace BaseUI.Forms
         /// </summary>
         /// <param name="url"></param>
         /// <param name="width"></param>
-        /// <param name="heigth"></param>
-        private DownModelList(string url, int width, int heigth) : base(url, width, heigth)
+        /// <param name="height"></param>
+        private DownModelList(string url, int width, int height) : base(url, width, height)
         {
 			this.InitializeComponent();
 
             this.Width = width;
-            this.Height = heigth;
+            this.Height = height;
 
             this.GlobalObject.AddFunction("CancleDown").Execute += (s, e) =>
             {
@@ -259,11 +259,11 @@ namespace BaseUI.Forms
         }
 
         //获取模型下载窗口
-        public static void ShowInstance(string url, int width, int heigth, bool canclose)
+        public static void ShowInstance(string url, int width, int height, bool canclose)
         {
             if (frm == null || frm.IsDisposed)
             {
-                frm = new DownModelList(url, width, heigth);
+                frm = new DownModelList(url, width, height);
                 frm.IsCanClose = canclose;
             }
             else if (frm.isLoad)

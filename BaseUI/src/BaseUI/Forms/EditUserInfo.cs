@@ -87,11 +87,11 @@ namespace BaseUI.Forms
         }
 
 
-        public static void ShowInstance(string url, int width, int heigth, bool iscanclose)
+        public static void ShowInstance(string url, int width, int height, bool iscanclose)
         {
             if (frm == null)
             {
-                frm = new EditUserInfo(url, width, heigth);
+                frm = new EditUserInfo(url, width, height);
                 frm.IsCanClose = iscanclose;
             }
             BaseData.SingleForm.ShowActive(frm);

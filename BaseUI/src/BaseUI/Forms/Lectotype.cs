@@ -23,8 +23,8 @@ namespace BaseUI.Forms
     {
         bool isLoad = false;
         LectoItem ItemInfo = null;
-        public Lectotype(string url, int width, int heigth, LectoItem itemInfo)
-            : base(url, width, heigth)
+        public Lectotype(string url, int width, int height, LectoItem itemInfo)
+            : base(url, width, height)
         {
             ItemInfo = itemInfo; 
             InitializeComponent();

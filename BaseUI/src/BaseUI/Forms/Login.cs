@@ -223,7 +223,7 @@ namespace BaseUI.Forms
             this.isAutoLogin = NanUIHelper.GetValue(e.Arguments[4]).ToString().Equals("1");
             this.clientType = (ClientType)Enum.Parse(typeof(ClientType),
                 (MdConvert.ToString(NanUIHelper.GetValue(e.Arguments[5]), "") == "" ? "0" : MdConvert.ToString(NanUIHelper.GetValue(e.Arguments[5]), "")));
-            this.stationAddres = MdConvert.ToString(NanUIHelper.GetValue(e.Arguments[6]), "");
+            this.stationAddress = MdConvert.ToString(NanUIHelper.GetValue(e.Arguments[6]), "");
 
             string error = "";
 
@@ -236,13 +236,13 @@ namespace BaseUI.Forms
 
                     if (this.clientType == ClientType.WorkStation)
                     {
-                        this.stationAddres = this.stationAddres.Contains(":")
-                      ? this.stationAddres : IpAddressHandler.DecrptyIP(this.stationAddres);
+                        this.stationAddress = this.stationAddress.Contains(":")
+                      ? this.stationAddress : IpAddressHandler.DecrptyIP(this.stationAddress);
                         ProxyClass proxyClass = new ProxyClass()
                         {
                             ProxyType = ProxyType.Http,
-                            ProxyHost = this.stationAddres.Split(':')[0],
-                            ProxyPort = MdConvert.ToInt32(this.stationAddres.Split(':')[1], 0)
+                            ProxyHost = this.stationAddress.Split(':')[0],
+                            ProxyPort = MdConvert.ToInt32(this.stationAddress.Split(':')[1], 0)
                         };
                         WebAPI.InitialWebAPI(proxyClass);
                     }
@@ -263,7 +263,7 @@ namespace BaseUI.Forms
                         }
                     }
 
-                    if (LoginHandler.Instance.LoginLocal(userModel, isAutoLogin, clientType, stationAddres, username, password, isRemember, ref error))
+                    if (LoginHandler.Instance.LoginLocal(userModel, isAutoLogin, clientType, stationAddress, username, password, isRemember, ref error))
                     {
                         this.RequireUIThread(() =>
                         {
@@ -354,7 +354,7 @@ namespace BaseUI.Forms
         private Boolean isRemember = false,
                         isAutoLogin = false;
         private ClientType clientType = ClientType.Client;
-        private string stationAddres = "";
+        private string stationAddress = "";
         private ProxySet proxySet = null;
     }
 }

@@ -17,8 +17,8 @@ namespace BaseUI.Forms
     public partial class ModelSet : FrmNoResize
     {
         static ModelSet frm = null;
-        private ModelSet(string url, int width,int heigth)
-            : base(url,width,heigth)
+        private ModelSet(string url, int width,int height)
+            : base(url,width,height)
         {
             this.InitializeComponent();
             this.RegisterEvents();
@@ -65,11 +65,11 @@ namespace BaseUI.Forms
            
         }
 
-        public static void ShowInstance(string url,int width, int heigth,bool canclose)
+        public static void ShowInstance(string url,int width, int height,bool canclose)
         {
             if (frm == null)
             {
-                frm = new ModelSet(url, width, heigth);
+                frm = new ModelSet(url, width, height);
                 frm.IsCanClose = canclose;
                 frm.Activated += Frm_Activated;
             }

@@ -18,8 +18,8 @@ namespace BaseUI.Forms
         private string prodId;
         private string skuName;
         private int usable = 0;
-        public ModelType(string url, int width, int heigth, string prodId, string skuName, int usable)
-            : base(url, width, heigth)
+        public ModelType(string url, int width, int height, string prodId, string skuName, int usable)
+            : base(url, width, height)
         {
             this.InitializeComponent();
             this.StartPosition = FormStartPosition.Manual;
@@ -34,7 +34,7 @@ namespace BaseUI.Forms
 
             this.GlobalObject.AddFunction("ItemSel").Execute += new EventHandler<CfrV8HandlerExecuteEventArgs>(ModelType_Execute);
             this.Width = width;
-            this.Height = heigth;
+            this.Height = height;
             this.Deactivate += ModelType_Deactivate;
         }
 

@@ -30,13 +30,13 @@ namespace BaseUI.Forms
         /// Blocks until the page calls sure or cancel. The arguments reach the page only after it
         /// finishes loading, as single-quoted JavaScript strings.
         /// </summary>
-        public static DialogResult ShowQuestion(string msg,string title ="提示",string cancle="取消",string sure ="确定",bool isQuestion=true)
+        public static DialogResult ShowQuestion(string msg,string title ="提示",string cancel="取消",string sure ="确定",bool isQuestion=true)
         {
             using (MsgQuestion msgQ = new MsgQuestion())
             {
                 msgQ.LoadHandler.OnLoadEnd += (s, e) =>
                 {
-                    msgQ.ExecuteJavascript($"loadConfirm('{EscapeJs(msg)}','{EscapeJs(title)}','{EscapeJs(cancle)}','{EscapeJs(sure)}',{(isQuestion?"1":"0")})");
+                    msgQ.ExecuteJavascript($"loadConfirm('{EscapeJs(msg)}','{EscapeJs(title)}','{EscapeJs(cancel)}','{EscapeJs(sure)}',{(isQuestion?"1":"0")})");
                 };
                 return msgQ.ShowDialog();
             }

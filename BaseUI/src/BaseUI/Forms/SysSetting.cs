@@ -415,11 +415,11 @@ namespace BaseUI.Forms
         /// canclose is not used, and IsCanClose is always true. An existing window is just brought
         /// forward, and its size stays as it was.
         /// </summary>
-        public static void ShowInstance(string url, int width, int heigth, bool canclose)
+        public static void ShowInstance(string url, int width, int height, bool canclose)
         {
             if (frm == null)
             {
-                frm = new SysSetting(url, width, heigth);
+                frm = new SysSetting(url, width, height);
                 frm.IsCanClose = true;
             }
             SingleForm.ShowActive(frm);
