@@ -397,8 +397,8 @@ namespace BaseUI
                     ReceiveMsg(msgModel as MsgModel);
                     break;
                 case NewMsgType.MsgFeedBack:
-                    List<object> bObj = msgModel as List<object>;
-                    ExecuteJavascript("onFailedMsg('" + HttpUtility.JavaScriptStringEncode(Convert.ToString(bObj[0])) + "','" + HttpUtility.JavaScriptStringEncode(Convert.ToString(bObj[1])) + "','" + HttpUtility.JavaScriptStringEncode(Convert.ToString(bObj[2])) + "')");
+                    List<object> feedback = msgModel as List<object>;
+                    ExecuteJavascript("onFailedMsg('" + HttpUtility.JavaScriptStringEncode(Convert.ToString(feedback[0])) + "','" + HttpUtility.JavaScriptStringEncode(Convert.ToString(feedback[1])) + "','" + HttpUtility.JavaScriptStringEncode(Convert.ToString(feedback[2])) + "')");
                     break;
                 case NewMsgType.GroupMsgCallBack:
                     //暂无使用
@@ -742,8 +742,8 @@ namespace BaseUI
             CfrV8Value jsFunctionResult = CfrV8Value.CreateArray(2);
             try
             {
-                bool flag = iSilent || !MdConvert.IsTooLarge(fileName, 50, MdConvert.FileSize.MB);
-                jsFunctionResult.SetValue(0, CfrV8Value.CreateInt(flag ? 1 : 0));
+                bool canSend = iSilent || !MdConvert.IsTooLarge(fileName, 50, MdConvert.FileSize.MB);
+                jsFunctionResult.SetValue(0, CfrV8Value.CreateInt(canSend ? 1 : 0));
                 string transGuid = Guid.NewGuid().ToString("N");
                 FileUploadModel fileModel = new FileUploadModel()
                 {
@@ -762,7 +762,7 @@ namespace BaseUI
                     e.SetReturnValue(jsFunctionResult);
                     return;
                 }
-                if (flag)
+                if (canSend)
                 {
                     Task.Factory.StartNew(() =>
                     {
@@ -959,7 +959,7 @@ namespace BaseUI
                     IsStartProxy = true;
                     string useproname = "";
                     //检查端口是否被占用
-                    bool b = true;
+                    bool canStart = true;
                     if (IpAddressHandler.IsUseProxyPort(ref useproname))
                     {
                         if (!string.IsNullOrEmpty(useproname))
@@ -967,18 +967,18 @@ namespace BaseUI
                             if (System.Windows.Forms.MessageBox.Show("工作站服务端口被“" + useproname + "”占用，如果需要启用工作站必须将其关闭，否则将无法启用工作站，是否立即关闭？", "工作站配置", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question) !=
                                 System.Windows.Forms.DialogResult.Yes)
                             {
-                                b = false;
+                                canStart = false;
                             }
                         }
                         else
                         {
-                            b = false;
+                            canStart = false;
                             System.Windows.Forms.MessageBox.Show(
                                 "工作站服务端口被某个应用程序或服务占用，如果需要启用工作站必须将其关闭，关闭后请重启蓝桥设计宝.", "工作站配置",
                                 System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
                         }
                     }
-                    if (b)
+                    if (canStart)
                     {
                         //IP获取后进行排序，优先获取非本地回环地址
                         List<string> ipList = IpAddressHandler.GetOrderIp();
@@ -1128,17 +1128,17 @@ namespace BaseUI
             int width = (NanUIHelper.GetValue(e.Arguments[1])).ToInt32(0);
             int left = (NanUIHelper.GetValue(e.Arguments[2])).ToInt32(0);
             int height = (NanUIHelper.GetValue(e.Arguments[3])).ToInt32(0);
-            string json = (NanUIHelper.GetValue(e.Arguments[4])).ToString("");
-            string flag = (NanUIHelper.GetValue(e.Arguments[5])).ToString("");
-            int type = (NanUIHelper.GetValue(e.Arguments[6])).ToInt32(0);
+            string prodId = (NanUIHelper.GetValue(e.Arguments[4])).ToString("");
+            string skuName = (NanUIHelper.GetValue(e.Arguments[5])).ToString("");
+            int usable = (NanUIHelper.GetValue(e.Arguments[6])).ToInt32(0);
             if (modelType == null)
             {
-                modelType = new Forms.ModelType(url, width, height, json, flag, type);
+                modelType = new Forms.ModelType(url, width, height, prodId, skuName, usable);
                 modelType.SelItem += ModelType_SelItem;
             }
             else
             {
-                modelType.SetData(json, flag, type);
+                modelType.SetData(prodId, skuName, usable);
             }
             int gln = this.Left + this.Width;
             if (gln + width > Screen.PrimaryScreen.Bounds.Width)
@@ -1319,8 +1319,8 @@ namespace BaseUI
         private string[] LocalPluginExistsEvent(string softKey)
         {
             SysPluginModel model = new SysPluginModel();
-            bool b = ContextMenuUtility.LocalPluginExists(softKey, ref model);
-            string[] strArr = new string[] { b == true ? "1" : "0", model.Obj2Json<SysPluginModel>() };
+            bool exists = ContextMenuUtility.LocalPluginExists(softKey, ref model);
+            string[] strArr = new string[] { exists == true ? "1" : "0", model.Obj2Json<SysPluginModel>() };
             return strArr;
         }
 

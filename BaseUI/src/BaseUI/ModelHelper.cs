@@ -185,19 +185,19 @@ namespace BaseUI
             dimVal.SkuName = result.Get("SkuName");
             dimVal.StepFileName = result.Get("StepFileName");
             dimVal.SourceFileName = result.Get("SourceFileName");
-            var plist = result.GetArrayList("Params");
-            if (plist != null)
+            var paramList = result.GetArrayList("Params");
+            if (paramList != null)
             {
-                foreach (var item in plist)
+                foreach (var item in paramList)
                 {
                     var dicitem = item as Dictionary<string, object>;
                     dimVal.Params.Add(new DimensionParamValue() { Name = MdConvert.ToString(dicitem["Name"]), Value = MdConvert.ToString(dicitem["Value"]), Type = (CADSecDev.DimensionParamType)Enum.Parse(typeof(CADSecDev.DimensionParamType), MdConvert.ToString(dicitem["Type"])) });
                 }
             }
-            var plist1 = result.GetArrayList("Properties");
-            if (plist1 != null)
+            var propertyList = result.GetArrayList("Properties");
+            if (propertyList != null)
             {
-                foreach (var item in plist1)
+                foreach (var item in propertyList)
                 {
                     var dicitem = item as Dictionary<string, object>;
                     dimVal.Properties.Add(new PropertyParamValue() { Name = MdConvert.ToString(dicitem["Name"]), Value = MdConvert.ToString(dicitem["Value"]) });
@@ -350,13 +350,13 @@ namespace BaseUI
             {
                 BaseData.SingleForm.MainFrom.Invoke(new Action(() =>
                 {
-                    SaveFileDialog dig = new SaveFileDialog();
-                    dig.InitialDirectory = SaveFileDir;
-                    dig.FileName = newName;
-                    dig.Filter = createType == BaseData.CreateType.SolidWorks ? "Solidworks零件(*.sldprt)|*.sldprt|Solidworks装配体(*.sldasm)|*.sldasm" : "step文件(*.step)|*.step";
-                    if (dig.ShowDialog() == DialogResult.OK)
+                    SaveFileDialog dialog = new SaveFileDialog();
+                    dialog.InitialDirectory = SaveFileDir;
+                    dialog.FileName = newName;
+                    dialog.Filter = createType == BaseData.CreateType.SolidWorks ? "Solidworks零件(*.sldprt)|*.sldprt|Solidworks装配体(*.sldasm)|*.sldasm" : "step文件(*.step)|*.step";
+                    if (dialog.ShowDialog() == DialogResult.OK)
                     {
-                        string dir = Path.GetDirectoryName(dig.FileName);
+                        string dir = Path.GetDirectoryName(dialog.FileName);
                         SaveFileDir = dir;
                         if (!Directory.Exists(dir))
                         {
@@ -365,7 +365,7 @@ namespace BaseUI
                         }
                         else
                         {
-                            newName = Path.Combine(dir, Path.GetFileName(dig.FileName));
+                            newName = Path.Combine(dir, Path.GetFileName(dialog.FileName));
                             switch (createType)
                             {
                                 case CreateType.SolidWorks:

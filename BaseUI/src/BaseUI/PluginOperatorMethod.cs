@@ -121,10 +121,10 @@ namespace BaseUI
         {
             SysPluginModel plugin = new SysPluginModel();
             string ToolInfoUrl = "http://api.example/api/v1/Tools/ToolInfo?softKey=" + SoftKey;
-            var t = WebAPI.Get(ToolInfoUrl, true);
-            if (t.Get("State") == "1")
+            var result = WebAPI.Get(ToolInfoUrl, true);
+            if (result.Get("State") == "1")
             {
-                var dic = t.GetList();
+                var dic = result.GetList();
                 var res = dic["Data"] as Dictionary<string, object>;
                 plugin.BaseFile = res["BaseFile"].ToString();
                 plugin.SavePath = "Plugin/";
@@ -183,23 +183,23 @@ namespace BaseUI
                 }
                 else
                 {
-                    var k = Math.Round((e.receiveSpeed / 1024 / 1024), 1);
-                    var t = "00:00:00";
+                    var downSpeed = Math.Round((e.receiveSpeed / 1024 / 1024), 1);
+                    var lastTime = "00:00:00";
                     if (e.receiveSpeed != 0)
                     {
-                        var s0 = TimeSpan.FromSeconds((e.totalBytes - e.bytesReceived) / e.receiveSpeed);
-                        t = string.Format("{0:D2}:{1:D2}:{2:D2}", s0.Hours, s0.Minutes, s0.Seconds);
+                        var ts = TimeSpan.FromSeconds((e.totalBytes - e.bytesReceived) / e.receiveSpeed);
+                        lastTime = string.Format("{0:D2}:{1:D2}:{2:D2}", ts.Hours, ts.Minutes, ts.Seconds);
                     }
-                    var p = Math.Round(e.ReceiveProgress * 100.0, 2);
+                    var progress = Math.Round(e.ReceiveProgress * 100.0, 2);
                     if (this.Update)
                     {
                         Update = false;
                         ProcessChanged?.Invoke(s, new PluginDownProgressEventArgs()
                         {
                             SoftId = pluginModel.SoftId,
-                            Speed = k,
-                            Time = t,
-                            Progress = p,
+                            Speed = downSpeed,
+                            Time = lastTime,
+                            Progress = progress,
                             Status = ""
                         });
 

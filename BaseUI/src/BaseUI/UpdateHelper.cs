@@ -84,7 +84,7 @@ namespace BaseUI
         /// <returns></returns>
         public bool CheckUpdate()
         {
-            var flag = false;
+            var isSuccess = false;
             try
             {
                 if (UpdateVersion < GetUpdateNewVersion())
@@ -93,13 +93,13 @@ namespace BaseUI
                     DownloadFile(NewUpdateInfo.UpdatePkgPath, ZipPath + "update.zip");
                     Extract(ZipPath + "update.zip", AppUtility.StartupPath);
                 }
-                flag = true;
+                isSuccess = true;
             }
             catch (Exception ex)
             {
                 AppUtility.WriteLog("lantalio_update", "更新程序更新失败," + ex.Message);
             }
-            return flag;
+            return isSuccess;
         }
         /// <summary>
         /// MainForm的Check
@@ -115,8 +115,8 @@ namespace BaseUI
             else
             {
 
-                var findIgnoreVer = NewUpdateInfo.IsForceUpdate == 1 ? true : false;
-                if (!findIgnoreVer)
+                var isForceUpdate = NewUpdateInfo.IsForceUpdate == 1 ? true : false;
+                if (!isForceUpdate)
                 {
                     //检查是否在忽略范围内  
                     var sysCfg = SysConfig.GetSysConfig();
@@ -161,7 +161,7 @@ namespace BaseUI
                     }
                     else if (result == DialogResult.Cancel)
                     {
-                        return !findIgnoreVer;
+                        return !isForceUpdate;
                     }
                 }
                 return false;
@@ -205,7 +205,7 @@ namespace BaseUI
         /// </summary>
         private bool KillAllMain()
         {
-            bool flag = false;
+            bool isKilled = false;
             try
             {
                 Process[] ps = Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName);
@@ -216,13 +216,13 @@ namespace BaseUI
                         ps[i].Kill();
                     }
                 }
-                flag = true;
+                isKilled = true;
             }
             catch (Exception ex)
             {
 
             }
-            return flag;
+            return isKilled;
         }
         /// <summary>
         /// 判断是否开启有MdboxUpgrade进程
@@ -230,9 +230,9 @@ namespace BaseUI
         /// <returns></returns>
         private bool IsStartUpgrade()
         {
-            bool flag = false;
-            Mutex m = new Mutex(true, "LantaLioUpdate", out flag);
-            return !flag;
+            bool createdNew = false;
+            Mutex m = new Mutex(true, "LantaLioUpdate", out createdNew);
+            return !createdNew;
         }
         /// <summary>
         /// 关闭‘LantalioUpdate’进程
@@ -277,13 +277,13 @@ namespace BaseUI
         public bool Extract(string zipName, string savePath)
         {
             string path = AppUtility.StartupPath;
-            bool flag = false;
+            bool isExtracted = false;
             try
             {
                 FastZip fz = new FastZip();
                 // 解压压缩到DestinationPath
                 fz.ExtractZip(zipName, savePath, "");
-                flag = true;
+                isExtracted = true;
             }
             catch (Exception ex)
             {
@@ -304,7 +304,7 @@ namespace BaseUI
 
                 }
             }
-            return flag;
+            return isExtracted;
         }
 
         private enum UpdateState

@@ -325,14 +325,14 @@ namespace BaseUI.Forms
         /// </summary>
         private void LanPortCheck()
         {
-            bool flag = true;
+            bool canUseLan = true;
             if (IpAddressHandler.IsUsePort(LanConfig.LanPort))
             {
-                flag = false;
+                canUseLan = false;
                 AppUtility.WriteLog("局域网", "局域网启用失败，端口被占用!");
             }
 
-            if (flag)
+            if (canUseLan)
             {
                 AppUtility.WriteLog("局域网", "局域网启用成功!");
                 LanConfig.IsCanUseLan = true;

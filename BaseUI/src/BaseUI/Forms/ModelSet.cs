@@ -42,7 +42,7 @@ namespace BaseUI.Forms
         }
         private void SaveSet(object sender, CfrV8HandlerExecuteEventArgs e)
         {
-            string str = "";
+            string error = "";
             try
             {
                 GlobalUser.userConfig.ModelName = e.Arguments[0].StringValue;
@@ -50,9 +50,9 @@ namespace BaseUI.Forms
             }
             catch (Exception ex)
             {
-                str = ex.Message;
+                error = ex.Message;
             }
-            e.SetReturnValue(CfrV8Value.CreateString(str));
+            e.SetReturnValue(CfrV8Value.CreateString(error));
         }
 
         /// <summary>

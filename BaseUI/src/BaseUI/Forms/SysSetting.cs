@@ -125,8 +125,8 @@ namespace BaseUI.Forms
             string result = "0";
             try
             {
-                bool flag = e.Arguments[0].BoolValue;
-                if (flag)
+                bool isUse = e.Arguments[0].BoolValue;
+                if (isUse)
                 {
                     SolidWorksSetting sw = new SolidWorksSetting();
                     sw.SetMdMaterialLibrary();
@@ -157,8 +157,8 @@ namespace BaseUI.Forms
             string result = "0";
             try
             {
-                bool flag = e.Arguments[0].BoolValue;
-                if (flag)
+                bool isUse = e.Arguments[0].BoolValue;
+                if (isUse)
                 {
                     SolidWorksSetting sw = new SolidWorksSetting();
                     sw.SetHJLKLibrary();
@@ -188,8 +188,8 @@ namespace BaseUI.Forms
             string result = "0";
             try
             {
-                bool flag = e.Arguments[0].BoolValue;
-                if (flag)
+                bool isUse = e.Arguments[0].BoolValue;
+                if (isUse)
                 {
                     SolidWorksSetting sw = new SolidWorksSetting();
                     sw.SetMDFileTemplate();
@@ -218,7 +218,7 @@ namespace BaseUI.Forms
         /// </summary>
         private void SaveUserConfig_Execute(object sender, CfrV8HandlerExecuteEventArgs e)
         {
-            bool flag = false;
+            bool isSaved = false;
             switch (NanUIHelper.GetValue(e.Arguments[0]).ToString())
             {
                 case "autoLogin":
@@ -229,33 +229,33 @@ namespace BaseUI.Forms
                     if (model.AutoLogin)
                     {
                         UserConfig.LoginPassword = Encrypt.Encode(GlobalUser.userConfig.LoginPassword);
-                        flag = LoginUser.UpdateLogUser(GlobalUser.UserInfo.UserID, "RememberPassword", 1);
+                        isSaved = LoginUser.UpdateLogUser(GlobalUser.UserInfo.UserID, "RememberPassword", 1);
                     }
                     // The flag reported is the outcome of the system config save; the
                     // remember-password result just before it is overwritten.
-                    flag = SysConfig.SaveSysConfig(model);
+                    isSaved = SysConfig.SaveSysConfig(model);
                     break;
                 case "closeType":
                     // The value must be an ExitType name or number, otherwise Enum.Parse throws.
                     GlobalUser.userConfig.Exittype = (ExitType)Enum.Parse(typeof(ExitType), NanUIHelper.GetValue(e.Arguments[1]).ToString());
-                    flag = UserConfig.SaveConfig();
+                    isSaved = UserConfig.SaveConfig();
                     break;
                 case "topMost":
                     GlobalUser.userConfig.TopMost = NanUIHelper.GetValue(e.Arguments[1]).ToString().ToLower() == "true";
                     SingleForm.MainFrom.TopMost = GlobalUser.userConfig.TopMost;
-                    flag = UserConfig.SaveConfig();
+                    isSaved = UserConfig.SaveConfig();
                     break;
                 case "twinkle":
                     GlobalUser.userConfig.Twinkle = NanUIHelper.GetValue(e.Arguments[1]).ToString().ToLower() == "true";
-                    flag = UserConfig.SaveConfig();
+                    isSaved = UserConfig.SaveConfig();
                     break;
                 case "voice":
                     GlobalUser.userConfig.Voice = NanUIHelper.GetValue(e.Arguments[1]).ToString().ToLower() == "true";
-                    flag = UserConfig.SaveConfig();
+                    isSaved = UserConfig.SaveConfig();
                     break;
                 case "shake":
                     GlobalUser.userConfig.Shake = NanUIHelper.GetValue(e.Arguments[1]).ToString().ToLower() == "true";
-                    flag = UserConfig.SaveConfig();
+                    isSaved = UserConfig.SaveConfig();
                     break;
                 case "docPath":
                     string path = NanUIHelper.GetValue(e.Arguments[1]).ToString();
@@ -266,30 +266,30 @@ namespace BaseUI.Forms
                     if (path != GlobalUser.logUserModel.DataPath)
                     {
                         GlobalUser.logUserModel.DataPath = path;
-                        flag = LoginUser.UpdateLogUser(GlobalUser.UserInfo.UserID, "DataPath", GlobalUser.logUserModel.DataPath);
+                        isSaved = LoginUser.UpdateLogUser(GlobalUser.UserInfo.UserID, "DataPath", GlobalUser.logUserModel.DataPath);
 
                     }
                     else
-                        flag = true;
+                        isSaved = true;
                     break;
                 case "OpenNewTab":
                     GlobalUser.userConfig.OpenNewTab = MdConvert.ToInt32(NanUIHelper.GetValue(e.Arguments[1]), 0);
-                    flag = UserConfig.SaveConfig();
+                    isSaved = UserConfig.SaveConfig();
                     break;
                 case "FloatFrmShowType":
                     GlobalUser.userConfig.FloatFrmShowType = MdConvert.ToInt32(NanUIHelper.GetValue(e.Arguments[1]), 0);
-                    flag = UserConfig.SaveConfig();
+                    isSaved = UserConfig.SaveConfig();
                     break;
                 case "ModelNameRule":
                     GlobalUser.userConfig.ModelName = MdConvert.ToString(NanUIHelper.GetValue(e.Arguments[1]), "");
-                    flag = UserConfig.SaveConfig();
+                    isSaved = UserConfig.SaveConfig();
                     break;
                 case "ModelPath":
                     GlobalUser.userConfig.ModelPath = MdConvert.ToString(NanUIHelper.GetValue(e.Arguments[1]), "");
                     // Any positive number turns on asking each time; zero or a value that cannot
                     // be converted turns it off.
                     GlobalUser.userConfig.IsAskEveryTime = MdConvert.ToInt32(NanUIHelper.GetValue(e.Arguments[2]), 0) > 0;
-                    flag = UserConfig.SaveConfig();
+                    isSaved = UserConfig.SaveConfig();
                     break;
                 case "clearCache":
                     SysConfigModel m = SysConfig.GetSysConfig();
@@ -299,13 +299,13 @@ namespace BaseUI.Forms
                 case "SoftType":
                     SysConfigModel sysModel = SysConfig.GetSysConfig();
                     sysModel.SoftType = MdConvert.ToInt32(NanUIHelper.GetValue(e.Arguments[1]), 0);
-                    flag = SysConfig.SaveSysConfig(sysModel);
+                    isSaved = SysConfig.SaveSysConfig(sysModel);
                     // Shortcuts are renamed only after the new SoftType is saved, because
                     // ShortCutName takes the name from AppUtility.GetSoftName.
                     ShortCutName(sysModel.SoftType);
                     break;
             }
-            e.SetReturnValue(CfrV8Value.CreateInt(flag ? 1 : 0));
+            e.SetReturnValue(CfrV8Value.CreateInt(isSaved ? 1 : 0));
         }
 
         public static event EventHandler ChangeSoftTypeEvent;
