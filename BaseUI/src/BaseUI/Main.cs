@@ -150,7 +150,7 @@ namespace BaseUI
             if (!string.IsNullOrWhiteSpace(size))
             {
                 Width = size.Split(',')[0].ToInt32(0);
-                Height = (int)(size.Split(',')[1].ToInt32(0));
+                Height = size.Split(',')[1].ToInt32(0);
             }
             else
             {
@@ -1320,8 +1320,7 @@ namespace BaseUI
         {
             SysPluginModel model = new SysPluginModel();
             bool exists = ContextMenuUtility.LocalPluginExists(softKey, ref model);
-            string[] strArr = new string[] { exists == true ? "1" : "0", model.Obj2Json<SysPluginModel>() };
-            return strArr;
+            return new string[] { exists == true ? "1" : "0", model.Obj2Json<SysPluginModel>() };
         }
 
         /// <summary>

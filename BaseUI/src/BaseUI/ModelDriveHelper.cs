@@ -464,7 +464,6 @@ namespace BaseUI
         /// <returns></returns>
         private string GetLastTime()
         {
-            string lastTime = "";
             if((totalSize==0) || (receSize==totalSize))
             {
                 return "00:00:00";
@@ -474,8 +473,7 @@ namespace BaseUI
             // Example: 5,242,880 bytes left at 524,288 bytes/s is 10 s, shown as "00:00:10". Whole
             // days are dropped.
             TimeSpan ts = new TimeSpan(0, 0, (int)time);
-            lastTime = ts.Hours.ToString("D2") + ":" + ts.Minutes.ToString("D2") + ":" + ts.Seconds.ToString("D2");
-            return lastTime;
+            return ts.Hours.ToString("D2") + ":" + ts.Minutes.ToString("D2") + ":" + ts.Seconds.ToString("D2");
         }
 
         private void DownloadProgressChanged(object sender,DownloadEventArgs e)

@@ -260,7 +260,7 @@ namespace BaseUI
             Process[] pros = Process.GetProcesses();
             for (int i = 0; i < pros.Length; i++)
             {
-                if (pros[i].ProcessName.ToString() == processNameStr)
+                if (pros[i].ProcessName == processNameStr)
                 {
                     pros[i].Kill();
                 }

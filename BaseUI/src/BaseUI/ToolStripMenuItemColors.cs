@@ -18,8 +18,7 @@ namespace BaseUI
             Graphics g = e.Graphics;
             //If Antialias text Is select okay
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
-            var tool = e.ToolStrip;
-            if (tool is MenuStrip)
+            if (e.ToolStrip is MenuStrip)
             {
                 Rectangle r = e.Item.ContentRectangle;
                 Rectangle mBounds = new Rectangle(r.X, r.Y, r.Width, r.Height);
@@ -102,8 +101,7 @@ namespace BaseUI
         {
             Graphics g = e.Graphics;
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
-            var tool = e.ToolStrip;
-            if (tool is MenuStrip)
+            if (e.ToolStrip is MenuStrip)
             {
                 using (Pen pen = new Pen(Color.FromArgb(0xFF, 0xFF, 0xFF)))
                     g.DrawRectangle(pen, new Rectangle(e.AffectedBounds.X, e.AffectedBounds.Y, e.AffectedBounds.Width - 1, e.AffectedBounds.Height - 1));
@@ -145,8 +143,7 @@ namespace BaseUI
 
         private Rectangle GetItemRect(ToolStripItem item)
         {
-            Rectangle r = new Rectangle(new Point(0, 0), new Size(item.ContentRectangle.Width + 4, item.ContentRectangle.Height + 4));
-            return r;
+            return new Rectangle(new Point(0, 0), new Size(item.ContentRectangle.Width + 4, item.ContentRectangle.Height + 4));
         }
         protected override void OnRenderImageMargin(ToolStripRenderEventArgs e)
         {

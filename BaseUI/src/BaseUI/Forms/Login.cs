@@ -281,7 +281,7 @@ namespace BaseUI.Forms
 
             if (callback != null)
             {
-                var callbackContext = ((CfrObject)callback).CreateRemoteCallContext();
+                var callbackContext = callback.CreateRemoteCallContext();
                 callbackContext.Enter();
                 var task = new CfrTask();
                 task.Execute += (b, taskArgs) =>

@@ -49,7 +49,7 @@ namespace BaseUI.Forms
         void ModelType_Execute(object sender, Chromium.Remote.Event.CfrV8HandlerExecuteEventArgs e)
         {
             this.Hide();
-            string type = (((object)e.Arguments[0]).ToString()).ToLower();
+            string type = e.Arguments[0].ToString().ToLower();
 
             if (type != "set")
             {
