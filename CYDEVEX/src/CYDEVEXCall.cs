@@ -42,7 +42,7 @@ namespace CYDEVEX
         /// <summary>
         /// A notice about an earlier message arrived (read by its receiver, withdrawn by its sender).
         /// </summary>
-        public event Action<ECMessage> ReceiveOpreateNoticeMessageEvent;
+        public event Action<ECMessage> ReceiveOperateNoticeMessageEvent;
 
         private readonly ImClient client = new ImClient();
 
@@ -150,7 +150,7 @@ namespace CYDEVEX
             ECMessage msg = ToECMessage(m);
             if (msg.msgType != ECMessageType.MessageType_Text)
             {
-                ReceiveOpreateNoticeMessageEvent?.Invoke(msg);
+                ReceiveOperateNoticeMessageEvent?.Invoke(msg);
                 return;
             }
             if (m.Offline) listOfflineMsg.Add(msg);

@@ -24,7 +24,7 @@ namespace CYDEVEXDemo_CSharp
         void onReplyInviteJoinGroup(int reason, string groupId, int confirm, string member);
         void onQueryGroupMemberCard(int reason, ECGroupMemberCard memberCard);
         void onModifyGroupMemberCard(int reason, string groupId, ECGroupMemberCard memberCard);
-        void onSetGroupMemberRole(int reasond);
+        void onSetGroupMemberRole(int reason);
 
         void onEventGroupNoticeApplyJoin(string groupId, string groupName, string dateCreated, string proposer, string declared);
         void onEventGroupNoticeReplyApplyJoin(string groupId, string groupName, string admin, string member, int confirm);
@@ -35,6 +35,6 @@ namespace CYDEVEXDemo_CSharp
         void onEventGroupNoticeJoinedGroup(string groupId, string groupName, string dateCreated, string proposer, string declared);
         void onEventGroupNoticeChangeMemberRole(string dateCreated, string groupId, string groupName, string member, string nickname, int role, string sender);
         void onEventGroupNoticeChangeGroup(string groupId, string groupName, string dateCreated, string member, string changeinfo);
-        void onEventGroupNoticeReplyInvoteJoin(string groupId, string groupName, string dateCreated, string member, string admin, string nickname);
+        void onEventGroupNoticeReplyInviteJoin(string groupId, string groupName, string dateCreated, string member, string admin, string nickname);
     }
 }

@@ -41,10 +41,10 @@ namespace BaseUI
 
             msgHelper=new MessageHelper();
 
-            CYDEVEXCall.instance.ReceiveOpreateNoticeMessageEvent += Instance_ReceiveOpreateNoticeMessageEvent;
+            CYDEVEXCall.instance.ReceiveOperateNoticeMessageEvent += Instance_ReceiveOperateNoticeMessageEvent;
         }
 
-        private static void Instance_ReceiveOpreateNoticeMessageEvent(ECMessage message)
+        private static void Instance_ReceiveOperateNoticeMessageEvent(ECMessage message)
         {
             // Operate notices take MsgId from userDataMsgId rather than msgId, and they also carry
             // MsgType, unlike ordinary texts.
@@ -407,7 +407,7 @@ namespace BaseUI
         /// <param name="member">被邀请成员</param>
         /// <param name="admin">邀请入群操作员id</param>
         /// <param name="nickname">被邀请成员昵称</param>
-        public void onEventGroupNoticeReplyInvoteJoin(string groupId, string groupName, string dateCreated, string member, string admin, string nickname)
+        public void onEventGroupNoticeReplyInviteJoin(string groupId, string groupName, string dateCreated, string member, string admin, string nickname)
         {
             // nickname is not included in this payload.
             dynamic m = new { groupId, groupName, dateCreated, member, admin };
@@ -500,7 +500,7 @@ namespace BaseUI
             
         }
 
-        public void onSetGroupMemberRole(int reasond)
+        public void onSetGroupMemberRole(int reason)
         {
             
         }
