@@ -281,15 +281,8 @@ namespace Update
 
             for (int i = 0; i < files.Length; i++)
             {
-                try
-                {
-                    File.Copy(files[i].FullName, target.FullName + @"\" + files[i].Name, true);
-                }
-                catch (Exception)
-                {
-                    // A file that cannot be replaced fails the update, which is then reported.
-                    throw;
-                }
+                // A file that cannot be replaced fails the update, which is then reported.
+                File.Copy(files[i].FullName, target.FullName + @"\" + files[i].Name, true);
             }
 
             DirectoryInfo[] dirs = source.GetDirectories();
